@@ -1,0 +1,72 @@
+namespace API.Web.Models {
+    #region
+
+    using System;
+
+    using Bralalia.Core;
+
+    #endregion
+
+    /// <summary>
+    /// Maps one request document record. Property names are kept as they stand, since serialization
+    /// and any name-based mapping in ModelBase use them directly.
+    /// </summary>
+    public class PTSQD : ModelBase {
+        #region Properties
+
+        /// <summary>
+        /// DJBH is the key, so two records sharing one number are treated as the same record.
+        /// </summary>
+        [PrimaryKey]
+        public string DJBH { get; set; }
+
+        /// <summary>
+        /// RQ and BYZD12 are non-nullable, so a missing value becomes DateTime.MinValue or zero
+        /// rather than null.
+        /// </summary>
+        public DateTime RQ { get; set; }
+        public string QDDM { get; set; }
+        public string DM1 { get; set; }
+        public string DM2 { get; set; }
+        public string BYZD1 { get; set; }
+        public decimal BYZD12 { get; set; }
+        public string YGDM { get; set; }
+        public string DM4 { get; set; }
+        public string BYZD5 { get; set; }
+        /// <summary>
+        /// Nullable quantities and amounts keep "not given" distinct from zero.
+        /// </summary>
+        public decimal? SL { get; set; }
+        public decimal? SL_1 { get; set; }
+        public decimal? SL_2 { get; set; }
+        public decimal? SL_3 { get; set; }
+        public decimal? JE { get; set; }
+        public decimal? JE_1 { get; set; }
+        public decimal? BZJE { get; set; }
+        public DateTime? YXRQ { get; set; }
+        public string LL { get; set; }
+        public string FPLX { get; set; }
+        public decimal? SCQK { get; set; }
+        public decimal? JE_2 { get; set; }
+        public decimal? DJB { get; set; }
+        public decimal? JE_3 { get; set; }
+        public string ZSR { get; set; }
+        public string LLR { get; set; }
+        public string JZ { get; set; }
+        public DateTime? JZRQ { get; set; }
+        public string JZR { get; set; }
+        public string JS { get; set; }
+        public DateTime? JSRQ { get; set; }
+        public string JSR { get; set; }
+        public string SP { get; set; }
+        public DateTime? SPRQ { get; set; }
+        public string SPR { get; set; }
+        public string ZDR { get; set; }
+        public DateTime? RQ_4 { get; set; }
+        public string BYZD4 { get; set; }
+        public DateTime? RQ_3 { get; set; }
+        public string BZ { get; set; }
+
+        #endregion
+    }
+}

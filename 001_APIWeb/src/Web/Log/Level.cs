@@ -1,0 +1,9 @@
+namespace Web.Log
+{
+    public enum Level
+    {
+        All,
+        Info,
+        Error
+    }
+}
