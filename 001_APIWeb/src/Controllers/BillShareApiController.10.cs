@@ -6,9 +6,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;
 using Bralalia.Core;
-using Com.Alipay;
 using Bralalia.Utils;
-using Bralalia.Data.Model;
 using API.Web.Models;
 
 

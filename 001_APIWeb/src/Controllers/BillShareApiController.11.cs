@@ -5,7 +5,6 @@ using Bralalia.Core;
 using API.Web.Models;
 using Bralalia.Utils;
 using Bralalia.Data;
-using Bralalia.Pay;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Web.Http;

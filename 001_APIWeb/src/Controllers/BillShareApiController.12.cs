@@ -8,16 +8,12 @@ using System.Web;
 using System.Web.Http;
 
 using Bralalia.Core;
-using Bralalia.Ioc;
 using Bralalia.Data;
-using Bralalia.Pay;
 using Bralalia.Utils;
 
-using ThoughtWorks.QRCode.Codec;
 
 using API.Web.Models;
 using System.Data;
-using API.Web.Common;
 
 
 namespace API.Web.Controllers

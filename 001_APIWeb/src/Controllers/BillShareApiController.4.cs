@@ -1,5 +1,4 @@
 using Bralalia.Core;
-using Bralalia.Data.Utils;
 using Bralalia.Utils;
 using System;
 using System.Linq;

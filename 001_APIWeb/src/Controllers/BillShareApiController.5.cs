@@ -5,8 +5,6 @@ using System.Web;
 using System.Web.Http;
 using Bralalia.Core;
 using Bralalia.Data;
-using Bralalia.Data.Xml;
-using Bralalia.Data.MsSql;
 using System.Data.SqlClient;
 using System.Data;
 using Bralalia.Utils;

@@ -8,9 +8,7 @@ using Newtonsoft.Json;
 
 using Bralalia.Core;
 using Bralalia.Data;
-using Bralalia.Ioc;
 using Bralalia.Utils;
-using Bralalia.Pay;
 using API.Web.Models;
 
 namespace API.Web.Controllers

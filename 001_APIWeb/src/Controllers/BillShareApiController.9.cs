@@ -6,20 +6,9 @@ using System.Net.Http.Headers;
 using System.Web;
 using System.Web.Http;
 using API.Web.Models;
-using API.Web.Util.Log;
-using API.Web.Util.Sync;
 using Bralalia.Core;
-using Bralalia.Core.Ext;
-using Bralalia.Core.Interface;
 using Bralalia.Data;
-using Bralalia.Data.DataServices;
-using Bralalia.Data.Wrapper;
-using Bralalia.Pay;
-using Bralalia.Pay.Data;
-using Bralalia.Pay.Data.ActiveRecord;
-using Bralalia.Pay.Data.Service;
 using Bralalia.Utils;
-using Bralalia.Utils.Security;
 
 namespace API.Web.Controllers
 {

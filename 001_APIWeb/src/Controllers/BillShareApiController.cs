@@ -2,7 +2,6 @@ using Bralalia.Core;
 using Bralalia.Utils;
 using System;
 using System.Web;
-using Bralalia.Ioc;
 using System.Web.Http;
 
 namespace API.Web.Controllers

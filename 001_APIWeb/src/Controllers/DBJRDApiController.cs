@@ -1,7 +1,6 @@
 using API.Web.Models;
 using Bralalia.Core;
 using Bralalia.Data;
-using Bralalia.Data.Dal;
 using Bralalia.Utils;
 using Newtonsoft.Json.Linq;
 using System;
@@ -10,8 +9,6 @@ using System.Linq;
 using System.Web.Mvc;
 using System.Web.Http;
 using System.Web.UI;
-using Bralalia.Ioc;
-using Bralalia.Data.Query;
 using System.Configuration;
 
 namespace API.Web.Controllers

@@ -6,7 +6,6 @@ using Newtonsoft.Json.Linq;
 using Bralalia.Core;
 using Bralalia.Utils;
 using API.Web.Models;
-using Bralalia.Pay;
 
 namespace API.Web.Controllers
 {

@@ -3,7 +3,6 @@ using System.Net.Http;
 using Newtonsoft.Json.Linq;
 using System.Web.Http;
 using Bralalia.Core;
-using Bralalia.Core.Cachy;
 using Bralalia.Utils;
 using System.ComponentModel.DataAnnotations;
 using System.Configuration;

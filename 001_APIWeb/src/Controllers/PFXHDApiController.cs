@@ -1,6 +1,5 @@
 using API.Web.Models;
 using Bralalia.Core;
-using Bralalia.Pay;
 using Bralalia.Utils;
 using Newtonsoft.Json.Linq;
 using System;
@@ -12,7 +11,6 @@ using System.Net.Http.Headers;
 using System.Web;
 using System.Web.Http;
 using System.Xml.XPath;
-using ThoughtWorks.QRCode.Codec;
 
 namespace API.Web.Controllers
 {

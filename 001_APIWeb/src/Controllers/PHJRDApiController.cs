@@ -4,7 +4,6 @@ using System.Web.Http;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Bralalia.Core;
-using Bralalia.Ioc;
 using Bralalia.Utils;
 using Bralalia.Data;
 using API.Web.Models;

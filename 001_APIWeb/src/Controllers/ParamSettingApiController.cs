@@ -7,7 +7,6 @@ using Bralalia.Utils;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Bralalia.Data;
-using API.Web.Utils;
 
 namespace API.Web.Controllers
 {

@@ -11,7 +11,6 @@ using API.Web.Models;
 using System.Data.SqlClient;
 using System.IO;
 using System.Drawing.Imaging;
-using ThoughtWorks.QRCode.Codec;
 using System.Configuration;
 
 namespace API.Web.Controllers

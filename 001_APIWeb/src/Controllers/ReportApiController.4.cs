@@ -334,10 +334,6 @@ namespace API.Web.Controllers
             return Bralalia.Core.GenRet.Success("商品销存明细", list);
         }
 
-        private static string EscapeSqlLiteral(string value)
-        {
-            return value == null ? null : value.Replace("'", "''");
-        }
         #endregion
     }
 }

@@ -2,16 +2,10 @@ using System.Net.Http;
 using System.Web.Http;
 using Bralalia.Core;
 using Bralalia.Data;
-using Bralalia.Data.EntityModel;
-using Bralalia.Data.EntityModel.LSXT;
-using Bralalia.Data.EntityModel.Permission;
-using Bralalia.Pay;
 using Bralalia.Utils;
 using API.Web.Models;
 using System.Web;
-using Bralalia.Core.WxPay;
 using Newtonsoft.Json;
-using Bralalia.Core.Utilities;
 
 namespace API.Web.Controllers
 {

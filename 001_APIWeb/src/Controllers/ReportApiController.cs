@@ -5,7 +5,6 @@ using System.Web;
 using System.Web.Http;
 using Bralalia.Core;
 using System.Dynamic;
-using Bralalia.Data.Models;
 using Newtonsoft.Json.Linq;
 using Bralalia.Data;
 using Bralalia.Utils;

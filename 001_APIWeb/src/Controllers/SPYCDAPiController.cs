@@ -4,7 +4,6 @@ using System.Linq;
 using System.Web;
 using System.Web.Http;
 using API.Web.Models;
-using Bralalia.Ioc;
 using Bralalia.Core;
 using System.Configuration;
 using Bralalia.Utils;

@@ -1,14 +1,6 @@
 using Bralalia.Core;
-using Bralalia.Core.ExceptionHandle;
-using Bralalia.Core.InitAPI;
-using Bralalia.Core.UMTConfig;
 using Bralalia.Data;
 using Bralalia.Utils;
-using Bralalia.Utils.Cache;
-using Bralalia.Utils.ConfigSection;
-using Bralalia.Utils.ConfigSection.ConfigurationSectionHelper;
-using Bralalia.Utils.Helpers;
-using Bralalia.Ioc;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;

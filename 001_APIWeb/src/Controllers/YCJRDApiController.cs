@@ -1,7 +1,5 @@
 using API.Web.Models;
 using Bralalia.Core;
-using Bralalia.Core.Xml.Models;
-using Bralalia.Ioc;
 using Bralalia.Utils;
 using System;
 using System.Configuration;

@@ -2,7 +2,6 @@ using System;
 using System.Web.Http;
 using Bralalia.Core;
 using API.Web.Models;
-using API.Web.DataEntity;
 using Bralalia.Utils;
 using Newtonsoft.Json.Linq;
 using System.Linq;

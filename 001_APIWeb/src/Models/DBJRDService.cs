@@ -2,7 +2,6 @@ namespace API.Web.Models
 {
     using Bralalia.Core;
     using Bralalia.Data;
-    using Bralalia.Pay;
     using Bralalia.Utils;
     using Newtonsoft.Json.Linq;
     using System;

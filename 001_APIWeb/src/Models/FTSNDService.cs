@@ -5,10 +5,7 @@ using System.IO;
 using System.Linq;
 using Bralalia.Core;
 using Bralalia.Utils;
-using Bralalia.Pay;
 using Bralalia.Data;
-using ThoughtWorks.QRCode.Codec;
-using Bralalia.Core.Authentication;
 using Newtonsoft.Json.Linq;
 
 namespace API.Web.Models

@@ -1,6 +1,4 @@
 using Bralalia.Core;
-using Bralalia.Core.Exceptions;
-using Bralalia.Core.Interface;
 using Bralalia.Data;
 using Bralalia.Utils;
 using Newtonsoft.Json.Linq;

@@ -3,7 +3,6 @@ using System.Linq;
 using System.Collections.Generic;
 using Bralalia.Core;
 using Bralalia.Data;
-using Bralalia.Pay;
 using Bralalia.Utils;
 using Newtonsoft.Json.Linq;
 

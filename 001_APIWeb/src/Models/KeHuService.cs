@@ -1,11 +1,8 @@
 using Bralalia.Core;
 using Bralalia.Data;
 using Bralalia.Utils;
-using Bralalia.Ioc;
 using Newtonsoft.Json.Linq;
 using System.Linq;
-using Bralalia.Pay;
-using ThoughtWorks.QRCode;
 using System.Web;
 
 namespace API.Web.Models

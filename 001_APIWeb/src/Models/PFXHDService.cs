@@ -9,8 +9,6 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Bralalia.Core;
 using Bralalia.Data;
-using Bralalia.Ioc;
-using Bralalia.Pay;
 using Bralalia.Utils;
 
 namespace API.Web.Models

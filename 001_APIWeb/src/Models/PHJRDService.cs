@@ -4,15 +4,12 @@ using System.Linq;
 using System.IO;
 using System.Security.Cryptography;
 using System.Data;
-using Bralalia.Ioc;
 using Bralalia.Core;
 using Bralalia.Utils;
-using Bralalia.Pay;
 using Bralalia.Data;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json.Converters;
-using API.Web.ViewModels;
 
 namespace API.Web.Models
 {

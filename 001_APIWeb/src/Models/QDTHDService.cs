@@ -5,7 +5,6 @@ using System.Linq;
 using Newtonsoft.Json.Linq;
 using Bralalia.Core;
 using Bralalia.Utils;
-using Bralalia.Ioc;
 using Bralalia.Data;
 
 

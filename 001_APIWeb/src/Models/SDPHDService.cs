@@ -2,8 +2,6 @@ namespace API.Web.Models
 {
     using Bralalia.Core;
     using Bralalia.Data;
-    using Bralalia.Pay;
-    using Bralalia.Pay.Abstract.Dto;
     using Bralalia.Utils;
     using Newtonsoft.Json;
     using Newtonsoft.Json.Linq;

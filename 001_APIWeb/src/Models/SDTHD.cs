@@ -6,7 +6,7 @@ namespace API.Web.Models
     
     #region 服务类
 
-    public class SDTHDService : ServiceBase<SDTHD>
+    public partial class SDTHDService : ServiceBase<SDTHD>
     {
     }
 

@@ -1,6 +1,5 @@
 using Bralalia.Core;
 using Bralalia.Data;
-using Bralalia.Data.DatabaseServices;
 using Bralalia.Utils;
 using Newtonsoft.Json.Linq;
 using System;

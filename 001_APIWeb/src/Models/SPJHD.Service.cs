@@ -1,7 +1,5 @@
 using Bralalia.Core;
-using Bralalia.Core.Infrustructure;
 using Bralalia.Data;
-using Bralalia.Ioc;
 using Bralalia.Utils;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;

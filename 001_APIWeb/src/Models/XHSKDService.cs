@@ -4,7 +4,6 @@ using Bralalia.Utils;
 using Bralalia.Core;
 using Bralalia.Data;
 using Newtonsoft.Json.Linq;
-using Bralalia.Data.Attributes;
 
 namespace API.Web.Models
 {

@@ -1,7 +1,6 @@
 using API.Web.Models;
 using Bralalia.Core;
 using Bralalia.Data;
-using Bralalia.Pay;
 using Newtonsoft.Json.Linq;
 using System.Linq;
 using System.Web;
