@@ -1406,7 +1406,7 @@ namespace API.Web.Controllers
         /// </summary>
         /// <param name="request"></param>
         /// <returns></returns>
-        public object Edit(object request)
+        public object Edit(dynamic request)
         {
             DKGZTService dkgztService = new DKGZTService();
             var result = dkgztService.Edit(request);
@@ -1418,7 +1418,7 @@ namespace API.Web.Controllers
         /// </summary>
         /// <param name="request"></param>
         /// <returns></returns>
-        public object EditPrint(object request)
+        public object EditPrint(dynamic request)
         {
             DKGZTService dkgztService = new DKGZTService();
             var result = dkgztService.EditPrint(request);
@@ -1433,7 +1433,7 @@ namespace API.Web.Controllers
         /// </summary>
         /// <param name="request"></param>
         /// <returns></returns>
-        public object EditDelete(object request)
+        public object EditDelete(dynamic request)
         {
             Tuple<bool, string> rt = CheckArgumentForEditDelete(request);
             if (rt.Item1 == false)

@@ -326,13 +326,13 @@ namespace API.Web.Controllers
             else return EditForFTSND(request);
         }
         
-        private object EditForFSEND(object request)
+        private object EditForFSEND(dynamic request)
         {
             var result = new FSENDService().Edit(request);
             return result;
         }
 
-        private object EditForFTSND(object request)
+        private object EditForFTSND(dynamic request)
         {
             var result = new FTSNDService().Edit(request);
             return result;
@@ -351,13 +351,13 @@ namespace API.Web.Controllers
             else return EditBatchCopyForFTSND(request);
         }
 
-        private object EditBatchCopyForFSEND(object request)
+        private object EditBatchCopyForFSEND(dynamic request)
         {
             var result = new FSENDService().EditBatchCopy(request);
             return result;
         }
 
-        private object EditBatchCopyForFTSND(object request)
+        private object EditBatchCopyForFTSND(dynamic request)
         {
             var result = new FTSNDService().EditBatchCopy(request);
             return result;
@@ -376,7 +376,7 @@ namespace API.Web.Controllers
             else return UpdateForFTSND(request);
         }
 
-        private object UpadateForFSEND(object request)
+        private object UpadateForFSEND(dynamic request)
         {
             var result = new FSENDService().Update(request);
             if (GConvert.To<int>(result) > 0)
@@ -385,7 +385,7 @@ namespace API.Web.Controllers
                 return GenRet.Error("记账失败");
         }
 
-        private object UpdateForFTSND(object request)
+        private object UpdateForFTSND(dynamic request)
         {
             var result = new FTSNDService().Update(request);
             if (GConvert.To<int>(result) > 0)
@@ -408,7 +408,7 @@ namespace API.Web.Controllers
             else return EditPrintForFTSND(request);
         }
 
-        private object EditPrintForFSEND(object request)
+        private object EditPrintForFSEND(dynamic request)
         {
             var result = new FSENDService().EditPrint(request);
             if (GConvert.To<int>(result) > 0)
@@ -417,7 +417,7 @@ namespace API.Web.Controllers
                 return GenRet.Error("打印失败");
         }
 
-        private object EditPrintForFTSND(object request)
+        private object EditPrintForFTSND(dynamic request)
         {
             var result = new FTSNDService().EditPrint(request);
             if (GConvert.To<int>(result) > 0)
@@ -443,7 +443,7 @@ namespace API.Web.Controllers
             else return EditDeleteForFTSND(request);
         }
 
-        private object EditDeleteForFSEND(object request)
+        private object EditDeleteForFSEND(dynamic request)
         {
             object vResult = new FSENDService().EditDelete(request);
 
@@ -453,7 +453,7 @@ namespace API.Web.Controllers
                 return GenRet.Error("删除失败");
         }
 
-        private object EditDeleteForFTSND(object request)
+        private object EditDeleteForFTSND(dynamic request)
         {
             object vResult = new FTSNDService().EditDelete(request);
 
@@ -480,13 +480,13 @@ namespace API.Web.Controllers
             else return EditJSForFTSND(request);
         }
 
-        private object EditJSForFSEND(object request)
+        private object EditJSForFSEND(dynamic request)
         {
             var result = new FSENDService().EditJS(request);
             return result;
         }
 
-        private object EditJSForFTSND(object request)
+        private object EditJSForFTSND(dynamic request)
         {
             var result = new FTSNDService().EditJS(request);
             return result;

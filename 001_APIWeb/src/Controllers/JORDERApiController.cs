@@ -445,7 +445,7 @@ $@"<settings defaultOrderBy='{defaultOrderBy}'>
         /// </summary>
         /// <param name="request"></param>
         /// <returns></returns>
-        private dynamic EditForJORDER(object request)
+        private dynamic EditForJORDER(dynamic request)
         {
             JORDERService service = new JORDERService();
             return service.Edit(request);
@@ -456,7 +456,7 @@ $@"<settings defaultOrderBy='{defaultOrderBy}'>
         /// </summary>
         /// <param name="request"></param>
         /// <returns></returns>
-        private dynamic EditForJTSQD(object request)
+        private dynamic EditForJTSQD(dynamic request)
         {
             JTSQDService service = new JTSQDService();
             return service.Edit(request);
@@ -484,7 +484,7 @@ $@"<settings defaultOrderBy='{defaultOrderBy}'>
         /// </summary>
         /// <param name="request"></param>
         /// <returns></returns>
-        private dynamic EditDeleteForJORDER(object request)
+        private dynamic EditDeleteForJORDER(dynamic request)
         {
             var ret = new JORDERService().EditDelete(request);
             if (ret > 0)
@@ -497,7 +497,7 @@ $@"<settings defaultOrderBy='{defaultOrderBy}'>
         /// </summary>
         /// <param name="request"></param>
         /// <returns></returns>
-        private dynamic EditDeleteForJTSQD(object request)
+        private dynamic EditDeleteForJTSQD(dynamic request)
         {
             var ret = new JTSQDService().EditDelete(request);
             if (ret > 0)
@@ -529,7 +529,7 @@ $@"<settings defaultOrderBy='{defaultOrderBy}'>
         /// </summary>
         /// <param name="request"></param>
         /// <returns></returns>
-        private dynamic EditPrintForJORDER(object request)
+        private dynamic EditPrintForJORDER(dynamic request)
         {
             var ret = new JORDERService().EditPrint(request);
             if (ret > 0)
@@ -542,7 +542,7 @@ $@"<settings defaultOrderBy='{defaultOrderBy}'>
         /// </summary>
         /// <param name="request"></param>
         /// <returns></returns>
-        private dynamic EditPrintForJTSQD(object request)
+        private dynamic EditPrintForJTSQD(dynamic request)
         {
             var ret = new JTSQDService().EditPrint(request);
             if (ret > 0)
@@ -608,7 +608,7 @@ $@"<settings defaultOrderBy='{defaultOrderBy}'>
         /// </summary>
         /// <param name="request"></param>
         /// <returns></returns>
-        private dynamic EditJSForJORDER(object request)
+        private dynamic EditJSForJORDER(dynamic request)
         {
             JORDERService service = new JORDERService();
             var ret = service.EditJS(request);
@@ -620,7 +620,7 @@ $@"<settings defaultOrderBy='{defaultOrderBy}'>
         /// </summary>
         /// <param name="request"></param>
         /// <returns></returns>
-        private dynamic EditJSForJTSQD(object request)
+        private dynamic EditJSForJTSQD(dynamic request)
         {
             JTSQDService service = new JTSQDService();
             var ret = service.EditJS(request);

@@ -501,7 +501,7 @@ namespace API.Web.Controllers
         /// </summary>
         /// <param name="request"></param>
         /// <returns></returns>
-        private object EditForPFJRD(object request)
+        private object EditForPFJRD(dynamic request)
         {
             var bll = new PFJRDService();
 
@@ -515,7 +515,7 @@ namespace API.Web.Controllers
         /// </summary>
         /// <param name="request"></param>
         /// <returns></returns>
-        private object EditForFTSQD(object request)
+        private object EditForFTSQD(dynamic request)
         {
             var bll = new FTSQDService();
 
@@ -560,7 +560,7 @@ namespace API.Web.Controllers
         /// </summary>
         /// <param name="request"></param>
         /// <returns></returns>
-        private object EditDeleteForPFJRD(object request)
+        private object EditDeleteForPFJRD(dynamic request)
         {
             var bll = new PFJRDService();
 
@@ -582,7 +582,7 @@ namespace API.Web.Controllers
         /// </summary>
         /// <param name="request"></param>
         /// <returns></returns>
-        private object EditDeleteForFTSQD(object request)
+        private object EditDeleteForFTSQD(dynamic request)
         {
             var bll = new FTSQDService();
 
@@ -628,7 +628,7 @@ namespace API.Web.Controllers
         /// </summary>
         /// <param name="request"></param>
         /// <returns></returns>
-        private object EditPrintForPFJRD(object request)
+        private object EditPrintForPFJRD(dynamic request)
         {
             var bll = new PFJRDService();
             dynamic ret = bll.EditPrint(request);
@@ -648,7 +648,7 @@ namespace API.Web.Controllers
         /// </summary>
         /// <param name="request"></param>
         /// <returns></returns>
-        private object EditPrintForFTSQD(object request)
+        private object EditPrintForFTSQD(dynamic request)
         {
             var bll = new PFTHDService();
             dynamic ret = bll.EditPrint(request);
@@ -797,7 +797,7 @@ namespace API.Web.Controllers
         /// </summary>
         /// <param name="request"></param>
         /// <returns></returns>
-        private object EditJSForPFJRD(object request)
+        private object EditJSForPFJRD(dynamic request)
         {
             var bll = new PFJRDService();
 
@@ -811,7 +811,7 @@ namespace API.Web.Controllers
         /// </summary>
         /// <param name="request"></param>
         /// <returns></returns>
-        private object EditJSForFTSQD(object request)
+        private object EditJSForFTSQD(dynamic request)
         {
             var bll = new FTSQDService();
 

@@ -1,6 +1,7 @@
 using System.Net.Http;
 using System.Web.Http;
 using API.Web.Models;
+using API.Web.Services;
 using Bralalia.Core;
 using Newtonsoft.Json;
 

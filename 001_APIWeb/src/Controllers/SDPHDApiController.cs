@@ -61,7 +61,7 @@ namespace API.Web.Controllers
                                 <field name='SDPHD.rq' cp='daterange'></field>
                                 <field name='SDPHD.dm2' cp='equal'></field>
                                 <field name='SDPHD.dm1' cp='equal'></field>
-                                <field name='PFXHD.dm4' cp='equal'></field>
+                                <field name='SDPHD.dm4' cp='equal'></field>
                                 <field name='SDPHD.ygdm' cp='equal'></field>
                                 <field name='SDPHD.ys' cp='equal'></field>
                                 <field name='SDPHD.bz' cp='like'></field>
@@ -163,7 +163,7 @@ namespace API.Web.Controllers
                                 <field name='SDTHD.rq' cp='daterange'></field>
                                 <field name='SDTHD.dm2' cp='equal'></field>
                                 <field name='SDTHD.dm1' cp='equal'></field>
-                                <field name='PFXHD.dm4' cp='equal'></field>
+                                <field name='SDTHD.dm4' cp='equal'></field>
                                 <field name='SDTHD.ygdm' cp='equal'></field>
                                 <field name='SDTHD.ys' cp='equal'></field>
                                 <field name='SDTHD.bz' cp='like'></field>

@@ -102,12 +102,12 @@ namespace API.Web.Controllers
             }
             if (!request["djzt"].IsNull() && int.Parse(request["djzt"]) < 2) //进货单中的结帐状态
             {
-                string condition = string.Format("(SELECT DJBH FROM PFXHD WHERE YS ='{0}')", request["djzt"]);
+                string condition = string.Format("(SELECT DJBH FROM SPJHD WHERE YS ='{0}')", request["djzt"]);
                 paramQuery.AndWhere("", 0, data => "DJBH in " + condition);
             }
             else if (!request["djzt"].IsNull() && !(int.Parse(request["djzt"]) < 2))
             {
-                string condition = string.Format("(SELECT DJBH FROM PFXHD WHERE JZ ='{0}')", int.Parse(request["djzt"]) - 2);
+                string condition = string.Format("(SELECT DJBH FROM SPJHD WHERE JZ ='{0}')", int.Parse(request["djzt"]) - 2);
                 paramQuery.AndWhere("", 0, data => "DJBH in " + condition);
             }
             
@@ -198,12 +198,12 @@ namespace API.Web.Controllers
             }
             if (!request["djzt"].IsNull() && int.Parse(request["djzt"]) < 2) //进货单中的结帐状态
             {
-                string condition = string.Format("(SELECT DJBH FROM PFXHD WHERE YS ='{0}')", request["djzt"]);
+                string condition = string.Format("(SELECT DJBH FROM SPTHD WHERE YS ='{0}')", request["djzt"]);
                 paramQuery.AndWhere("", 0, data => "DJBH in " + condition);
             }
             else if (!request["djzt"].IsNull() && !(int.Parse(request["djzt"]) < 2))
             {
-                string condition = string.Format("(SELECT DJBH FROM PFXHD WHERE JZ ='{0}')", int.Parse(request["djzt"]) - 2);
+                string condition = string.Format("(SELECT DJBH FROM SPTHD WHERE JZ ='{0}')", int.Parse(request["djzt"]) - 2);
                 paramQuery.AndWhere("", 0, data => "DJBH in " + condition);
             }
             

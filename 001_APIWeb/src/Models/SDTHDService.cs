@@ -8,7 +8,7 @@ using System.Linq;
 
 namespace API.Web.Models
 {
-    public class SDTHDService : ServiceBase<SDTHD>
+    public partial class SDTHDService : ServiceBase<SDTHD>
     {
         /// <summary>
         /// 获取配货明细及明细商品和收款信息

@@ -120,4 +120,36 @@ namespace API.Web.Models
 
 
     }
+
+    /// <summary>
+    /// 商品编码设置: QZF prefix, L1..L8 lengths of the parts, D1..D8 padding rule of each part (1 = pad
+    /// with zeros), SX1..SX4/SX7/SX8 the attribute (FJSX) index of each part, LSH the running number.
+    /// </summary>
+    public class SPEncodeSet : ModelBase
+    {
+        public string QZF { get; set; }
+        public int LSH { get; set; }
+        public int SX1 { get; set; }
+        public int SX2 { get; set; }
+        public int SX3 { get; set; }
+        public int SX4 { get; set; }
+        public int SX7 { get; set; }
+        public int SX8 { get; set; }
+        public int L1 { get; set; }
+        public int L2 { get; set; }
+        public int L3 { get; set; }
+        public int L4 { get; set; }
+        public int L5 { get; set; }
+        public int L6 { get; set; }
+        public int L7 { get; set; }
+        public int L8 { get; set; }
+        public int D1 { get; set; }
+        public int D2 { get; set; }
+        public int D3 { get; set; }
+        public int D4 { get; set; }
+        public int D5 { get; set; }
+        public int D6 { get; set; }
+        public int D7 { get; set; }
+        public int D8 { get; set; }
+    }
 }

@@ -33,7 +33,7 @@ namespace API.Web.Models
         /// <param name="ckdm">仓库代码</param>
         /// <param name="spdm">商品代码</param>
         /// <returns>商品库存信息集合</returns>
-        public object GetInventory(string ckdm,string spdm)
+        public System.Collections.Generic.List<SPKCB> GetInventory(string ckdm,string spdm)
         {
             String strSQL = @"SELECT GG1DM,GG2DM,SL,(isnull(SL, 0)-isnull(SL_1, 0)+isnull(SL_2, 0)) as SL_1 FROM dbo.SPKCB with (nolock) WHERE CKDM = @0 AND SPDM = @1";
             dynamic model = db.Sql(strSQL, ckdm, spdm).QueryMany<SPKCB>();

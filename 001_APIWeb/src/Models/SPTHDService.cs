@@ -424,7 +424,7 @@ namespace API.Web.Models
                     editArgs.executeValue = rowsAffected;
                     OnAfterEditMaster(editArgs);
                     if ((dynamic)editArgs.formOld != null && (dynamic)editArgs.formOld.GetType() != typeof(JObject))
-                        EachHelper.EachObjectProperty((dynamic)editArgs.formOld, (i,name, value) =>
+                        EachHelper.EachObjectProperty(editArgs.formOld, (i,name, value) =>
                         {
                             // Fields the client left out are filled in from the stored row, so
                             // later steps such as settlement can read values like DM1, YSR or FYJE

@@ -6,7 +6,7 @@ namespace API.Web.Models
 
     public class ShopService : ServiceBase<Shop>
 	{
-		public object GetByCode(string shopCode)
+		public Shop GetByCode(string shopCode)
 		{
 			// Warehouse-location code and name are fixed literals in the select rather than
 			// columns of KEHU, so every shop gets the same location pair. MRCK is returned as

@@ -4,6 +4,7 @@ using System.Linq;
 using Bralalia.Core;
 using Bralalia.Utils;
 using Newtonsoft.Json.Linq;
+using API.Web.Services;
 
 namespace API.Web.Models
 {

@@ -10,7 +10,7 @@ namespace API.Web.Models
         /// <summary>
         ///  获取欠款金额，
         /// </summary>
-        public Object GetDebtMoney(RequestWrapper request, int sflx = 1)
+        public dynamic GetDebtMoney(RequestWrapper request, int sflx = 1)
         {
             // Type 0 skips the branch lookup and reads only this code's own row with the requested
             // type.
@@ -48,6 +48,7 @@ namespace API.Web.Models
             return new
             {
                 Arrears = arrears,
+                DebtMoney = arrears,
                 ArrearsMoney = arrearsMoney,
                 SFZ = xyxx.SFZ,
                 XYJE = xyxx.XYJE
@@ -81,6 +82,7 @@ namespace API.Web.Models
             return new
             {
                 Arrears = arrears,
+                DebtMoney = arrears,
                 ArrearsMoney = arrearsMoney,
                 SFZ = xyxx.SFZ,
                 XYJE = xyxx.XYJE
@@ -91,7 +93,7 @@ namespace API.Web.Models
         /// 如果没有则信用值为零，信用金额为0
         /// </summary>
         /// <param name="khdm"></param>
-        public Object GetXyxx(string khdm)
+        public dynamic GetXyxx(string khdm)
         {
             string sqlXY = "SELECT ISNULL(SFZ,0) AS SFZ ,ISNULL(XYJE,0) AS XYJE FROM dbo.KeHu where khdm = @0";
             // Reuses the YSYF shape only to carry SFZ and XYJE.

@@ -23,9 +23,16 @@ namespace Bralalia.Core
     /// <summary>The outcome of a service's last operation.</summary>
     public class MsgHolder
     {
-        public string code { get { throw new NotImplementedException(); } }
-        public string message { get { throw new NotImplementedException(); } }
-        public void Set(MsgType type, string message) { throw new NotImplementedException(); }
+        private string _code = "success";
+        private string _message = "";
+        /// <summary>"success" (also before any Set) or "error".</summary>
+        public string code { get { return _code; } }
+        public string message { get { return _message; } }
+        public void Set(MsgType type, string message)
+        {
+            _code = type == MsgType.Success ? "success" : "error";
+            _message = message;
+        }
     }
 
     public static class APP
@@ -37,9 +44,9 @@ namespace Bralalia.Core
     /// <summary>The JSON envelope of every reply: {flag, msg, data}.</summary>
     public static class GenRet
     {
-        public static object Success(string msg, object data = null) { throw new NotImplementedException(); }
-        public static object Error(string msg, object data = null) { throw new NotImplementedException(); }
-        public static object Msg(MsgHolder msg, object data = null) { throw new NotImplementedException(); }
+        public static object Success(string msg, object data = null) { return new { flag = "success", msg, data }; }
+        public static object Error(string msg, object data = null) { return new { flag = "error", msg, data }; }
+        public static object Msg(MsgHolder msg, object data = null) { return new { flag = msg.code, msg = msg.message, data }; }
     }
 
     [AttributeUsage(AttributeTargets.Property)]

@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.Configuration;
 using System.Data;
+using System.Data.Common;
 
 namespace Bralalia.Data
 {
@@ -14,7 +16,9 @@ namespace Bralalia.Data
         /// through DbProviderFactories with that entry's providerName.</summary>
         public static IDbContext Context(string connectionName)
         {
-            throw new NotImplementedException();
+            var setting = ConfigurationManager.ConnectionStrings[connectionName];
+            if (setting == null) throw new ConfigurationErrorsException("No connection string named '" + connectionName + "'.");
+            return new DbContext(DbProviderFactories.GetFactory(setting.ProviderName), setting.ConnectionString);
         }
     }
 

@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Dynamic;
+using System.Linq;
 
 namespace Bralalia.Data
 {
@@ -9,22 +10,41 @@ namespace Bralalia.Data
     /// added. Serialises as a JSON object with the columns in query order.</summary>
     public class DynamicRow : DynamicObject, IDictionary<string, object>
     {
-        // TODO(Data): ordered, case-insensitive store.
-        public object this[string key] { get { throw new NotImplementedException(); } set { throw new NotImplementedException(); } }
-        public ICollection<string> Keys { get { throw new NotImplementedException(); } }
-        public ICollection<object> Values { get { throw new NotImplementedException(); } }
-        public int Count { get { throw new NotImplementedException(); } }
+        private readonly List<string> keys = new List<string>();
+        private readonly Dictionary<string, object> values = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
+
+        public object this[string key]
+        {
+            get { object value; values.TryGetValue(key, out value); return value; }
+            set { if (!values.ContainsKey(key)) keys.Add(key); values[key] = value is DBNull ? null : value; }
+        }
+        public ICollection<string> Keys { get { return keys.ToList(); } }
+        public ICollection<object> Values { get { return keys.Select(k => values[k]).ToList(); } }
+        public int Count { get { return keys.Count; } }
         public bool IsReadOnly { get { return false; } }
-        public void Add(string key, object value) { throw new NotImplementedException(); }
-        public void Add(KeyValuePair<string, object> item) { throw new NotImplementedException(); }
-        public void Clear() { throw new NotImplementedException(); }
-        public bool Contains(KeyValuePair<string, object> item) { throw new NotImplementedException(); }
-        public bool ContainsKey(string key) { throw new NotImplementedException(); }
-        public void CopyTo(KeyValuePair<string, object>[] array, int arrayIndex) { throw new NotImplementedException(); }
-        public IEnumerator<KeyValuePair<string, object>> GetEnumerator() { throw new NotImplementedException(); }
-        public bool Remove(string key) { throw new NotImplementedException(); }
-        public bool Remove(KeyValuePair<string, object> item) { throw new NotImplementedException(); }
-        public bool TryGetValue(string key, out object value) { throw new NotImplementedException(); }
+        public void Add(string key, object value) { values.Add(key, value is DBNull ? null : value); keys.Add(key); }
+        public void Add(KeyValuePair<string, object> item) { Add(item.Key, item.Value); }
+        public void Clear() { keys.Clear(); values.Clear(); }
+        public bool Contains(KeyValuePair<string, object> item) { object value; return values.TryGetValue(item.Key, out value) && Equals(value, item.Value); }
+        public bool ContainsKey(string key) { return values.ContainsKey(key); }
+        public void CopyTo(KeyValuePair<string, object>[] array, int arrayIndex) { this.ToList().CopyTo(array, arrayIndex); }
+        public IEnumerator<KeyValuePair<string, object>> GetEnumerator()
+        {
+            return keys.Select(k => new KeyValuePair<string, object>(k, values[k])).ToList().GetEnumerator();
+        }
+        public bool Remove(string key)
+        {
+            if (!values.Remove(key)) return false;
+            keys.RemoveAll(k => string.Equals(k, key, StringComparison.OrdinalIgnoreCase));
+            return true;
+        }
+        public bool Remove(KeyValuePair<string, object> item) { return Contains(item) && Remove(item.Key); }
+        public bool TryGetValue(string key, out object value) { return values.TryGetValue(key, out value); }
         IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
+
+        // A member that is not a column reads as null.
+        public override bool TryGetMember(GetMemberBinder binder, out object result) { result = this[binder.Name]; return true; }
+        public override bool TrySetMember(SetMemberBinder binder, object value) { this[binder.Name] = value; return true; }
+        public override IEnumerable<string> GetDynamicMemberNames() { return keys; }
     }
 }

@@ -1,0 +1,1 @@
+<%@ Application Codebehind="Global.asax.cs" Inherits="API.Web.WebApiApplication" Language="C#" %>

@@ -1,0 +1,16 @@
+// SQL Server stand-in for this machine: the ADO.NET provider factory (invariant name "SqlServerStandIn")
+// that runs the program's T-SQL on SQLite through Mono.Data.Sqlite.
+using System.Data.Common;
+
+namespace SqlServerStandIn
+{
+    public sealed class StandInFactory : DbProviderFactory
+    {
+        public static readonly StandInFactory Instance = new StandInFactory();
+
+        public override DbConnection CreateConnection() { return new StandInConnection(); }
+        public override DbCommand CreateCommand() { return new StandInCommand(); }
+        public override DbParameter CreateParameter() { return new StandInParameter(); }
+        public override DbConnectionStringBuilder CreateConnectionStringBuilder() { return new DbConnectionStringBuilder(); }
+    }
+}

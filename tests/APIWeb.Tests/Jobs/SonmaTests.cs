@@ -1,0 +1,86 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Xml;
+using Xunit;
+using Xunit.Abstractions;
+
+namespace APIWeb.Tests.Jobs
+{
+    /// <summary>Starts the SONMA stand-in (stubs/SonmaServer) on a free port and points the app's settings file at it.</summary>
+    public sealed class SonmaStandIn : IDisposable
+    {
+        private readonly Process process;
+
+        public SonmaStandIn()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+
+            // The shipped settings (001_APIWeb/Config/Sonma.xml) with HostUrl on the free port, where SonmaService reads it
+            // outside ASP.NET: <base directory>/Config/Sonma.xml.
+            string dir = AppDomain.CurrentDomain.BaseDirectory;
+            while (!File.Exists(Path.Combine(dir, "001_APIWeb", "Config", "Sonma.xml"))) dir = Path.GetDirectoryName(dir.TrimEnd('/', '\\'));
+            var doc = new XmlDocument();
+            doc.Load(Path.Combine(dir, "001_APIWeb", "Config", "Sonma.xml"));
+            doc.DocumentElement["HostUrl"].InnerText = "http://127.0.0.1:" + port;
+            string settings = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Config", "Sonma.xml");
+            Directory.CreateDirectory(Path.GetDirectoryName(settings));
+            doc.Save(settings);
+
+            string exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SonmaServer.exe");
+            process = Process.Start(new ProcessStartInfo("mono", "\"" + exe + "\" " + port + " \"" + settings + "\"")
+            {
+                UseShellExecute = false,
+                RedirectStandardOutput = true
+            });
+            string line = process.StandardOutput.ReadLine();
+            if (line == null || !line.Contains("listening")) throw new InvalidOperationException("SONMA stand-in did not start: " + line);
+            process.OutputDataReceived += (s, e) => { };
+            process.BeginOutputReadLine();
+        }
+
+        public void Dispose()
+        {
+            try { process.Kill(); } catch (InvalidOperationException) { }
+            process.Dispose();
+        }
+    }
+
+    /// <summary>GetSign and GetTemplate of SONMAApiController through the app against the SONMA stand-in.</summary>
+    public class SonmaTests : IClassFixture<SonmaStandIn>
+    {
+        private readonly ITestOutputHelper output;
+        public SonmaTests(SonmaStandIn standIn, ITestOutputHelper output) { this.output = output; }
+
+        [Fact]
+        public void GetSign_answers_the_token_the_server_issued_for_the_signed_request()
+        {
+            using (var app = new TestApp())
+            {
+                var r = app.Get("api/SONMAApi/GetSign");
+                output.WriteLine(r.ToString());
+                Assert.Equal("success", (string)r.Json["flag"]);
+                Assert.Matches("^[0-9a-f]{32}$", (string)r.Json["data"]["token"]);
+            }
+        }
+
+        [Fact]
+        public void GetTemplate_signs_in_and_answers_the_template_the_server_stored()
+        {
+            using (var app = new TestApp())
+            {
+                var r = app.Get("api/SONMAApi/GetTemplate");
+                output.WriteLine(r.ToString());
+                Assert.Equal("success", (string)r.Json["flag"]);
+                Assert.Equal("示例商户", (string)r.Json["data"]["user"]);
+                Assert.Equal(new API.Web.Models.SonmaService().ConvertXmlToString(), (string)r.Json["data"]["template"]);
+                Assert.Contains("packno=\"2001\"", (string)r.Json["data"]["template"]);
+            }
+        }
+    }
+}

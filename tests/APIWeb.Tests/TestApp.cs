@@ -1,0 +1,93 @@
+using System;
+using System.IO;
+using System.Net.Http;
+using System.Web.Http;
+using Xunit;
+
+// Tests share one AppDomain setting (DataDirectory), so they run one after another.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace APIWeb.Tests
+{
+    /// <summary>
+    /// The program as Application_Start sets it up, in memory: a Web API HttpServer configured by the app's own
+    /// WebApiConfig.Register, an HttpClient on it, and a fresh, empty data folder ("DataDirectory") per instance,
+    /// in which the SQL Server stand-in creates its databases (connection strings Sys/Bus and actID come from App.config).
+    /// Use: <c>using (var app = new TestApp()) { var r = app.Get("api/SupplierApi?pageindex=0&amp;pagesize=10"); }</c>
+    /// </summary>
+    public sealed class TestApp : IDisposable
+    {
+        public string DataDirectory { get; }
+        public HttpConfiguration Config { get; }
+        public HttpServer Server { get; }
+        public HttpClient Client { get; }
+
+        public TestApp()
+        {
+            DataDirectory = Path.Combine(Path.GetTempPath(), "apiweb-tests-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(DataDirectory);
+            AppDomain.CurrentDomain.SetData("DataDirectory", DataDirectory);
+
+            Config = new HttpConfiguration();
+            API.Web.WebApiConfig.Register(Config);
+            Config.IncludeErrorDetailPolicy = IncludeErrorDetailPolicy.Always;
+            Server = new HttpServer(Config);
+            Client = new HttpClient(Server) { BaseAddress = new Uri("http://localhost/") };
+        }
+
+        /// <summary>Runs the start-up calls of Application_Start that create/upgrade the tables.</summary>
+        public TestApp Start()
+        {
+            Bralalia.Core.ExecuteSql.GenarateLogTable();
+            Bralalia.Core.ExecuteSql.GenColumnOfLastTimeStamp();
+            return this;
+        }
+
+        /// <summary>GET; returns status and body text.</summary>
+        public Reply Get(string url) { return Send(new HttpRequestMessage(HttpMethod.Get, url)); }
+
+        /// <summary>POST of a JSON text body.</summary>
+        public Reply PostJson(string url, string json)
+        {
+            return Send(new HttpRequestMessage(HttpMethod.Post, url)
+            {
+                Content = new StringContent(json ?? "", System.Text.Encoding.UTF8, "application/json")
+            });
+        }
+
+        /// <summary>POST of a form body (application/x-www-form-urlencoded).</summary>
+        public Reply PostForm(string url, params string[] namesAndValues)
+        {
+            var fields = new System.Collections.Generic.List<System.Collections.Generic.KeyValuePair<string, string>>();
+            for (int i = 0; i + 1 < namesAndValues.Length; i += 2)
+                fields.Add(new System.Collections.Generic.KeyValuePair<string, string>(namesAndValues[i], namesAndValues[i + 1]));
+            return Send(new HttpRequestMessage(HttpMethod.Post, url) { Content = new FormUrlEncodedContent(fields) });
+        }
+
+        public Reply Send(HttpRequestMessage request)
+        {
+            using (var response = Client.SendAsync(request).GetAwaiter().GetResult())
+            {
+                return new Reply((int)response.StatusCode,
+                    response.Content == null ? "" : response.Content.ReadAsStringAsync().GetAwaiter().GetResult());
+            }
+        }
+
+        public void Dispose()
+        {
+            Client.Dispose();
+            Server.Dispose();
+            try { Directory.Delete(DataDirectory, true); } catch (IOException) { } catch (UnauthorizedAccessException) { }
+        }
+
+        public sealed class Reply
+        {
+            public Reply(int status, string body) { Status = status; Body = body; }
+            public int Status { get; }
+            public string Body { get; }
+            /// <summary>The body parsed as JSON.</summary>
+            public Newtonsoft.Json.Linq.JToken Json { get { return Newtonsoft.Json.Linq.JToken.Parse(Body); } }
+            public override string ToString() { return Status + " " + Body; }
+        }
+    }
+}
