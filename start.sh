@@ -54,6 +54,13 @@ setsid nohup nginx -c "$RUN/nginx.conf" > "$RUN/nginx.out" 2>&1 < /dev/null &
 URL="http://127.0.0.1:$PORT"
 for _ in $(seq 1 120); do
     code=$(curl -s -o /dev/null -w '%{http_code}' "$URL/Index/Index" || true)
+    for name in fastcgi sonma; do
+        if ! kill -0 "$(cat "$RUN/$name.pid")" 2>/dev/null; then
+            echo "$name did not start; see run/$name.log" >&2
+            stop
+            exit 1
+        fi
+    done
     if [ "$code" != "000" ] && [ "$code" != "502" ] && [ "$code" != "504" ]; then
         echo "$URL  (GET /Index/Index -> $code; stop: bash start.sh stop; logs: run/)"
         exit 0

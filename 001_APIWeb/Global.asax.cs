@@ -13,9 +13,8 @@ namespace API.Web
             RouteConfig.RegisterRoutes(RouteTable.Routes);
 
             // Create the log table and bring the business tables up to this version.
-            // TODO(build): enable once the data layer and the SQL Server stand-in are in.
-            // ExecuteSql.GenarateLogTable();
-            // ExecuteSql.GenColumnOfLastTimeStamp();
+            ExecuteSql.GenarateLogTable();
+            ExecuteSql.GenColumnOfLastTimeStamp();
         }
     }
 }

@@ -41,6 +41,26 @@ CREATE VIEW IF NOT EXISTS sysindexes AS
             return "\"" + name.Replace("\"", "\"\"") + "\"";
         }
 
+        /// <summary>Columns to add when the program creates a table ("-- with Table: column definition" lines of the schema).</summary>
+        internal static readonly Dictionary<string, List<string>> WithColumns = LoadWithColumns();
+
+        static Dictionary<string, List<string>> LoadWithColumns()
+        {
+            var map = new Dictionary<string, List<string>>(StringComparer.OrdinalIgnoreCase);
+            foreach (var schema in new[] { "Bus", "Sys" })
+            {
+                string sql;
+                try { sql = StandInConnection.ReadSchema(schema); } catch (Exception) { continue; }
+                foreach (Match m in Regex.Matches(sql, @"^-- with (\w+): (.+?)\s*$", RegexOptions.Multiline))
+                {
+                    List<string> list;
+                    if (!map.TryGetValue(m.Groups[1].Value, out list)) map[m.Groups[1].Value] = list = new List<string>();
+                    list.Add(m.Groups[2].Value);
+                }
+            }
+            return map;
+        }
+
         /// <summary>The column names declared as text in the schema files (used to tell string + from numeric +).</summary>
         internal static readonly HashSet<string> TextColumns = LoadTextColumns();
 

@@ -7,6 +7,7 @@ using System.Data;
 using System.Data.Common;
 using System.Globalization;
 using System.Linq;
+using System.Text.RegularExpressions;
 using Mono.Data.Sqlite;
 
 namespace SqlServerStandIn
@@ -217,7 +218,7 @@ namespace SqlServerStandIn
                 while (r.Read())
                 {
                     var values = new object[r.FieldCount];
-                    r.GetValues(values);
+                    for (int i = 0; i < values.Length; i++) values[i] = StandInReader.SafeValue(r, i);
                     t.Rows.Add(values);
                 }
                 return t;
@@ -232,7 +233,8 @@ namespace SqlServerStandIn
                 if (tx != null && tx.Inner != null) c.Transaction = tx.Inner;
                 foreach (var p in cmd.parameters.Items)
                 {
-                    if (sql.IndexOf(p.ParameterName.TrimStart('@', ':', '$'), StringComparison.OrdinalIgnoreCase) < 0) continue;
+                    var bare = p.ParameterName.TrimStart('@', ':', '$');
+                    if (!Regex.IsMatch(sql, "[@:$]" + Regex.Escape(bare) + @"(?![\w])", RegexOptions.IgnoreCase)) continue;
                     c.Parameters.Add(new SqliteParameter(StandInParameter.Name(p.ParameterName), StandInParameter.Bind(p.Value)));
                 }
                 if (extra != null) foreach (var p in extra) c.Parameters.Add(p);

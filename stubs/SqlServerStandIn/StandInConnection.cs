@@ -70,7 +70,8 @@ namespace SqlServerStandIn
             Directory.CreateDirectory(folder);
             var file = Path.Combine(folder, DatabaseName + ".db");
             EnsureDatabase(file, schema);
-            inner = new SqliteConnection("Data Source=" + file + ";Version=3;");
+            // WAL: a connection reading a database (e.g. Sys attached to Bus) does not block another one writing it.
+            inner = new SqliteConnection("Data Source=" + file + ";Version=3;Journal Mode=WAL;");
             inner.Open();
             Run(inner, "PRAGMA busy_timeout = 10000; PRAGMA foreign_keys = OFF;");
             AttachedNames.Clear();
@@ -107,7 +108,7 @@ namespace SqlServerStandIn
             {
                 if (File.Exists(file)) return;
                 var tmp = file + "." + Guid.NewGuid().ToString("N") + ".tmp";
-                using (var c = new SqliteConnection("Data Source=" + tmp + ";Version=3;"))
+                using (var c = new SqliteConnection("Data Source=" + tmp + ";Version=3;Journal Mode=WAL;"))
                 {
                     c.Open();
                     using (var tx = c.BeginTransaction())
@@ -146,7 +147,7 @@ namespace SqlServerStandIn
         protected override DbTransaction BeginDbTransaction(IsolationLevel isolationLevel)
         {
             if (inner == null) throw new InvalidOperationException("The connection is not open.");
-            CurrentTransaction = new StandInTransaction(this, inner.BeginTransaction());
+            CurrentTransaction = new StandInTransaction(this, inner.BeginTransaction(IsolationLevel.ReadCommitted));
             return CurrentTransaction;
         }
 

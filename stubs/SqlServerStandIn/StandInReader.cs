@@ -62,14 +62,29 @@ namespace SqlServerStandIn
         public override string GetName(int ordinal) { return inner.GetName(ordinal); }
         public override int GetOrdinal(string name) { return inner.GetOrdinal(name); }
         public override string GetString(int ordinal) { return Convert.ToString(GetValue(ordinal)); }
-        public override object GetValue(int ordinal) { return inner.GetValue(ordinal); }
+        public override object GetValue(int ordinal) { return SafeValue(inner, ordinal); }
+
+        /// <summary>The value; text in a datetime column that is no date ('' from a posted form) reads as the text, '' as NULL.</summary>
+        internal static object SafeValue(DbDataReader r, int ordinal)
+        {
+            try
+            {
+                return r.GetValue(ordinal);
+            }
+            catch (FormatException)
+            {
+                string text;
+                try { text = r.GetString(ordinal); } catch (Exception) { return DBNull.Value; }
+                return string.IsNullOrWhiteSpace(text) ? (object)DBNull.Value : text;
+            }
+        }
         public override int GetValues(object[] values)
         {
             int n = Math.Min(values.Length, FieldCount);
             for (int i = 0; i < n; i++) values[i] = GetValue(i);
             return n;
         }
-        public override bool IsDBNull(int ordinal) { return inner.IsDBNull(ordinal); }
+        public override bool IsDBNull(int ordinal) { return inner.IsDBNull(ordinal) || GetValue(ordinal) is DBNull; }
         public override bool NextResult() { return false; }
         public override bool Read() { return inner.Read(); }
         public override DataTable GetSchemaTable() { return inner.GetSchemaTable(); }

@@ -686,6 +686,9 @@ namespace SqlServerStandIn
                 if (text != null) defs.Add(text);
             }
             result.Add(new Rewritten("CREATE " + (temp ? "TEMP " : "") + "TABLE " + E(nameNodes) + " (" + string.Join(", ", defs) + ")", false));
+            List<string> with;
+            if (!temp && Catalog.WithColumns.TryGetValue(name, out with))
+                foreach (var w in with) result.Add(new Rewritten("ALTER TABLE " + E(nameNodes) + " ADD COLUMN " + w, false));
             if (!temp)
                 foreach (var rv in rowVersions)
                     foreach (var s in Catalog.RowVersionTriggers(name, rv)) result.Add(new Rewritten(s, false));

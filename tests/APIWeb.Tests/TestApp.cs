@@ -1,5 +1,7 @@
 using System;
+using System.Configuration;
 using System.IO;
+using System.Reflection;
 using System.Net.Http;
 using System.Web.Http;
 using Xunit;
@@ -24,6 +26,7 @@ namespace APIWeb.Tests
 
         public TestApp()
         {
+            KeepAppConfig();
             DataDirectory = Path.Combine(Path.GetTempPath(), "apiweb-tests-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(DataDirectory);
             AppDomain.CurrentDomain.SetData("DataDirectory", DataDirectory);
@@ -33,6 +36,18 @@ namespace APIWeb.Tests
             Config.IncludeErrorDetailPolicy = IncludeErrorDetailPolicy.Always;
             Server = new HttpServer(Config);
             Client = new HttpClient(Server) { BaseAddress = new Uri("http://localhost/") };
+        }
+
+        /// <summary>
+        /// Mono: once System.Web starts in this AppDomain (ApplicationHost, HttpRuntime, HttpUtility), ConfigurationManager
+        /// reads the web configuration (outside a site: machine.config only) instead of App.config. Puts App.config back.
+        /// </summary>
+        public static void KeepAppConfig()
+        {
+            if (ConfigurationManager.ConnectionStrings["Sys"] != null) return;
+            var client = typeof(ConfigurationManager).Assembly.GetType("System.Configuration.ClientConfigurationSystem");
+            var change = typeof(ConfigurationManager).GetMethod("ChangeConfigurationSystem", BindingFlags.NonPublic | BindingFlags.Static);
+            change.Invoke(null, new[] { Activator.CreateInstance(client, true) });
         }
 
         /// <summary>Runs the start-up calls of Application_Start that create/upgrade the tables.</summary>

@@ -19,14 +19,11 @@ namespace API.Web.Models
         public string GetNewKey(string listID, string moduleID, string funcID, bool flag = true)
         {
             string where = " WHERE vListID = @0 AND vModuleID = @1 AND vFuncID = @2";
-            if (flag)
-            {
-                // The update takes the rule's row lock first, so two saves can't read the same counter.
-                db.UseTransaction(true);
-                db.Sql("UPDATE SM_BillCodingRule SET iSerialNo = iSerialNo" + where, listID, moduleID, funcID).Execute();
-            }
+            if (flag) db.UseTransaction(true);
             try
             {
+                // Taking the rule's row lock first keeps two saves from reading the same counter.
+                if (flag) db.Sql("UPDATE SM_BillCodingRule SET iSerialNo = iSerialNo" + where, listID, moduleID, funcID).Execute();
                 string sql = "SELECT vPrefix, vDateFormat, iSerialLen, iSerialNo, vSerialDate FROM SM_BillCodingRule" + where;
                 dynamic rule = db.Sql(sql, listID, moduleID, funcID).QuerySingle<object>();
 

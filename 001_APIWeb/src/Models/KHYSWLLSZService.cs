@@ -131,8 +131,8 @@ namespace API.Web.Models
                 DJXZ = g.Key,
                 DJMC = DJMC[g.Key],
                 BS = g.Count(),
-                SL = g.Sum(r => GConvert.ToDecimal(r.SL)),
-                JE = g.Sum(r => GConvert.ToDecimal(r.DJJE))
+                SL = g.Sum(r => GConvert.ToDecimal((object)r.SL)),
+                JE = g.Sum(r => GConvert.ToDecimal((object)r.DJJE))
             }).ToList();
             return new
             {
@@ -140,10 +140,10 @@ namespace API.Web.Models
                 KHMC = khmc,
                 RQ_S = request["rq_s"],
                 RQ_E = request["rq_e"],
-                QCJE = GConvert.ToDecimal(mx[0].QMJE3),
-                BQYS = bills.Sum(r => GConvert.ToDecimal(r.JE_ADD)),
-                BQSK = bills.Sum(r => GConvert.ToDecimal(r.JE_DEC)),
-                QMJE = GConvert.ToDecimal(mx[mx.Count - 1].QMJE3),
+                QCJE = GConvert.ToDecimal((object)mx[0].QMJE3),
+                BQYS = bills.Sum(r => GConvert.ToDecimal((object)r.JE_ADD)),
+                BQSK = bills.Sum(r => GConvert.ToDecimal((object)r.JE_DEC)),
+                QMJE = GConvert.ToDecimal((object)mx[mx.Count - 1].QMJE3),
                 LX = lx,
                 MX = mx
             };

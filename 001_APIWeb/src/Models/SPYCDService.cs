@@ -283,7 +283,8 @@ namespace API.Web.Models
                 return true;
             }
 
-            //新建单据 (81002003: the transfer bill's function, see the rights 8100200307/08)
+            //新建单据. No caller names these ids: 81002003 is the bill's function (its rights are 8100200307/08),
+            // list 009 and module 810 as for DKGZT (81006006) in the same module.
             var key = GetNewKey("009", "810", "81002003", "SPYCD");
             if (!key.Item1)
             {

@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
-using System.Web.Hosting;
 using System.Xml;
 
 namespace API.Web.Models
@@ -14,13 +13,10 @@ namespace API.Web.Models
     /// </summary>
     public class SonmaService
     {
+        //站点根目录（ASP.NET下应用程序域的BaseDirectory即站点目录）下的Config/Sonma.xml
         private static string SettingFile
         {
-            get
-            {
-                string root = HostingEnvironment.IsHosted ? HostingEnvironment.MapPath("~/") : AppDomain.CurrentDomain.BaseDirectory;
-                return Path.Combine(root, "Config", "Sonma.xml");
-            }
+            get { return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Config", "Sonma.xml"); }
         }
 
         private XmlElement GetSettings()

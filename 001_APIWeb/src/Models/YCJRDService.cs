@@ -124,7 +124,8 @@ namespace API.Web.Models
             }
             if (!arg.formIsNew) return true;
 
-            // 81002001: the request's function (its approval right is 8100200104).
+            // No caller names these ids: 81002001 is the request's function (its approval right is 8100200104),
+            // list 009 and module 810 as for DKGZT (81006006) in the same module.
             var checkResult = GetNewKey("009", "810", "81002001", "YCJRD");
             if (!checkResult.Item1)
             {

@@ -127,7 +127,8 @@ namespace API.Web.Models
             // 仅在新增单据时生成新单号
             if (!arg.formIsNew) return true;
 
-            // 81002002: the notice's function, between the request (81002001) and the bill (81002003).
+            // No caller names these ids: 81002002 lies between the request (81002001) and the bill (81002003),
+            // list 009 and module 810 as for DKGZT (81006006) in the same module.
             Tuple<bool, string> ret = GetNewKey("009", "810", "81002002", "YSEND");
             if (ret.Item1 == false)
             {

@@ -1,5 +1,4 @@
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Configuration;
 using System.Globalization;
@@ -167,14 +166,11 @@ namespace Bralalia.Utils
             List<KeyValuePair<string, object>> members;
             var jo = obj as JObject;
             var dict = obj as IDictionary<string, object>;
-            var plain = obj as IDictionary;
             if (jo != null)
                 members = jo.Properties().Select(p => new KeyValuePair<string, object>(p.Name,
                     p.Value is JValue ? ((JValue)p.Value).Value : p.Value)).ToList();
             else if (dict != null)
                 members = dict.ToList();
-            else if (plain != null)
-                members = plain.Keys.Cast<object>().Select(k => new KeyValuePair<string, object>(Convert.ToString(k), plain[k])).ToList();
             else
                 members = obj.GetType().GetProperties(BindingFlags.Public | BindingFlags.Instance)
                     .Where(p => p.CanRead && p.GetIndexParameters().Length == 0)

@@ -62,14 +62,12 @@ namespace APIWeb.Tests.Framework
         [Fact]
         public void A_bill_edit_inserts_updates_and_deletes_rows_in_one_transaction()
         {
-            System.IO.File.WriteAllText("/tmp/data-trace.txt", ""); System.Diagnostics.Trace.AutoFlush = true;
-            System.Diagnostics.Trace.Listeners.Add(new System.Diagnostics.TextWriterTraceListener("/tmp/data-trace.txt"));
             using (var app = new TestApp().Start())
             using (var db = Db.Context("Bus"))
             {
                 var reply = app.PostJson("api/DSENDApi/Edit", @"{form:{BillType:0,DJBH:'',BZ:'new'},
                     list:{inserted:[{MXBH:1,SPDM:'S1',SL:2},{MXBH:2,SPDM:'S2',SL:3}]}}").Json;
-                Assert.True("success" == (string)reply["flag"], reply.ToString() + System.IO.File.ReadAllText("/tmp/data-trace.txt"));
+                Assert.Equal("success", (string)reply["flag"]);
                 var djbh = (string)reply["data"]["id"];
                 Assert.Equal(2, db.Sql("select count(1) from DSENDMX where DJBH = @0", djbh).QuerySingle<int>());
 

@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Runtime.CompilerServices;
 using System.Text.RegularExpressions;
-using System.Web;
 using System.Web.Hosting;
 using Xunit;
 
@@ -10,7 +9,8 @@ namespace APIWeb.Tests.Jobs
 {
     /// <summary>J54/J55 (MVC pages): the site is hosted in-process by ASP.NET (ApplicationHost, as xsp does) from a
     /// temp copy of 001_APIWeb's Global.asax, Web.config and Views with this test's output as bin/, and pages are
-    /// rendered by their real Razor views. A report page's data URL is then answered by the program.</summary>
+    /// rendered by their real Razor views. The statement page's data URL is then answered by the same hosted program
+    /// from rows put in its database.</summary>
     public class PagesTests
     {
         [Fact]
@@ -18,25 +18,24 @@ namespace APIWeb.Tests.Jobs
         {
             using (var site = new Site())
             {
-                var t = site.Get("Home/ApiTest", ""); File.WriteAllText("/tmp/u/p500.txt", t); Assert.StartsWith("200 ", t);
+                Assert.StartsWith("200 ", site.Get("Home/ApiTest", ""));
                 Assert.Contains("<span id=\"port\">80</span>", site.Get("Home/Index", ""));
                 Assert.Contains("djlx=8&amp;djbh=XS1", site.Get("Report/BillDetail", "tenantcode=T01&djbh=XS1&djlx=8"));
 
                 string page = site.Get("Report/KHWLZMX", "tenantcode=T01&khdm=K0001&rq_s=2024-05-01&rq_e=2024-05-31");
                 Assert.StartsWith("200 ", page);
-                string url = HttpUtility.HtmlDecode(Regex.Match(page, "data-url=\"/([^\"]*)\"").Groups[1].Value);
+                // (System.Web's HttpUtility would switch this domain to the web configuration: Mono.)
+                string url = System.Net.WebUtility.HtmlDecode(Regex.Match(page, "data-url=\"/([^\"]*)\"").Groups[1].Value);
                 Assert.Equal("api/DKGZTApi/GetWLZMX?tenantcode=T01&khdm=K0001&rq_s=2024-05-01&rq_e=2024-05-31", url);
 
-                using (var app = new TestApp())
-                using (var db = Bralalia.Data.Db.Context("Bus"))
-                {
-                    db.Sql("INSERT INTO ShangPin (SPDM, SPMC) VALUES ('A1001', 'Shirt')").Execute();
-                    db.Sql("INSERT INTO VW_PFXHMX (RQ, DJBH, DJXZ, DM1, SPDM, CKJ, ZK, DJ, SL, JE, BZ) VALUES " +
-                           "('2024-05-20 00:00:00', 'XS1', '8', 'K0001', 'A1001', 10, 1, 10, 3, 30, '')").Execute();
-                    var data = app.Get(url).Json["data"];
-                    Assert.Equal(30m, (decimal)data["totalForSale"]);
-                    Assert.Equal("XS1", (string)data["orders"]["SummaryOfDate"][0]["orders"][0]["DJBH"]);
-                }
+                site.Execute("INSERT INTO ShangPin (SPDM, SPMC) VALUES ('A1001', 'Shirt')");
+                site.Execute("INSERT INTO PFXHD (DJBH, RQ, DM1, SL, JE, BZ) VALUES ('XS1', '2024-05-20', 'K0001', 3, 30, '')");
+                site.Execute("INSERT INTO PFXHDMX (DJBH, MXBH, SPDM, CKJ, ZK, DJ, SL, JE) VALUES ('XS1', 1, 'A1001', 10, 1, 10, 3, 30)");
+                string reply = site.Get(url.Split('?')[0], url.Split('?')[1]);
+                Assert.StartsWith("200 ", reply);
+                var data = Newtonsoft.Json.Linq.JToken.Parse(reply.Substring(4))["data"];
+                Assert.Equal(30m, (decimal)data["totalForSale"]);
+                Assert.Equal("XS1", (string)data["orders"]["SummaryOfDate"][0]["orders"][0]["DJBH"]);
             }
         }
 
@@ -58,6 +57,9 @@ namespace APIWeb.Tests.Jobs
 
             /// <summary>"status body" of a GET of the page.</summary>
             public string Get(string page, string query) { return host.Get(page, query); }
+
+            /// <summary>Runs SQL on the site's business database (the stand-in's files in the site's App_Data).</summary>
+            public void Execute(string sql) { host.Execute(sql); }
 
             public void Dispose()
             {
@@ -81,8 +83,13 @@ namespace APIWeb.Tests.Jobs
             {
                 var output = new StringWriter();
                 var request = new Request(page, query, output);
-                HttpRuntime.ProcessRequest(request);
+                System.Web.HttpRuntime.ProcessRequest(request);
                 return request.Status + " " + output;
+            }
+
+            public void Execute(string sql)
+            {
+                using (var db = Bralalia.Data.Db.Context("Bus")) db.Sql(sql).Execute();
             }
 
             private sealed class Request : SimpleWorkerRequest

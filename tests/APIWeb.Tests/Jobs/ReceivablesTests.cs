@@ -18,7 +18,7 @@ namespace APIWeb.Tests.Jobs
             {
                 var db = Db.Context("Bus");
                 db.Sql("insert into KEHU(KHDM,KHMC,QDDM) values('K1','客户一','QD1')").Execute();
-                db.Sql("insert into PFXHD(DJBH,RQ,DM1,SL,JE,YS) values('X1','2026-11-20',  'K1',1,100,'1')").Execute();
+                db.Sql("insert into PFXHD(DJBH,RQ,DM1,SL,JE,YS) values('X1','2026-11-20','K1',1,100,'1')").Execute();
                 db.Sql("insert into PFXHD(DJBH,RQ,DM1,SL,JE,YS) values('X2','2026-12-05','K1',3,300,'1')").Execute();
                 db.Sql("insert into PFXHD(DJBH,RQ,DM1,SL,JE,YS) values('X3','2026-12-06','K1',9,999,'0')").Execute();
                 db.Sql("insert into PFTHD(DJBH,RQ,DM1,SL,JE,YS) values('T1','2026-12-06','K1',1,50,'1')").Execute();

@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Runtime.CompilerServices;
 using System.Xml;
 using Xunit;
 using Xunit.Abstractions;
@@ -23,10 +24,8 @@ namespace APIWeb.Tests.Jobs
 
             // The shipped settings (001_APIWeb/Config/Sonma.xml) with HostUrl on the free port, where SonmaService reads it
             // outside ASP.NET: <base directory>/Config/Sonma.xml.
-            string dir = AppDomain.CurrentDomain.BaseDirectory;
-            while (!File.Exists(Path.Combine(dir, "001_APIWeb", "Config", "Sonma.xml"))) dir = Path.GetDirectoryName(dir.TrimEnd('/', '\\'));
             var doc = new XmlDocument();
-            doc.Load(Path.Combine(dir, "001_APIWeb", "Config", "Sonma.xml"));
+            doc.Load(Path.Combine(Path.GetDirectoryName(SourceFile()), "..", "..", "..", "001_APIWeb", "Config", "Sonma.xml"));
             doc.DocumentElement["HostUrl"].InnerText = "http://127.0.0.1:" + port;
             string settings = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Config", "Sonma.xml");
             Directory.CreateDirectory(Path.GetDirectoryName(settings));
@@ -39,10 +38,15 @@ namespace APIWeb.Tests.Jobs
                 RedirectStandardOutput = true
             });
             string line = process.StandardOutput.ReadLine();
-            if (line == null || !line.Contains("listening")) throw new InvalidOperationException("SONMA stand-in did not start: " + line);
-            process.OutputDataReceived += (s, e) => { };
-            process.BeginOutputReadLine();
+            if (line == null || !line.Contains("listening"))
+            {
+                Dispose();
+                throw new InvalidOperationException("SONMA stand-in did not start: " + line);
+            }
+            new System.Threading.Thread(() => { while (process.StandardOutput.ReadLine() != null) { } }) { IsBackground = true }.Start();
         }
+
+        private static string SourceFile([CallerFilePath] string path = "") { return path; }
 
         public void Dispose()
         {
