@@ -153,9 +153,13 @@ namespace SqlServerStandIn
             return kind.Trim().Equals("PH", StringComparison.OrdinalIgnoreCase) ? new[] { "SDPHD", "SDPHDMX" } : new[] { "PFXHD", "PFXHDMX" };
         }
 
+        /// <summary>The period: a number of days back from today (time=30), or a start date.</summary>
         static string PeriodFilter(string period)
         {
+            int days;
             DateTime from;
+            if (int.TryParse(period.Trim(), NumberStyles.Integer, CultureInfo.InvariantCulture, out days) && days > 0)
+                return " AND H.RQ >= date('now', 'localtime', '-' || @__p || ' days')";
             return DateTime.TryParse(period, CultureInfo.InvariantCulture, DateTimeStyles.None, out from) ? " AND H.RQ >= @__p" : "";
         }
 
@@ -169,7 +173,7 @@ namespace SqlServerStandIn
             var table = TempName(Arg(args, 1));
             run.NonQuery("INSERT INTO " + table + " (GoodsCode, GoodsName, GoodsImage, Quantity, Money, UnitPrice) "
                 + "SELECT M.SPDM, MAX(S.SPMC), MAX(" + Picture + "), SUM(IFNULL(M.SL, 0)), SUM(IFNULL(M.JE, 0)), "
-                + "CASE WHEN SUM(IFNULL(M.SL, 0)) = 0 THEN 0 ELSE SUM(IFNULL(M.JE, 0)) / SUM(IFNULL(M.SL, 0)) END "
+                + "CASE WHEN SUM(IFNULL(M.SL, 0)) = 0 THEN 0 ELSE SUM(IFNULL(M.JE, 0)) * 1.0 / SUM(IFNULL(M.SL, 0)) END "
                 + "FROM " + t[0] + " H JOIN " + t[1] + " M ON M.DJBH = H.DJBH LEFT JOIN SHANGPIN S ON S.SPDM = M.SPDM "
                 + "WHERE H.DM1 = @__k AND (@__q = '' OR H.QDDM = @__q)" + PeriodFilter(Arg(args, 4)) + " GROUP BY M.SPDM",
                 P("@__k", Arg(args, 2)), P("@__q", Arg(args, 3)), P("@__p", Arg(args, 4)));

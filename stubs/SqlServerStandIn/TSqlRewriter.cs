@@ -68,6 +68,7 @@ namespace SqlServerStandIn
                 }
                 if (n.Kind == TokKind.Param && (n.Text.Equals("@@IDENTITY", StringComparison.OrdinalIgnoreCase)))
                     L[j] = Node.Raw("last_insert_rowid()");
+                if (n.Is("COLLATE") && j + 1 < L.Count && L[j + 1].IsName) L[j + 1] = Node.Word("NOCASE");
                 if (n.Kind == TokKind.Word && n.Upper == "CURRENT_TIMESTAMP") L[j] = Node.Raw("datetime('now','localtime')", true);
             }
 

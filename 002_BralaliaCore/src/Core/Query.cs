@@ -165,7 +165,7 @@ namespace Bralalia.Core
                 return "SELECT " + select + Body(defaultTable) + (order == null ? "" : " ORDER BY " + order);
 
             // The row number is counted in a derived table; the outer list names the query's own columns so the
-            // number does not come back (only a list with * keeps it, as column __rn).
+            // number does not come back (a list with * keeps it as column __rn, which GetDynamicList drops).
             var names = SqlText.OutputNames(select);
             long start = (long)Math.Max(data.PageIndex, 0) * data.PageSize;
             return "SELECT " + (names == null ? "*" : string.Join(",", names.Select(SqlText.Bracket))) +

@@ -104,7 +104,13 @@ namespace Bralalia.Core
             if (summarySql != null) result.summary = db.Sql(summarySql).QuerySingle<object>();
             return result;
         }
-        public List<dynamic> GetDynamicList(ParamQuery param) { return db.Sql(param.ToSelectSql(TableName, true)).QueryMany<dynamic>(); }
+        public List<dynamic> GetDynamicList(ParamQuery param)
+        {
+            var rows = db.Sql(param.ToSelectSql(TableName, true)).QueryMany<dynamic>();
+            // A paged "select *" keeps the paging's row number column; it is not one of the query's columns.
+            foreach (DynamicRow row in rows) row.Remove("__rn");
+            return rows;
+        }
         public dynamic GetDynamic(ParamQuery param) { return db.Sql(param.ToSelectSql(TableName, false)).QuerySingle<object>(); }
         public T GetModel(ParamQuery param) { return db.Sql(param.ToSelectSql(TableName, false)).QuerySingle<T>(); }
         public List<T> GetModelList(ParamQuery param) { return db.Sql(param.ToSelectSql(TableName, true)).QueryMany<T>(); }
