@@ -229,7 +229,9 @@ namespace SqlServerStandIn
                 var c = conn.Inner.CreateCommand();
                 c.CommandText = sql;
                 c.CommandTimeout = cmd.CommandTimeout;
-                var tx = cmd.transaction ?? conn.CurrentTransaction;
+                var tx = conn.CurrentTransaction; // the connection's open transaction (SQLite has one per connection)
+                if (tx != null && tx.Inner == null && !Regex.IsMatch(sql, @"^\s*SELECT\b", RegexOptions.IgnoreCase))
+                    tx.Inner = conn.Inner.BeginTransaction(IsolationLevel.ReadCommitted);
                 if (tx != null && tx.Inner != null) c.Transaction = tx.Inner;
                 foreach (var p in cmd.parameters.Items)
                 {

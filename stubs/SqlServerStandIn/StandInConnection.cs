@@ -147,7 +147,9 @@ namespace SqlServerStandIn
         protected override DbTransaction BeginDbTransaction(IsolationLevel isolationLevel)
         {
             if (inner == null) throw new InvalidOperationException("The connection is not open.");
-            CurrentTransaction = new StandInTransaction(this, inner.BeginTransaction(IsolationLevel.ReadCommitted));
+            // SQLite's BEGIN is issued at the transaction's first write (StandInCommand): reads before it see what others
+            // committed (read committed, as on SQL Server) instead of a snapshot that a write could no longer follow.
+            CurrentTransaction = new StandInTransaction(this, null);
             return CurrentTransaction;
         }
 
@@ -173,13 +175,13 @@ namespace SqlServerStandIn
 
         public override void Commit()
         {
-            Inner.Commit();
+            if (Inner != null) Inner.Commit();
             End();
         }
 
         public override void Rollback()
         {
-            Inner.Rollback();
+            if (Inner != null) Inner.Rollback();
             End();
         }
 
@@ -190,6 +192,7 @@ namespace SqlServerStandIn
 
         protected override void Dispose(bool disposing)
         {
+            if (disposing && Inner == null) End();
             if (disposing && Inner != null)
             {
                 if (connection.CurrentTransaction == this)

@@ -15,10 +15,11 @@ namespace SqlServerStandIn
         public string Text;         // Word: as written; Ident: the name; Str: the value; Num/Param/Op/Raw: the text
         public List<Node> Kids;     // Group only
         public bool IsText;         // Raw: the expression gives text
+        public bool IsNumber;       // Raw: the expression gives a number
 
         public static Node Word(string w) { return new Node { Kind = TokKind.Word, Text = w }; }
         public static Node Op(string o) { return new Node { Kind = TokKind.Op, Text = o }; }
-        public static Node Raw(string r, bool isText = false) { return new Node { Kind = TokKind.Raw, Text = r, IsText = isText }; }
+        public static Node Raw(string r, bool isText = false) { return new Node { Kind = TokKind.Raw, Text = r, IsText = isText, IsNumber = !isText && r.StartsWith("CAST(") && !r.EndsWith(" AS TEXT)") }; }
         public static Node Str(string s) { return new Node { Kind = TokKind.Str, Text = s }; }
         public static Node Ident(string s) { return new Node { Kind = TokKind.Ident, Text = s }; }
         public static Node Group(List<Node> kids) { return new Node { Kind = TokKind.Group, Kids = kids }; }

@@ -426,36 +426,55 @@ namespace SqlServerStandIn
         bool CallIsText(Node name, Node group)
         {
             if (TextFunctions.Contains(name.Text)) return true;
-            if (name.Is("IFNULL") || name.Is("COALESCE") || name.Is("NULLIF") || name.Is("MAX") || name.Is("MIN"))
+            if (name.Is("IFNULL")) return ExprIsText(Args(group)[0]); // ISNULL takes the type of its first argument
+            if (name.Is("COALESCE") || name.Is("NULLIF") || name.Is("MAX") || name.Is("MIN"))
                 return Args(group).Any(a => ExprIsText(a));
             return false;
         }
 
         // ---------------------------------------------------------------- ISNULL(x, 0) = 1 / ISNULL(x, '0') = '1'
 
+        /// <summary>SQL Server compares ISNULL(x, d) with a value after converting both to the type of higher precedence
+        /// (a number over text); SQLite would compare an expression without any conversion.</summary>
         static void NullCompare(List<Node> L)
         {
             for (int j = 0; j + 1 < L.Count; j++)
             {
                 if (!L[j].Is("IFNULL") || L[j + 1].Kind != TokKind.Group) continue;
-                string type = null;
-                if (j + 3 < L.Count && L[j + 2].Kind == TokKind.Op && CompareOps.Contains(L[j + 2].Text)) type = LiteralType(L, j + 3);
-                if (type == null && j >= 2 && L[j - 1].Kind == TokKind.Op && CompareOps.Contains(L[j - 1].Text)) type = LiteralType(L, j - 2, true);
-                if (type == null) continue;
+                int other = -1;
+                if (j + 3 < L.Count && L[j + 2].Kind == TokKind.Op && CompareOps.Contains(L[j + 2].Text)) other = j + 3;
+                else if (j >= 2 && L[j - 1].Kind == TokKind.Op && CompareOps.Contains(L[j - 1].Text)) other = j - 2;
+                if (other < 0) continue;
+                var args = Args(L[j + 1]);
+                var def = args.Count == 2 && args[1].Count == 1 ? args[1][0].Kind : TokKind.Word;
+                var o = L[other];
+                bool negative = other == j + 3 && o.IsOp("-") && other + 1 < L.Count && L[other + 1].Kind == TokKind.Num;
+                string type;
+                if (def == TokKind.Num || o.Kind == TokKind.Num || negative) type = "NUMERIC";
+                else if (def == TokKind.Str || o.Kind == TokKind.Str) type = "TEXT";
+                else continue;
+                if (type == "NUMERIC") AsNumber(L, other);
                 var inner = new List<Node> { L[j], L[j + 1], Node.Word("AS"), Node.Word(type) };
                 L.RemoveRange(j, 2);
                 L.InsertRange(j, new List<Node> { Node.Word("CAST"), Node.Group(inner) });
                 j++;
             }
+            // CAST(x AS BIGINT) and the like compared with a parameter or a literal given as text: compare as numbers
+            for (int j = 1; j + 1 < L.Count; j++)
+            {
+                if (L[j].Kind != TokKind.Op || !CompareOps.Contains(L[j].Text)) continue;
+                if (L[j - 1].Kind == TokKind.Raw && L[j - 1].IsNumber) AsNumber(L, j + 1);
+                else if (L[j + 1].Kind == TokKind.Raw && L[j + 1].IsNumber) AsNumber(L, j - 1);
+            }
         }
 
-        static string LiteralType(List<Node> L, int k, bool left = false)
+        static void AsNumber(List<Node> L, int k)
         {
             var n = L[k];
-            if (n.Kind == TokKind.Str) return "TEXT";
-            if (n.Kind == TokKind.Num) return "NUMERIC";
-            if (!left && n.IsOp("-") && k + 1 < L.Count && L[k + 1].Kind == TokKind.Num) return "NUMERIC";
-            return null;
+            decimal d;
+            if (n.Kind == TokKind.Param) L[k] = Node.Raw("CAST(" + n.Text + " AS NUMERIC)");
+            else if (n.Kind == TokKind.Str && decimal.TryParse(n.Text.Trim(), System.Globalization.NumberStyles.Number, System.Globalization.CultureInfo.InvariantCulture, out d))
+                L[k] = new Node { Kind = TokKind.Num, Text = d.ToString(System.Globalization.CultureInfo.InvariantCulture) };
         }
 
         // ---------------------------------------------------------------- statements

@@ -44,6 +44,8 @@ namespace APIWeb.Tests
         /// </summary>
         public static void KeepAppConfig()
         {
+            // Starts System.Web here: ImageUtil reads HostingEnvironment inside a request, which would switch it mid-test.
+            if (System.Web.Hosting.HostingEnvironment.IsHosted) return;
             if (ConfigurationManager.ConnectionStrings["Sys"] != null) return;
             var client = typeof(ConfigurationManager).Assembly.GetType("System.Configuration.ClientConfigurationSystem");
             var change = typeof(ConfigurationManager).GetMethod("ChangeConfigurationSystem", BindingFlags.NonPublic | BindingFlags.Static);

@@ -106,7 +106,7 @@ namespace API.Web.Controllers
             var details = BillService.GetDynamicList(q);
             // YSJE is not a column in the select. It is added to the dynamic master row and set
             // equal to the order total JE.
-            master.YSJE = master.JE.ToDecimal();
+            master.YSJE = GConvert.ToDecimal(master.JE);
 
             var result = new { master = master, details = details };
             return GenRet.Success("商品进货订单信息", result);
@@ -123,12 +123,12 @@ namespace API.Web.Controllers
             // query runs.
             string masterSetting = @"<settings>
                                 <select>
-                                    A.DJBH, A.RQ, A.DM2 AS CKDM, CANGKU.CKMC as CKMC, A.DM1 AS KHDM, GONGHUOSHANG.GHSMC as KHMC, A.YGDM, YUANGONG.YGMC as YGMC, A.SL, A.JE, A.BZ, A.JE_2 AS SCQKJE, 0.00 AS LJQKJE, '' AS SKFS,A.BYZD8 AS SSJE
+                                    A.DJBH, A.RQ, A.DM2 AS CKDM, CANGKU.CKMC as CKMC, A.DM1 AS KHDM, B.CKMC as KHMC, A.YGDM, YUANGONG.YGMC as YGMC, A.SL, A.JE, A.BZ, A.JE_2 AS SCQKJE, 0.00 AS LJQKJE, '' AS SKFS,A.BYZD8 AS SSJE
                                 </select>
                                 <from>
                                     dbo.{0} A 
                                     inner join CANGKU on A.DM2 = CANGKU.CKDM 
-                                    inner join GONGHUOSHANG on A.DM1 = GONGHUOSHANG.GHSDM 
+                                    inner join CANGKU B on A.DM1 = B.CKDM 
                                     left join YUANGONG  on A.YGDM = YUANGONG.YGDM 
                                 </from>
                                 <where defaultIgnoreEmpty='false'>
@@ -185,14 +185,14 @@ namespace API.Web.Controllers
             q.GroupBy(detailGroupByFields);
             q.OrderBy(detailOrderByFields);
             var details = BillService.GetDynamicList(q);
-            master.YSJE = master.JE.ToDecimal();
+            master.YSJE = GConvert.ToDecimal(master.JE);
             // The payment method is read with the same request object after it has been used for
             // both queries, so it comes back with the detail settings still loaded.
             master.SKFS = GetSKInfo(request);
             // Running balance owed: previous balance SCQKJE plus this order's unpaid part, YSJE
             // minus SSJE (the value read from BYZD8). For example, 100 owed before, an order of
             // 500 and 300 paid gives 300.
-            master.LJQKJE = master.SCQKJE.ToDecimal() + (master.YSJE.ToDecimal() - master.SSJE.ToDecimal());
+            master.LJQKJE = GConvert.ToDecimal(master.SCQKJE) + (GConvert.ToDecimal(master.YSJE) - GConvert.ToDecimal(master.SSJE));
             var result = new { master = master, details = details };
             return GenRet.Success("商品进货订单信息", result);
         }

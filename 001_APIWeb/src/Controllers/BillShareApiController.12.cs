@@ -25,12 +25,12 @@ namespace API.Web.Controllers
         {
             string xmlForMain = @"<settings>
                                 <select>
-                                    A.DJBH, A.RQ, A.DM2 AS CKDM, CANGKU.CKMC as CKMC, A.DM1 AS KHDM, GONGHUOSHANG.GHSMC as KHMC, A.YGDM, YUANGONG.YGMC as YGMC, A.SL, A.JE, A.BZ
+                                    A.DJBH, A.RQ, A.DM2 AS CKDM, CANGKU.CKMC as CKMC, A.DM1 AS KHDM, B.CKMC as KHMC, A.YGDM, YUANGONG.YGMC as YGMC, A.SL, A.JE, A.BZ
                                 </select>
                                 <from>
                                     dbo.{0} A 
                                     inner join CANGKU on A.DM2 = CANGKU.CKDM 
-                                    inner join GONGHUOSHANG on A.DM1 = GONGHUOSHANG.GHSDM 
+                                    inner join CANGKU B on A.DM1 = B.CKDM 
                                     left join YUANGONG  on A.YGDM = YUANGONG.YGDM 
                                 </from>
                                 <where defaultIgnoreEmpty='false'>
@@ -124,16 +124,16 @@ namespace API.Web.Controllers
 
         private dynamic GetBillInfoForQDDD(RequestWrapper request)
         {
-            // The supplier join (GONGHUOSHANG) used for channel notices is swapped here for the
-            // customer join (KEHU), and SCQK is added. The item template is the same.
+            // As for channel notices, DM1 is the receiving warehouse; SCQK is added. The item
+            // template is the same.
             string xmlForMain = @"<settings>
                                 <select>
-                                    A.DJBH, A.RQ, A.DM2 AS CKDM, CANGKU.CKMC as CKMC, A.DM1 AS KHDM, KEHU.KHMC as KHMC, A.YGDM, YUANGONG.YGMC as YGMC, A.SL, A.JE, A.BZ, A.SCQK, 0.00 AS LJQKJE
+                                    A.DJBH, A.RQ, A.DM2 AS CKDM, CANGKU.CKMC as CKMC, A.DM1 AS KHDM, B.CKMC as KHMC, A.YGDM, YUANGONG.YGMC as YGMC, A.SL, A.JE, A.BZ, A.SCQK, 0.00 AS LJQKJE
                                 </select>
                                 <from>
                                     dbo.{0} A 
                                     inner join CANGKU on A.DM2 = CANGKU.CKDM 
-                                    inner join KEHU on A.DM1 = KEHU.KHDM 
+                                    inner join CANGKU B on A.DM1 = B.CKDM 
                                     left join YUANGONG  on A.YGDM = YUANGONG.YGDM 
                                 </from>
                                 <where defaultIgnoreEmpty='false'>

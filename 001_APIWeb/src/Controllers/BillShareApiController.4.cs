@@ -71,7 +71,7 @@ namespace API.Web.Controllers
                 xml1 = xml1.Replace("A.GG1DM, B.GGMC AS GG1MC, A.GG2DM, C.GGMC AS GG2MC,", "");
 
                 FieldInfo = "A.HH,A.SPDM,D.SPMC,A.DJBH,A.CKJ, A.ZK, A.DJ, A.BZ";
-                GroupBy = "A.HH,A.SPDM,A.SL,A.JE,A.SPMC,A.DJBH,A.CKJ, A.ZK, A.DJ, A.BZ";
+                GroupBy = "A.HH,A.SPDM,A.SL,A.JE,A.SPMC,A.DJBH,A.CKJ, A.ZK, A.DJ, A.BZ,A.IMG";
                 OrderBy = "HH,SPDM";
             }
             else if (level == "1")
@@ -79,13 +79,13 @@ namespace API.Web.Controllers
                 xml1 = xml1.Replace(" A.GG2DM, C.GGMC AS GG2MC,", "");
 
                 FieldInfo = "A.HH, A.SPDM,D.SPMC,A.GG1DM, B.GGMC,A.DJBH,A.CKJ, A.ZK, A.DJ, A.BZ";
-                GroupBy = "A.HH, A.SPDM,A.SL,A.JE,A.SPMC,A.GG1DM, A.GG1MC,A.DJBH,A.CKJ, A.ZK, A.DJ, A.BZ";
+                GroupBy = "A.HH, A.SPDM,A.SL,A.JE,A.SPMC,A.GG1DM, A.GG1MC,A.DJBH,A.CKJ, A.ZK, A.DJ, A.BZ,A.IMG";
                 OrderBy = "HH,SPDM,GG1DM";
             }
             else if (level == "2")
             {
                 FieldInfo = "A.HH,A.SPDM, D.SPMC,A.GG1DM, B.GGMC, A.GG2DM, C.GGMC,A.DJBH,A.CKJ, A.ZK, A.DJ, A.BZ";
-                GroupBy = "A.HH,A.SPDM,A.SL,A.JE, A.SPMC,A.GG1DM, A.GG1MC, A.GG2DM, A.GG2MC,A.DJBH,A.CKJ, A.ZK, A.DJ, A.BZ";
+                GroupBy = "A.HH,A.SPDM,A.SL,A.JE, A.SPMC,A.GG1DM, A.GG1MC, A.GG2DM, A.GG2MC,A.DJBH,A.CKJ, A.ZK, A.DJ, A.BZ,A.IMG";
                 OrderBy = "HH,SPDM,GG1DM,GG2DM";
             }
 

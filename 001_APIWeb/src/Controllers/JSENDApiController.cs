@@ -338,7 +338,7 @@ namespace API.Web.Controllers
         {
             JSENDService service = new JSENDService();
             dynamic data = service.Update(request);
-            if (data > 0)
+            if (data is int && data > 0)
                 return GenRet.Success("记账成功");
             return GenRet.Error("记账失败");
         }
@@ -352,7 +352,7 @@ namespace API.Web.Controllers
         {
             JTSNDService service = new JTSNDService();
             dynamic data = service.Update(request);
-            if (data > 0)
+            if (data is int && data > 0)
                 return GenRet.Success("记账成功");
             return GenRet.Error("记账失败");
         }

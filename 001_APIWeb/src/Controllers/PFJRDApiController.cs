@@ -650,7 +650,7 @@ namespace API.Web.Controllers
         /// <returns></returns>
         private object EditPrintForFTSQD(dynamic request)
         {
-            var bll = new PFTHDService();
+            var bll = new FTSQDService();
             dynamic ret = bll.EditPrint(request);
 
             if (ret > 0)

@@ -268,7 +268,7 @@ namespace API.Web.Controllers
             }
 
             // 输出汇总
-            param.Summary(@"Isnull(sum(SL), 0) as SL,Isnull(sum(JE), 0) as JE,Isnull(sum(FYJE), 0) as FYJE,Isnull(sum(ZRJE), 0) as ZRJE,Isnull(sum(HXJE), 0) as HXJE,Isnull(sum(YSJE), 0) as YSJE,Isnull(sum(BYZD8), 0) as BYZD8,Isnull(sum(BYZD8), 0) as BYZD8");
+            param.Summary(@"Isnull(sum(SL), 0) as SL,Isnull(sum(JE), 0) as JE,Isnull(sum(FYJE), 0) as FYJE,Isnull(sum(ZRJE), 0) as ZRJE,Isnull(sum(HXJE), 0) as HXJE,Isnull(sum(YSJE), 0) as YSJE,Isnull(sum(BYZD8), 0) as BYZD8,Isnull(sum(JE_1), 0) as JE_1,Isnull(sum(BCQK), 0) as BCQK");
 
             //业务逻辑
             var service = new PFTHDService();

@@ -304,7 +304,7 @@ namespace API.Web.Controllers
         {
             PSENDService posService = new PSENDService();
             var data = posService.Update(request);
-            if (data > 0)
+            if (GConvert.To<int>(data) > 0)
                 return GenRet.Success("记账成功", "");
             else
                 return GenRet.Error("记账失败");
@@ -314,7 +314,7 @@ namespace API.Web.Controllers
         {
             PTSNDService posService = new PTSNDService();
             var data = posService.Update(request);
-            if (data > 0)
+            if (GConvert.To<int>(data) > 0)
                 return GenRet.Success("记账成功", "");
             else
                 return GenRet.Error("记账失败");

@@ -591,10 +591,9 @@ namespace API.Web.Controllers
         {
             long iCnChar;
 
-            // The character is encoded with the machine's default ANSI code page, so the result
-            // depends on the server's system locale. A character that encodes to one byte is
-            // returned upper-cased unchanged.
-            byte[] ZW = System.Text.Encoding.Default.GetBytes(CnChar);
+            // The character is encoded in GB2312 (code page 936), whose codes the table below
+            // ranges over. A character that encodes to one byte is returned upper-cased unchanged.
+            byte[] ZW = System.Text.Encoding.GetEncoding(936).GetBytes(CnChar);
             if (ZW.Length == 1)
             {
                 return CnChar.ToUpper();

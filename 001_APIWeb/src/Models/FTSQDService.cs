@@ -297,6 +297,20 @@ namespace API.Web.Models
         }
 
         /// <summary>
+        /// 更新退货申请单打印次数
+        /// </summary>
+        public int EditPrint(JObject data)
+        {
+            int result = 0;
+            Logger("批发退货申请单打印", () =>
+            {
+                var sql = "update FTSQD set BYZD9 = BYZD9 + @0 where DJBH = @1";
+                result = db.Sql(sql, data.Value<int>("count"), data.Value<string>("djbh")).Execute();
+            });
+            return result;
+        }
+
+        /// <summary>
         /// 批发销售订单编辑
         /// </summary>
         /// <param name="data"></param>

@@ -332,9 +332,7 @@ namespace API.Web.Models
         {
             decimal scqk = 0.0M;
             YSYFService debtBalanceService = new YSYFService();
-            // The key is read as "dm1", so the caller must set that name for the lookup to get the
-            // supplier.
-            RequestWrapper request = RequestWrapper.Instance().SetRequestData("khdm", data["dm1"]);
+            RequestWrapper request = RequestWrapper.Instance().SetRequestData("khdm", data["khdm"]);
            
             dynamic debtBalance = debtBalanceService.GetDebtMoney(request, 1);
             scqk = Bralalia.Utils.GConvert.ToDecimal(debtBalance.DebtMoney);

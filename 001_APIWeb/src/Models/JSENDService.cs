@@ -379,8 +379,7 @@ namespace API.Web.Models
         {
             decimal result = 0;
             YSYFService ysyfService = new YSYFService();
-            // Reads "dm1" from the wrapper, not the "khdm" key that the caller sets.
-            var ysyfRequestWrapper = RequestWrapper.Instance().SetRequestData("khdm", data["dm1"]);
+            var ysyfRequestWrapper = RequestWrapper.Instance().SetRequestData("khdm", data["khdm"]);
             dynamic ret = ysyfService.GetDebtMoney(ysyfRequestWrapper, 1);
             result = GConvert.ToDecimal(ret.DebtMoney);
             return result;
@@ -420,7 +419,7 @@ namespace API.Web.Models
             int result = db.Sql(sql, arg.form.Value<string>("DJBH")).QuerySingle<int>();
             if (result > 0)
             {
-                Msg.Set(MsgType.Info, "对不起,该单据已审核不能重复操作");
+                Msg.Set(MsgType.Error, "对不起,该单据已审核不能重复操作");
                 return false;
             }
             return true;

@@ -426,7 +426,7 @@ namespace API.Web.Models
         {
             decimal debtMoney = 0;
             var yf = new YSYFService();
-            var reqq = RequestWrapper.Instance().SetRequestData("khdm", data["dm1"]);
+            var reqq = RequestWrapper.Instance().SetRequestData("khdm", data["khdm"]);
             dynamic money = yf.GetDebtMoney(reqq, 1);
             debtMoney = (decimal)GConvert.ToDecimal(money.DebtMoney);
             return debtMoney;

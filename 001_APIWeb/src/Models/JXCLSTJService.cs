@@ -94,13 +94,15 @@ namespace API.Web.Models
             if (flag == 1) rq = request["rq_e"];
 
             int rqlx = int.Parse(request["rqlx"]);
+            // The opening stops before rq_s: the bills of rq_s are listed in the period.
+            Func<WhereData, string> upTo = cp => string.Format("{0} {1} '{2}'", cp.Column, flag == 0 ? "<" : "<=", SqlEscape(rq));
             if (rqlx == 0)
             {
-                query.AndWhere("A.RQ", rq, Cp.LessEqual);
+                query.AndWhere("A.RQ", rq, upTo);
             }
             else if (rqlx == 1)
             {
-                query.AndWhere("A.QRRQ", rq, Cp.LessEqual);
+                query.AndWhere("A.QRRQ", rq, upTo);
             }
             //只查看自己管理的品牌
             if (!ValidateHelper.IsNull(request["allbreeds"]) && request["allbreeds"] == "0")

@@ -429,7 +429,7 @@ namespace API.Web.Models
         {
             decimal retRes;
             YSYFService service = new YSYFService();
-            RequestWrapper detailsWrapper = RequestWrapper.Instance().SetRequestData("khdm", data["dm1"]);
+            RequestWrapper detailsWrapper = RequestWrapper.Instance().SetRequestData("khdm", data["khdm"]);
             dynamic rows = service.GetDebtMoney(detailsWrapper, 1);
             retRes = GConvert.ToDecimal(rows.DebtMoney);
             return retRes;

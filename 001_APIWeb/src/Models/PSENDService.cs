@@ -422,7 +422,7 @@ namespace API.Web.Models {
         private decimal GetDebtMoney(RequestWrapper data) {
             decimal result = default(decimal);
             YSYFService ss = new YSYFService();
-            RequestWrapper rw = RequestWrapper.Instance().SetRequestData("khdm", data["dm1"]);
+            RequestWrapper rw = RequestWrapper.Instance().SetRequestData("khdm", data["khdm"]);
             dynamic obj = ss.GetDebtMoney(rw, 1);
             result = GConvert.ToDecimal(obj.DebtMoney);
             return result;

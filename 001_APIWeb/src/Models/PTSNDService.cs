@@ -548,7 +548,7 @@ namespace API.Web.Models
             // Lines already stored for the bill are checked first. Any SKU with stock of zero or
             // less in the warehouse is collected. The same SPDM can appear more than once in the
             // result.
-            sql = @"select spdm,gg1dm,gg2dm from psendmx where djbh = @0";
+            sql = @"select spdm,gg1dm,gg2dm from ptsndmx where djbh = @0";
             var list = db.Sql(sql, djbh).QueryMany<Object>();
             if (list.Count > 0)
             {

@@ -358,7 +358,7 @@ namespace API.Web.Models
             var dataResult = 0.0M;
             var ysyfservice = new YSYFService();
             var parameterWrapper = RequestWrapper.Instance()
-                .SetRequestData("khdm", data["dm1"]);
+                .SetRequestData("khdm", data["khdm"]);
             var xyxxInfo = ysyfservice.GetDebtMoney(parameterWrapper,1);
             dataResult= GConvert.ToDecimal(xyxxInfo.DebtMoney);
             return dataResult;

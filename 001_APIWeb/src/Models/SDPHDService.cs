@@ -669,9 +669,9 @@ namespace API.Web.Models
             {
                 string djbh = data.Value<string>("djbh");
 
-                // Deletes the order header, its details and the WangPuPH_FH and WangPuPH_SK lines
-                // in one batch; cost lines in WangPuPH_FY are not in this batch.
-                string sql = "delete from SDPHDMX where djbh=@0;delete from SDPHD where djbh=@0;delete from WangPuPH_FH where djbh=@0;delete from WangPuPH_SK where djbh=@0";
+                // Deletes the order header, its details and its WangPuPH_FY and WangPuPH_SK lines
+                // in one batch.
+                string sql = "delete from SDPHDMX where djbh=@0;delete from SDPHD where djbh=@0;delete from WangPuPH_FY where djbh=@0;delete from WangPuPH_SK where djbh=@0";
 
                 result = db.Sql(sql, new object[] { djbh }).Execute();
 

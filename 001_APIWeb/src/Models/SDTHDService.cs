@@ -636,9 +636,9 @@ namespace API.Web.Models
             Logger($"配货入库单删除", () =>
             {
                 string djbh = data.Value<string>("djbh");
-                // Removes lines, header, and the WangPuPH_FH and WangPuPH_SK rows in one batch;
+                // Removes lines, header, and the WangPuPH_FY and WangPuPH_SK rows in one batch;
                 // the return value is the driver's reported row count for that batch.
-                string sql = "delete from SDTHDMX where djbh=@0;delete from SDTHD where djbh=@0;delete from WangPuPH_FH where djbh=@0;delete from WangPuPH_SK where djbh=@0";
+                string sql = "delete from SDTHDMX where djbh=@0;delete from SDTHD where djbh=@0;delete from WangPuPH_FY where djbh=@0;delete from WangPuPH_SK where djbh=@0";
                 result = db.Sql(sql, djbh).Execute();
             });
             return result;

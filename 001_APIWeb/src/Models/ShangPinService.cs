@@ -140,9 +140,9 @@ namespace API.Web.Models
             string picName = db.Sql(sql, spdm).QuerySingle<string>();
             if (picName == null || picName.Length <= 0)
                 return null;
-            // Builds the path as folder + "\" + file name, e.g. "D:\pics" + "A01.jpg" gives
+            // Joins the folder and the file name, e.g. "D:\pics" + "A01.jpg" gives
             // "D:\pics\A01.jpg".
-            serverPath = serverPath + @"\" + picName;
+            serverPath = Path.Combine(serverPath, picName);
             //判断图片是否存在
             if (!File.Exists(serverPath))
                 return null;

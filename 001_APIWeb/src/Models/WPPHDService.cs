@@ -214,9 +214,9 @@ namespace API.Web.Models
                     rowsAffected = db.Sql(sql, bill.THDJBH).Execute();
                 }
 
-                // Sales, return and receipt lines are deleted before the header, so no lines are
+                // Sales, return, receipt and cost lines are deleted before the header, so no lines are
                 // left behind that point to a missing bill.
-                sql = @"delete from WangPuPH_FH where djbh=@0;delete from WangPuPH_TH where djbh=@0;delete from WangPuPH_SK where djbh=@0;delete from WangPuPH where djbh=@0";
+                sql = @"delete from WangPuPH_FH where djbh=@0;delete from WangPuPH_TH where djbh=@0;delete from WangPuPH_SK where djbh=@0;delete from WangPuPH_FY where djbh=@0;delete from WangPuPH where djbh=@0";
                 rowsAffected = db.Sql(sql, djbh).Execute();
             });
             return rowsAffected;

@@ -27,7 +27,7 @@ namespace Bralalia.Data
         public void Clear() { keys.Clear(); values.Clear(); }
         public bool Contains(KeyValuePair<string, object> item) { object value; return values.TryGetValue(item.Key, out value) && Equals(value, item.Value); }
         public bool ContainsKey(string key) { return values.ContainsKey(key); }
-        public void CopyTo(KeyValuePair<string, object>[] array, int arrayIndex) { this.ToList().CopyTo(array, arrayIndex); }
+        public void CopyTo(KeyValuePair<string, object>[] array, int arrayIndex) { foreach (var p in this) array[arrayIndex++] = p; }
         public IEnumerator<KeyValuePair<string, object>> GetEnumerator()
         {
             return keys.Select(k => new KeyValuePair<string, object>(k, values[k])).ToList().GetEnumerator();

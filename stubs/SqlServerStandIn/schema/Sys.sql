@@ -54,3 +54,9 @@ CREATE TABLE SM_BillCodingRule (
   vSerialDate varchar(20) COLLATE NOCASE,
   PRIMARY KEY (vListID, vModuleID, vFuncID)
 );
+
+-- bit columns take 'True'/'False' as 1/0, as on SQL Server
+CREATE TRIGGER __bit_ins_SM_USER_bAdmin AFTER INSERT ON SM_USER WHEN typeof(NEW.bAdmin) = 'text' BEGIN UPDATE SM_USER SET bAdmin = CASE WHEN lower(trim(NEW.bAdmin)) = 'true' THEN 1 WHEN lower(trim(NEW.bAdmin)) IN ('false', '') THEN 0 ELSE NEW.bAdmin END WHERE rowid = NEW.rowid; END;
+CREATE TRIGGER __bit_upd_SM_USER_bAdmin AFTER UPDATE OF bAdmin ON SM_USER WHEN typeof(NEW.bAdmin) = 'text' BEGIN UPDATE SM_USER SET bAdmin = CASE WHEN lower(trim(NEW.bAdmin)) = 'true' THEN 1 WHEN lower(trim(NEW.bAdmin)) IN ('false', '') THEN 0 ELSE NEW.bAdmin END WHERE rowid = NEW.rowid; END;
+CREATE TRIGGER __bit_ins_SM_USER_bStop AFTER INSERT ON SM_USER WHEN typeof(NEW.bStop) = 'text' BEGIN UPDATE SM_USER SET bStop = CASE WHEN lower(trim(NEW.bStop)) = 'true' THEN 1 WHEN lower(trim(NEW.bStop)) IN ('false', '') THEN 0 ELSE NEW.bStop END WHERE rowid = NEW.rowid; END;
+CREATE TRIGGER __bit_upd_SM_USER_bStop AFTER UPDATE OF bStop ON SM_USER WHEN typeof(NEW.bStop) = 'text' BEGIN UPDATE SM_USER SET bStop = CASE WHEN lower(trim(NEW.bStop)) = 'true' THEN 1 WHEN lower(trim(NEW.bStop)) IN ('false', '') THEN 0 ELSE NEW.bStop END WHERE rowid = NEW.rowid; END;
