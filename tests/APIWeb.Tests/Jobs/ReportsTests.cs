@@ -209,7 +209,7 @@ namespace APIWeb.Tests.Jobs
                 Assert.Equal(new[] { "K1", "K2" }, Data(app, "api/ReportApi/GetKHSL?spdm=SP1&type=0")["rows"].Select(x => (string)x["KHDM"]));
                 Assert.Equal("K3", (string)Data(app, "api/ReportApi/GetKHSL?spdm=SP1&type=1")["rows"].Single()["KHDM"]);
                 d = Data(app, "api/ReportApi/GetKCSL?spdm=SP1");
-                Assert.Equal(new[] { 5m, 0m, 0m, 2m }, d["data"].Select(x => (decimal)x["sl_kc"]));
+                Assert.Equal(new[] { 4m, 0m, 0m, 2m }, d["data"].Select(x => (decimal)x["sl_kc"])); // red/M: CK1 5, S1 -1
 
                 // Retail rows are stock outflows (negative); the store's stock is 3 received - 1 sold.
                 var r = Data(app, "api/ReportApi/GetOfStoreData?qddm=QD1&allchannels=1&rq=" + Range)["rows"].Single();
