@@ -1,6 +1,5 @@
 using System.Linq;
 using Bralalia.Data;
-using Newtonsoft.Json.Linq;
 using Xunit;
 
 namespace APIWeb.Tests.Jobs
@@ -12,6 +11,7 @@ namespace APIWeb.Tests.Jobs
     {
         private const string Rq = "rq=2026-12-01~2026-12-31&billstatus=0&usercode=admin&allchannels=1&allcustomers=1&stocksbrowse=1&onlyeditselfbill=0&pageindex=0&pagesize=10";
         private const string Head = "RQ:'2026-12-01',QDDM:'QD1',DM1:'KH1',DM2:'CK1',DM4:'01',FPLX:'0',ZDR:'admin'";
+        private const string DkHead = "RQ:'2026-12-01',QDDM:'QD1',DM1:'KH1',DM2:'CK1',DM4:'01',ZDR:'admin',SFKFS:'01'";
         private const string Lines = "inserted:[{MXBH:1,HH:1,SPDM:'SP1',GG1DM:'01',GG2DM:'01',SL:4,CKJ:10,ZK:1,DJ:10,JE:40},"
                                    + "{MXBH:2,HH:2,SPDM:'SP2',GG1DM:'01',GG2DM:'01',SL:8,CKJ:20,ZK:1,DJ:20,JE:160}]";
 
@@ -67,7 +67,7 @@ namespace APIWeb.Tests.Jobs
             using (var app = new TestApp().Start())
             {
                 var db = Seed();
-                var r = app.PostJson("api/DKGZTApi/Edit", "{form:{DJBH:''," + Head + ",SFKFS:'01',YS:0,SL:11,JE:190,FHJE:200,THJE:10}," +
+                var r = app.PostJson("api/DKGZTApi/Edit", "{form:{DJBH:''," + DkHead + ",YS:0,SL:11,JE:190,FHJE:200,THJE:10}," +
                     "sales:{" + Lines.Replace("SL:8", "SL:1").Replace("JE:160", "JE:20") + "},returns:{inserted:[{MXBH:1,SPDM:'SP1',GG1DM:'01',GG2DM:'01',SL:1,CKJ:10,ZK:1,DJ:10,JE:10}]}," +
                     "receipt:[{MXBH:1,KMDM:'01',JE:50,BZ:''}],cost:[{MXBH:1,KMDM:'01',JE:5,BZ:''}]}");
                 Ok(r);
@@ -76,7 +76,7 @@ namespace APIWeb.Tests.Jobs
 
                 // Updated and deleted rows carry their own DJBH, inserted ones get the ticket's.
                 r = app.PostJson("api/DKGZTApi/Edit", "{form:{DJBH:'DK001',BZ:'改'},sales:{updated:[{DJBH:'DK001',MXBH:1,SL:3,JE:30}],deleted:[{DJBH:'DK001',MXBH:2}]," +
-                    "inserted:[{MXBH:3,SPDM:'SP2',GG1DM:'01',GG2DM:'01',SL:2,CKJ:20,ZK:1,DJ:20,JE:40}]}}");
+                    "inserted:[{MXBH:3,HH:3,SPDM:'SP2',GG1DM:'01',GG2DM:'01',SL:2,CKJ:20,ZK:1,DJ:20,JE:40}]}}");
                 Ok(r);
                 r = app.Get("api/DKGZTApi/GetDetails?djbh=DK001&dm1=KH1");
                 var goods = r.Json["data"]["DetailsOfGoods"];
@@ -86,7 +86,7 @@ namespace APIWeb.Tests.Jobs
 
                 // Settling makes the sales bill and the return bill, posts stock and the receivable (sales 70 - return 10
                 // + rounding 1 + fee 5), and a receipt of 50 that is settled against it.
-                r = app.PostJson("api/DKGZTApi/Edit", "{form:{DJBH:'DK001'," + Head + ",SFKFS:'01',YS:1,YSR:'admin',SL:4,JE:60,FHJE:70,THJE:10,YSJE:60,YKJE:50,BYZD20:-1,FYJE:5,SKBZ:'收'}}");
+                r = app.PostJson("api/DKGZTApi/Edit", "{form:{DJBH:'DK001'," + DkHead + ",YS:1,YSR:'admin',SL:4,JE:60,FHJE:70,THJE:10,YSJE:60,YKJE:50,BYZD20:-1,FYJE:5,SKBZ:'收'}}");
                 Ok(r);
                 Assert.Equal(16m, (decimal)r.Json["data"]["DebtMoney"]);
                 Assert.Equal(new[] { "XS001", "XT001" }, new[] { "FHDJBH", "THDJBH" }.Select(c => db.Sql("select " + c + " from DKGZT").QuerySingle<string>()));
@@ -112,7 +112,7 @@ namespace APIWeb.Tests.Jobs
             using (var app = new TestApp().Start())
             {
                 var db = Seed();
-                var r = app.PostJson("api/DKGZTApi/Edit", "{form:{DJBH:''," + Head + ",SFKFS:'01',YS:0},sales:{" + Lines + "}}");
+                var r = app.PostJson("api/DKGZTApi/Edit", "{form:{DJBH:''," + DkHead + ",YS:0},sales:{" + Lines + "}}");
                 Assert.Equal("存在负库存,不能保存", (string)r.Json["msg"]);
                 Assert.Equal("SP2", (string)r.Json["data"].Single()["spdm"]);
                 Assert.Equal(0, db.Sql("select count(*) from DKGZT").QuerySingle<int>());
@@ -122,7 +122,7 @@ namespace APIWeb.Tests.Jobs
 
         [Theory]
         [InlineData(0, "PFXHD", 7, 3, 74, 54)]
-        [InlineData(1, "PFTHD", 13, 7, -66, -56)]
+        [InlineData(1, "PFTHD", 13, 7, -74, -54)]
         public void Sales_or_return_bill_posts_stock_receivable_and_vouchers(int billType, string table, int sp1, int sp2, int je, int je1)
         {
             using (var app = new TestApp().Start())
@@ -134,7 +134,7 @@ namespace APIWeb.Tests.Jobs
                 string djbh = (string)r.Json["data"]["DJBH"];
                 Assert.Equal(billType == 0 ? "XS001" : "XT001", djbh);
                 Ok(app.PostJson("api/PFXHDApi/Edit", "{form:{BillType:" + billType + ",DJBH:'" + djbh + "',DM1:'KH1'},list:{updated:[{DJBH:'" + djbh + "',MXBH:1,SL:3,JE:30}]," +
-                    "deleted:[{DJBH:'" + djbh + "',MXBH:2}],inserted:[{MXBH:3,SPDM:'SP2',GG1DM:'01',GG2DM:'01',SL:2,CKJ:20,ZK:1,DJ:20,JE:40}]}}"));
+                    "deleted:[{DJBH:'" + djbh + "',MXBH:2}],inserted:[{MXBH:3,HH:3,SPDM:'SP2',GG1DM:'01',GG2DM:'01',SL:2,CKJ:20,ZK:1,DJ:20,JE:40}]}}"));
                 r = app.Get("api/PFXHDApi/GetDetails?billtype=" + billType + "&djbh=" + djbh + "&dm1=KH1");
                 Assert.Equal(new[] { 3m, 2m }, r.Json["data"]["DetailsOfGoods"].Select(g => (decimal)g["SL"]));
                 Ok(app.PostJson("api/PFXHDApi/EditPrint", "{djbh:'" + djbh + "',billtype:" + billType + ",count:1}"));
@@ -145,7 +145,7 @@ namespace APIWeb.Tests.Jobs
                 Ok(r);
                 Assert.Equal(new[] { (decimal)sp1, sp2 }, new[] { Stock(db, "SP1"), Stock(db, "SP2") });
                 Assert.Equal(new[] { (decimal)je, je1 }, Receivable(db));
-                Assert.Equal(1, db.Sql("select count(*) from XHSKD where BYZD3=@0 and JZ='1'", djbh).QuerySingle<int>());
+                Assert.Equal(je - je1, db.Sql("select JE_3 from XHSKD where BYZD3=@0", djbh).QuerySingle<decimal>());
                 Assert.Equal("error", (string)app.PostJson("api/PFXHDApi/Edit", "{form:{BillType:" + billType + ",DJBH:'" + djbh + "',DM1:'KH1',BZ:'x'}}").Json["flag"]);
 
                 // The list totals of both kinds carry the received (JE_1) and open (BCQK) sums.
@@ -190,13 +190,13 @@ namespace APIWeb.Tests.Jobs
                 r = app.PostJson("api/FSENDApi/EditJS", "{djbh:'" + fh + "',billtype:" + billType + ",khdm:'KH1',ckdm:'CK1',gentype:1,username:'admin',spArr:['SP1','SP2'],rq:'2026-12-02'}");
                 Ok(r);
                 string xs = (string)r.Json["data"];
-                Assert.Equal(new[] { 3m, 5m }, db.Sql("select SL from " + order + "MX order by MXBH").QueryMany<decimal>().Select(x => x).Take(0).Concat(db.Sql("select SL_1 from " + order + "MX order by MXBH").QueryMany<decimal>()));
+                Assert.Equal(8m, db.Sql("select SL from " + bill + " where DJBH=@0 and BYZD3=@1", xs, fh).QuerySingle<decimal>());
+                Assert.Equal(new[] { 3m, 5m }, db.Sql("select SL_1 from " + order + "MX order by MXBH").QueryMany<decimal>());  // notified
                 var row = app.Get("api/FSENDApi/Get?billtype=" + billType + "&" + Rq.Replace("2026-12-01~", "2000-01-01~")).Json["data"]["rows"].Single();
                 Assert.Equal("1", (string)row["EXEIST"]);
                 Assert.Equal("error", (string)app.PostJson("api/FSENDApi/EditJS", "{djbh:'" + fh + "',billtype:" + billType + ",khdm:'KH1',ckdm:'CK1',gentype:1,username:'admin',spArr:['SP1']}").Json["flag"]);
 
                 // Settling the bill closes the notice and records the done quantities on notice and order lines.
-                var head = (JObject)db.Sql("select DJBH,RQ,QDDM,DM1,DM2,DM4,SL,JE,YSJE from " + bill).QuerySingle<JObject>();
                 Ok(app.PostJson("api/PFXHDApi/Edit", "{form:{BillType:" + billType + ",DJBH:'" + xs + "',RQ:'2026-12-02',QDDM:'QD1',DM1:'KH1',DM2:'CK1',DM4:'01',ZDR:'admin',YS:1,YSR:'admin',YSRQ:'2026-12-02',SL:8,JE:130,YSJE:130}}"));
                 Assert.Equal("1", db.Sql("select JS from " + notice).QuerySingle<string>());
                 Assert.Equal(new[] { 3m, 5m }, db.Sql("select SL_2 from " + notice + "MX order by MXBH").QueryMany<decimal>());
