@@ -354,10 +354,7 @@ namespace APIWeb.Tests.Jobs
                     return base.GetKnownRequestHeader(index);
                 }
                 public override byte[] GetPreloadedEntityBody() { return body; }
-                public override int GetPreloadedEntityBodyLength() { return body.Length; }
-                public override int GetTotalEntityBodyLength() { return body.Length; }
                 public override bool IsEntireEntityBodyIsPreloaded() { return true; }
-                public override int ReadEntityBody(byte[] buffer, int size) { return 0; }
             }
         }
     }

@@ -65,7 +65,7 @@ namespace APIWeb.Tests.Jobs
             r = app.Get("api/" + api + "/GetDetails?billtype=" + bt + "&djbh=" + djbh + "&dm1=KH1");
             Assert.Equal(new[] { 2m, 1m }, r.Json["data"]["DetailsOfGoods"].Select(g => (decimal)g["SL"]));
             Assert.Equal(10m, (decimal)r.Json["data"]["DetailsOfGoods"][0]["Details"][0]["AvailableSL"]);  // free stock of DM2
-            r = app.Get("api/" + api + "/Get?billtype=" + bt + "&billstatus=1&spdm=SP2&mxzy=行&bz=改&dm1=CK2&" + Rq);
+            r = app.Get("api/" + api + "/Get?billtype=" + bt + "&billstatus=0&spdm=SP2&mxzy=行&bz=改&dm1=CK2&" + Rq);
             Assert.Equal(djbh, (string)r.Json["data"]["rows"].Single()["DJBH"]);
             Ok(app.PostJson("api/" + api + "/EditPrint", "{djbh:'" + djbh + "',billtype:" + bt + ",count:2}"));
             return djbh;
