@@ -418,7 +418,7 @@ namespace API.Web.Models {
         private Tuple<bool, string> EditRK(EditEventArgs arg) {
 
             string sql = "EXEC Pro_UpdateSpKc @0,@1,@2,@3,@4";
-            db.Sql(sql, 0, 0, "QDDBDMX", arg.form.Value<string>("DJBH"), arg.form.Value<string>("DM2")).Execute();
+            db.Sql(sql, 0, 0, "QDTHDMX", arg.form.Value<string>("DJBH"), arg.form.Value<string>("DM2")).Execute();
 
             sql = "update QDTHD set YS='1',YSRQ=@1,YSR=@2 where DJBH=@0";
             db.Sql(sql, arg.form.Value<string>("DJBH"), arg.form.Value<string>("YSRQ"), arg.form.Value<string>("YSR")).Execute();
@@ -451,7 +451,7 @@ namespace API.Web.Models {
         /// <returns></returns>
         private bool VerifyStatusForSH(EditEventArgs arg) {
 
-            string sql = "select count(1) from QDDBD where DJBH = @0 and Isnull(SH,'0')='1'";
+            string sql = "select count(1) from QDTHD where DJBH = @0 and Isnull(SH,'0')='1'";
 
             int result = db.Sql(sql, arg.form.Value<string>("DJBH")).QuerySingle<int>();
 
