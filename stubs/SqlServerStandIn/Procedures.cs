@@ -94,15 +94,10 @@ namespace SqlServerStandIn
                 + " M WHERE M.DJBH = @__djbh AND " + SameGoods + ")", P("@__djbh", djbh), P("@__ckdm", ckdm));
         }
 
-        static string VoucherTable(object[] args, int kindArg, int receivableValue)
-        {
-            return IntArg(args, kindArg) == receivableValue ? "XHSKD" : "JHFKD";
-        }
-
         /// <summary>(voucher DJBH, 1 = receipt XHSKD / 0 = payment JHFKD, 0): recomputes the voucher's amounts from its lines.</summary>
         static void UpdateXJYH(StandInCommand.Runner run, object[] args)
         {
-            var head = VoucherTable(args, 1, 1);
+            var head = IntArg(args, 1) == 1 ? "XHSKD" : "JHFKD";
             run.NonQuery("UPDATE " + head + " SET JE = (SELECT IFNULL(SUM(JE), 0) FROM " + head + "MX WHERE DJBH = @__d), JE_1 = (SELECT IFNULL(SUM(JE_1), 0) FROM "
                 + head + "MX WHERE DJBH = @__d) WHERE DJBH = @__d", P("@__d", Arg(args, 0)));
         }

@@ -93,8 +93,6 @@ namespace SqlServerStandIn
                 rewriter = new TSqlRewriter(conn.DatabaseName, conn.AttachedNames);
             }
 
-            internal StandInConnection Connection { get { return conn; } }
-
             public void Execute()
             {
                 if (cmd.CommandType == CommandType.StoredProcedure)
@@ -175,7 +173,8 @@ namespace SqlServerStandIn
 
             void Run(string sql, bool isQuery, bool last, SqliteParameter[] extra = null)
             {
-                if (!isQuery || mode == Mode.NonQuery || (haveResult && mode != Mode.Reader))
+                // Statements, the queries of a non-query command and those after the first result only run.
+                if (!isQuery || mode == Mode.NonQuery || haveResult)
                 {
                     if (isQuery) { using (var c = NewCommand(sql, extra)) using (var r = c.ExecuteReader()) { while (r.Read()) { } } }
                     else Changes += NonQuery(sql, extra);
@@ -185,11 +184,6 @@ namespace SqlServerStandIn
                 {
                     using (var c = NewCommand(sql, extra)) ScalarValue = c.ExecuteScalar();
                     haveResult = true;
-                    return;
-                }
-                if (haveResult)
-                {
-                    using (var c = NewCommand(sql, extra)) using (var r = c.ExecuteReader()) { while (r.Read()) { } }
                     return;
                 }
                 haveResult = true;

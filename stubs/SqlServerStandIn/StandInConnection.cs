@@ -19,9 +19,6 @@ namespace SqlServerStandIn
         internal string DatabaseName = "";
         internal readonly HashSet<string> AttachedNames = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
 
-        public StandInConnection() { }
-        public StandInConnection(string connectionString) { this.connectionString = connectionString ?? ""; }
-
         internal SqliteConnection Inner { get { return inner; } }
 
         public override string ConnectionString
@@ -149,7 +146,7 @@ namespace SqlServerStandIn
             if (inner == null) throw new InvalidOperationException("The connection is not open.");
             // SQLite's BEGIN is issued at the transaction's first write (StandInCommand): reads before it see what others
             // committed (read committed, as on SQL Server) instead of a snapshot that a write could no longer follow.
-            CurrentTransaction = new StandInTransaction(this, null);
+            CurrentTransaction = new StandInTransaction(this);
             return CurrentTransaction;
         }
 
@@ -164,11 +161,7 @@ namespace SqlServerStandIn
         readonly StandInConnection connection;
         internal SqliteTransaction Inner;
 
-        internal StandInTransaction(StandInConnection connection, SqliteTransaction inner)
-        {
-            this.connection = connection;
-            Inner = inner;
-        }
+        internal StandInTransaction(StandInConnection connection) { this.connection = connection; }
 
         protected override DbConnection DbConnection { get { return connection; } }
         public override IsolationLevel IsolationLevel { get { return IsolationLevel.Serializable; } }

@@ -9,8 +9,5 @@ namespace SqlServerStandIn
         public static readonly StandInFactory Instance = new StandInFactory();
 
         public override DbConnection CreateConnection() { return new StandInConnection(); }
-        public override DbCommand CreateCommand() { return new StandInCommand(); }
-        public override DbParameter CreateParameter() { return new StandInParameter(); }
-        public override DbConnectionStringBuilder CreateConnectionStringBuilder() { return new DbConnectionStringBuilder(); }
     }
 }

@@ -1,5 +1,5 @@
 // SQL Server stand-in for this machine: rewrites one T-SQL statement (as a token tree) into SQLite statements:
-// TOP, WITH (NOLOCK), ISNULL, GETDATE, CONVERT/CAST, DATEPART/DATEDIFF/DATEADD/STR/SUBSTRING/LEN/CHARINDEX/LEFT/RIGHT,
+// TOP, WITH (NOLOCK), ISNULL, GETDATE, CONVERT/CAST, DATEPART/DATEDIFF/STR/SUBSTRING,
 // string +, [brackets], dbo., three-part names, UPDATE … FROM and DELETE … FROM with SQL Server's meaning,
 // ## temp tables, SELECT … INTO, catalog views, and the T-SQL DDL dialect (identity, timestamp, constraints, ON [PRIMARY]).
 using System;
@@ -66,10 +66,7 @@ namespace SqlServerStandIn
                 {
                     L.RemoveAt(j); j--; continue;
                 }
-                if (n.Kind == TokKind.Param && (n.Text.Equals("@@IDENTITY", StringComparison.OrdinalIgnoreCase)))
-                    L[j] = Node.Raw("last_insert_rowid()");
                 if (n.Is("COLLATE") && j + 1 < L.Count && L[j + 1].IsName) L[j + 1] = Node.Word("NOCASE");
-                if (n.Kind == TokKind.Word && n.Upper == "CURRENT_TIMESTAMP") L[j] = Node.Raw("datetime('now','localtime')", true);
             }
 
             // function calls
@@ -114,38 +111,9 @@ namespace SqlServerStandIn
                 case "ISNULL":
                     return new List<Node> { Node.Word("IFNULL"), group };
                 case "GETDATE":
-                case "SYSDATETIME":
                     return One(Node.Raw("datetime('now','localtime')", true));
-                case "GETUTCDATE":
-                    return One(Node.Raw("datetime('now')", true));
-                case "NEWID":
-                    return One(Node.Raw("lower(hex(randomblob(16)))", true));
-                case "SCOPE_IDENTITY":
-                    return One(Node.Raw("last_insert_rowid()"));
-                case "COUNT_BIG":
-                    return new List<Node> { Node.Word("COUNT"), group };
-                case "DB_NAME":
-                    return One(Node.Str(ownDatabase));
                 case "SUBSTRING":
                     return new List<Node> { Node.Word("substr"), group };
-                case "LEN":
-                    return a.Count == 1 ? One(Node.Raw("length(rtrim(" + E(a[0]) + "))")) : null;
-                case "DATALENGTH":
-                    return new List<Node> { Node.Word("length"), group };
-                case "CHARINDEX":
-                    if (a.Count == 2) return One(Node.Raw("instr(" + E(a[1]) + ", " + E(a[0]) + ")"));
-                    if (a.Count == 3)
-                    {
-                        var sub = "instr(substr(" + E(a[1]) + ", " + E(a[2]) + "), " + E(a[0]) + ")";
-                        return One(Node.Raw("(CASE WHEN " + sub + " > 0 THEN " + sub + " + (" + E(a[2]) + ") - 1 ELSE 0 END)"));
-                    }
-                    return null;
-                case "LEFT":
-                    return a.Count == 2 ? One(Node.Raw("substr(" + E(a[0]) + ", 1, " + E(a[1]) + ")", true)) : null;
-                case "RIGHT":
-                    return a.Count == 2 ? One(Node.Raw("substr(" + E(a[0]) + ", -(" + E(a[1]) + "))", true)) : null;
-                case "ROUND":
-                    return a.Count == 3 ? One(Node.Raw("round(" + E(a[0]) + ", " + E(a[1]) + ")")) : null;
                 case "STR":
                     {
                         if (a.Count == 0) return null;
@@ -153,17 +121,10 @@ namespace SqlServerStandIn
                         var dec = a.Count > 2 ? E(a[2]) : "0";
                         return One(Node.Raw("printf('%*.*f', " + len + ", " + dec + ", " + E(a[0]) + ")", true));
                     }
-                case "YEAR": return a.Count == 1 ? One(Node.Raw(DatePart("year", E(a[0])))) : null;
-                case "MONTH": return a.Count == 1 ? One(Node.Raw(DatePart("month", E(a[0])))) : null;
-                case "DAY": return a.Count == 1 ? One(Node.Raw(DatePart("day", E(a[0])))) : null;
                 case "DATEPART":
                     return a.Count == 2 ? One(Node.Raw(DatePart(E(a[0]), E(a[1])))) : null;
-                case "DATENAME":
-                    return a.Count == 2 ? One(Node.Raw("CAST(" + DatePart(E(a[0]), E(a[1])) + " AS TEXT)", true)) : null;
                 case "DATEDIFF":
                     return a.Count == 3 ? One(Node.Raw(DateDiff(E(a[0]), E(a[1]), E(a[2])))) : null;
-                case "DATEADD":
-                    return a.Count == 3 ? One(Node.Raw(DateAdd(E(a[0]), E(a[1]), E(a[2])), true)) : null;
                 case "CONVERT":
                     if (a.Count < 2) return null;
                     return One(Convert(a[0], E(a[1]), a.Count > 2 ? E(a[2]) : null));
@@ -181,15 +142,8 @@ namespace SqlServerStandIn
                 case "OBJECTPROPERTY":
                     {
                         if (a.Count != 2 || a[1].Count != 1 || a[1][0].Kind != TokKind.Str) return null;
-                        string xtype;
-                        switch (a[1][0].Text.ToUpperInvariant())
-                        {
-                            case "ISUSERTABLE": case "ISTABLE": xtype = "U"; break;
-                            case "ISPROCEDURE": xtype = "P"; break;
-                            case "ISVIEW": xtype = "V"; break;
-                            default: return One(Node.Raw("0"));
-                        }
-                        return One(Node.Raw("((" + E(a[0]) + ") IN (SELECT id FROM sysobjects WHERE xtype = '" + xtype + "'))"));
+                        if (!a[1][0].Text.Equals("IsUserTable", StringComparison.OrdinalIgnoreCase)) return One(Node.Raw("0"));
+                        return One(Node.Raw("((" + E(a[0]) + ") IN (SELECT id FROM sysobjects WHERE xtype = 'U'))"));
                     }
                 default:
                     return null;
@@ -203,74 +157,22 @@ namespace SqlServerStandIn
             return parts[parts.Length - 1].Trim().Trim('[', ']', '"');
         }
 
-        static string Part(string part)
-        {
-            switch (part.Trim().Trim('\'', '"').ToLowerInvariant())
-            {
-                case "year": case "yy": case "yyyy": return "year";
-                case "quarter": case "qq": case "q": return "quarter";
-                case "month": case "mm": case "m": return "month";
-                case "dayofyear": case "dy": case "y": return "dayofyear";
-                case "day": case "dd": case "d": return "day";
-                case "week": case "wk": case "ww": return "week";
-                case "weekday": case "dw": return "weekday";
-                case "hour": case "hh": return "hour";
-                case "minute": case "mi": case "n": return "minute";
-                case "second": case "ss": case "s": return "second";
-                default: return part.ToLowerInvariant();
-            }
-        }
-
         static string DatePart(string part, string x)
         {
-            switch (Part(part))
+            switch (part.Trim().ToLowerInvariant())
             {
                 case "year": return "CAST(strftime('%Y', " + x + ") AS INTEGER)";
                 case "quarter": return "((CAST(strftime('%m', " + x + ") AS INTEGER) + 2) / 3)";
                 case "month": return "CAST(strftime('%m', " + x + ") AS INTEGER)";
-                case "dayofyear": return "CAST(strftime('%j', " + x + ") AS INTEGER)";
-                case "day": return "CAST(strftime('%d', " + x + ") AS INTEGER)";
                 case "week": return "((CAST(strftime('%j', " + x + ") AS INTEGER) + CAST(strftime('%w', strftime('%Y-01-01', " + x + ")) AS INTEGER) - 1) / 7 + 1)";
-                case "weekday": return "(CAST(strftime('%w', " + x + ") AS INTEGER) + 1)";
-                case "hour": return "CAST(strftime('%H', " + x + ") AS INTEGER)";
-                case "minute": return "CAST(strftime('%M', " + x + ") AS INTEGER)";
-                case "second": return "CAST(strftime('%S', " + x + ") AS INTEGER)";
                 default: throw new NotSupportedException("SQL Server stand-in: DATEPART " + part);
             }
         }
 
         static string DateDiff(string part, string a, string b)
         {
-            switch (Part(part))
-            {
-                case "year": return "(" + DatePart("year", b) + " - " + DatePart("year", a) + ")";
-                case "quarter": return "((" + DatePart("year", b) + " * 4 + " + DatePart("quarter", b) + ") - (" + DatePart("year", a) + " * 4 + " + DatePart("quarter", a) + "))";
-                case "month": return "((" + DatePart("year", b) + " * 12 + " + DatePart("month", b) + ") - (" + DatePart("year", a) + " * 12 + " + DatePart("month", a) + "))";
-                case "day": case "dayofyear": return "CAST(julianday(date(" + b + ")) - julianday(date(" + a + ")) AS INTEGER)";
-                case "week": return "CAST((julianday(date(" + b + ", '-' || strftime('%w', " + b + ") || ' days')) - julianday(date(" + a + ", '-' || strftime('%w', " + a + ") || ' days'))) / 7 AS INTEGER)";
-                case "hour": return "CAST(round((julianday(strftime('%Y-%m-%d %H:00:00', " + b + ")) - julianday(strftime('%Y-%m-%d %H:00:00', " + a + "))) * 24) AS INTEGER)";
-                case "minute": return "CAST(round((julianday(strftime('%Y-%m-%d %H:%M:00', " + b + ")) - julianday(strftime('%Y-%m-%d %H:%M:00', " + a + "))) * 1440) AS INTEGER)";
-                case "second": return "CAST(round((julianday(" + b + ") - julianday(" + a + ")) * 86400) AS INTEGER)";
-                default: throw new NotSupportedException("SQL Server stand-in: DATEDIFF " + part);
-            }
-        }
-
-        static string DateAdd(string part, string n, string x)
-        {
-            string unit;
-            switch (Part(part))
-            {
-                case "year": unit = "years"; break;
-                case "quarter": return "datetime(" + x + ", ((" + n + ") * 3) || ' months')";
-                case "month": unit = "months"; break;
-                case "week": return "datetime(" + x + ", ((" + n + ") * 7) || ' days')";
-                case "day": case "dayofyear": case "weekday": unit = "days"; break;
-                case "hour": unit = "hours"; break;
-                case "minute": unit = "minutes"; break;
-                case "second": unit = "seconds"; break;
-                default: throw new NotSupportedException("SQL Server stand-in: DATEADD " + part);
-            }
-            return "datetime(" + x + ", (" + n + ") || ' " + unit + "')";
+            if (!part.Trim().Equals("day", StringComparison.OrdinalIgnoreCase)) throw new NotSupportedException("SQL Server stand-in: DATEDIFF " + part);
+            return "CAST(julianday(date(" + b + ")) - julianday(date(" + a + ")) AS INTEGER)";
         }
 
         /// <summary>CONVERT(type, x, style) and CAST(x AS type).</summary>
@@ -279,42 +181,16 @@ namespace SqlServerStandIn
             if (type.Count == 0) return Node.Raw(x);
             var name = type[0].Text.ToUpperInvariant();
             string len = type.Count > 1 && type[1].Kind == TokKind.Group ? E(type[1].Kids) : null;
-            if (len != null && len.Equals("max", StringComparison.OrdinalIgnoreCase)) len = null;
             switch (name)
             {
-                case "CHAR": case "VARCHAR": case "NCHAR": case "NVARCHAR": case "TEXT": case "NTEXT": case "SYSNAME":
+                case "CHAR": case "VARCHAR":
                     {
-                        string s;
-                        switch ((style ?? "").Trim())
-                        {
-                            case "": s = "CAST(" + x + " AS TEXT)"; break;
-                            case "120": case "20": s = "strftime('%Y-%m-%d %H:%M:%S', " + x + ")"; break;
-                            case "121": case "21": case "126": case "25": s = "strftime('%Y-%m-%d %H:%M:%f', " + x + ")"; break;
-                            case "23": s = "date(" + x + ")"; break;
-                            case "112": s = "strftime('%Y%m%d', " + x + ")"; break;
-                            case "111": s = "strftime('%Y/%m/%d', " + x + ")"; break;
-                            case "102": s = "strftime('%Y.%m.%d', " + x + ")"; break;
-                            case "108": case "8": case "24": s = "time(" + x + ")"; break;
-                            default: s = "CAST(" + x + " AS TEXT)"; break;
-                        }
+                        var s = (style ?? "").Trim() == "120" ? "strftime('%Y-%m-%d %H:%M:%S', " + x + ")" : "CAST(" + x + " AS TEXT)";
                         if (len != null) s = "substr(" + s + ", 1, " + len + ")";
                         return Node.Raw(s, true);
                     }
-                case "INT": case "BIGINT": case "SMALLINT": case "TINYINT": case "BIT":
+                case "BIGINT":
                     return Node.Raw("CAST(" + x + " AS INTEGER)");
-                case "DECIMAL": case "NUMERIC": case "MONEY": case "SMALLMONEY":
-                    {
-                        var args = len == null ? new string[0] : len.Split(',');
-                        if (args.Length == 2) return Node.Raw("round(CAST(" + x + " AS REAL), " + args[1].Trim() + ")");
-                        if (args.Length == 1) return Node.Raw("CAST(round(CAST(" + x + " AS REAL)) AS INTEGER)");
-                        return Node.Raw("CAST(" + x + " AS NUMERIC)");
-                    }
-                case "FLOAT": case "REAL":
-                    return Node.Raw("CAST(" + x + " AS REAL)");
-                case "DATE":
-                    return Node.Raw("date(" + x + ")", true);
-                case "DATETIME": case "SMALLDATETIME": case "DATETIME2":
-                    return Node.Raw("datetime(" + x + ")", true);
                 default:
                     return Node.Raw("CAST(" + x + " AS " + E(type) + ")");
             }

@@ -20,9 +20,8 @@ namespace APIWeb.Tests
     public sealed class TestApp : IDisposable
     {
         public string DataDirectory { get; }
-        public HttpConfiguration Config { get; }
-        public HttpServer Server { get; }
-        public HttpClient Client { get; }
+        private readonly HttpServer server;
+        private readonly HttpClient client;
 
         public TestApp()
         {
@@ -31,18 +30,18 @@ namespace APIWeb.Tests
             Directory.CreateDirectory(DataDirectory);
             AppDomain.CurrentDomain.SetData("DataDirectory", DataDirectory);
 
-            Config = new HttpConfiguration();
-            API.Web.WebApiConfig.Register(Config);
-            Config.IncludeErrorDetailPolicy = IncludeErrorDetailPolicy.Always;
-            Server = new HttpServer(Config);
-            Client = new HttpClient(Server) { BaseAddress = new Uri("http://localhost/") };
+            var config = new HttpConfiguration();
+            API.Web.WebApiConfig.Register(config);
+            config.IncludeErrorDetailPolicy = IncludeErrorDetailPolicy.Always;
+            server = new HttpServer(config);
+            client = new HttpClient(server) { BaseAddress = new Uri("http://localhost/") };
         }
 
         /// <summary>
         /// Mono: once System.Web starts in this AppDomain (ApplicationHost, HttpRuntime, HttpUtility), ConfigurationManager
         /// reads the web configuration (outside a site: machine.config only) instead of App.config. Puts App.config back.
         /// </summary>
-        public static void KeepAppConfig()
+        private static void KeepAppConfig()
         {
             // Starts System.Web here: ImageUtil reads HostingEnvironment inside a request, which would switch it mid-test.
             if (System.Web.Hosting.HostingEnvironment.IsHosted) return;
@@ -83,7 +82,7 @@ namespace APIWeb.Tests
 
         public Reply Send(HttpRequestMessage request)
         {
-            using (var response = Client.SendAsync(request).GetAwaiter().GetResult())
+            using (var response = client.SendAsync(request).GetAwaiter().GetResult())
             {
                 return new Reply((int)response.StatusCode,
                     response.Content == null ? "" : response.Content.ReadAsStringAsync().GetAwaiter().GetResult());
@@ -92,8 +91,8 @@ namespace APIWeb.Tests
 
         public void Dispose()
         {
-            Client.Dispose();
-            Server.Dispose();
+            client.Dispose();
+            server.Dispose();
             try { Directory.Delete(DataDirectory, true); } catch (IOException) { } catch (UnauthorizedAccessException) { }
         }
 

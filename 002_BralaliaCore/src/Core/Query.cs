@@ -96,11 +96,11 @@ namespace Bralalia.Core
             return name != null && byName.TryGetValue(name.Trim(), out cp) ? cp : null;
         }
 
-        /// <summary>Runs a comparer (Equal when null) and gives its condition; null when it gives none.</summary>
-        internal static string Render(string column, object value, Func<WhereData, string> cp, object[] extend)
+        /// <summary>Runs a comparer (Equal when null) and appends its condition, when it gives one.</summary>
+        internal static void Add(List<string> conditions, string column, object value, Func<WhereData, string> cp, object[] extend)
         {
             var text = (cp ?? Equal)(new WhereData { Column = column, Value = value, Extend = extend });
-            return string.IsNullOrWhiteSpace(text) ? null : text.Trim();
+            if (!string.IsNullOrWhiteSpace(text)) conditions.Add(text.Trim());
         }
 
         internal static string Join(List<string> conditions)
@@ -139,8 +139,7 @@ namespace Bralalia.Core
         /// <summary>Appends "column = 'value'" (cp null) or what cp gives; never dropped for an empty value.</summary>
         public ParamQuery AndWhere(string column, object value, Func<WhereData, string> cp = null, params object[] extend)
         {
-            var condition = Cp.Render(column, value, cp, extend);
-            if (condition != null) data.Conditions.Add(condition);
+            Cp.Add(data.Conditions, column, value, cp, extend);
             return this;
         }
 
@@ -223,8 +222,7 @@ namespace Bralalia.Core
         public ParamUpdate Column(string column, object value) { Columns.Add(new KeyValuePair<string, object>(column, value)); return this; }
         public ParamUpdate AndWhere(string column, object value, Func<WhereData, string> cp = null, params object[] extend)
         {
-            var condition = Cp.Render(column, value, cp, extend);
-            if (condition != null) Conditions.Add(condition);
+            Cp.Add(Conditions, column, value, cp, extend);
             return this;
         }
         public string Table { get; set; }
@@ -242,8 +240,7 @@ namespace Bralalia.Core
         public ParamDelete From(string table) { Table = table; return this; }
         public ParamDelete AndWhere(string column, object value, Func<WhereData, string> cp = null, params object[] extend)
         {
-            var condition = Cp.Render(column, value, cp, extend);
-            if (condition != null) Conditions.Add(condition);
+            Cp.Add(Conditions, column, value, cp, extend);
             return this;
         }
         public string Table { get; set; }

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 using System.Linq;
 using System.Text.RegularExpressions;
 using System.Xml.Linq;
@@ -26,8 +25,7 @@ namespace Bralalia.Core
                 string value;
                 if (name == null) return null;
                 if (values.TryGetValue(name, out value)) return value;
-                var dot = name.LastIndexOf('.');
-                return dot >= 0 && values.TryGetValue(name.Substring(dot + 1).Trim(), out value) ? value : null;
+                return values.TryGetValue(Bare(name), out value) ? value : null;
             }
             set
             {
@@ -134,9 +132,8 @@ namespace Bralalia.Core
                 if (ignoreEmpty && string.IsNullOrWhiteSpace(value)) continue;
                 var extend = ((string)field.Attribute("extend") ?? "").Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries)
                     .Select(s => (object)s.Trim()).ToArray();
-                var condition = Cp.Render(((string)field.Attribute("name") ?? "").Trim(), value ?? "",
+                Cp.Add(conditions, ((string)field.Attribute("name") ?? "").Trim(), value ?? "",
                     Cp.ByName((string)field.Attribute("cp")) ?? defaultCp, extend);
-                if (condition != null) conditions.Add(condition);
             }
             return conditions;
         }
@@ -173,7 +170,6 @@ namespace Bralalia.Core
             if (value != null)
             {
                 if (value.Value is bool) return (bool)value.Value ? "1" : "0";
-                if (value.Value is DateTimeOffset) return ((DateTimeOffset)value.Value).ToString("yyyy-MM-dd HH:mm:ss.FFF", CultureInfo.InvariantCulture);
                 return Cp.Text(value.Value);
             }
             var array = token as JArray;
