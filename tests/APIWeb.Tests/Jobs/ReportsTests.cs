@@ -182,7 +182,7 @@ namespace APIWeb.Tests.Jobs
                 Assert.Equal(new[] { 6m, 3m, 3m, 1m, 2m, 2m, 1m }, new[] { "DDSL", "YXSL", "ZZSL", "TZSL", "WTZSL", "WGSL", "WWGSL" }.Select(k => (decimal)r[k]));
 
                 const string period = "rq_s=2026-12-01&rq_e=2026-12-31";
-                r = Data(app, "api/ReportApi/GetWLZForGHS?allchannels=1&allareas=1&allvendors=1&usercode=admin&" + period)["rows"].Single();
+                r = Data(app, "api/ReportApi/GetWLZForGHS?ghsdm=G1&allchannels=1&allareas=1&allvendors=1&usercode=admin&" + period)["rows"].Single();
                 Assert.Equal(new[] { 1020m, 60m, 960m, 500m, 460m }, new[] { "JHJE", "THJE", "BQYF", "BQFK", "QMJE" }.Select(k => (decimal)r[k]));
                 Assert.Equal("对不起,缺少参数allvendors", Error(app, "api/ReportApi/GetWLZForGHS?allchannels=1&allareas=1&" + period));
                 var rows = Data(app, "api/ReportApi/GetWLZMXForGHS?ghsdm=G1&" + period);
