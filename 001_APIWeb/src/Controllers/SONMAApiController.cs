@@ -136,6 +136,7 @@ namespace API.Web.Controllers
             StreamReader reader = new StreamReader(responseStream, Encoding.GetEncoding("utf-8"));
             string retString = reader.ReadToEnd();
             JObject jsonObject = (Newtonsoft.Json.Linq.JObject)JsonConvert.DeserializeObject(retString);
+            reader.Close();
             return jsonObject;
         }
 

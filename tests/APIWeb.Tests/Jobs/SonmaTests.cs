@@ -84,6 +84,8 @@ namespace APIWeb.Tests.Jobs
                 Assert.Equal("示例商户", (string)r.Json["data"]["user"]);
                 Assert.Equal(new API.Web.Models.SonmaService().ConvertXmlToString(), (string)r.Json["data"]["template"]);
                 Assert.Contains("packno=\"2001\"", (string)r.Json["data"]["template"]);
+                // Again: the first upload gave its connections back.
+                Assert.Equal("success", (string)app.Get("api/SONMAApi/GetTemplate").Json["flag"]);
             }
         }
     }
