@@ -45,7 +45,6 @@ SONMA_PORT=$(sed -n 's|.*<HostUrl>http://127\.0\.0\.1:\([0-9]*\).*|\1|p' "$SITE/
 setsid nohup mono "$RUN/sonma/SonmaServer.exe" "$SONMA_PORT" "$SITE/Config/Sonma.xml" > "$RUN/sonma.log" 2>&1 < /dev/null &
 echo $! > "$RUN/sonma.pid"
 
-export MONO_IOMAP=all
 setsid nohup fastcgi-mono-server4 --applications="/:$SITE" --socket="tcp:127.0.0.1:$FCGI_PORT" \
     --printlog --loglevels=Standard > "$RUN/fastcgi.log" 2>&1 < /dev/null &
 echo $! > "$RUN/fastcgi.pid"

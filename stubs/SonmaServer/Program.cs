@@ -5,7 +5,7 @@
 //                                  issued for that request (valid until exp, for that scope);
 //   POST LoginUrl   username=..&password=..  a plain sign-in: answers {"token": ...} for the posted user;
 //   POST TemplateUrl token=..&template=..    checks the token and stores the template, answering what it stored.
-// Start: mono SonmaServer.exe <port> <path of Sonma.xml>   (or env SONMA_PORT, SONMA_SETTINGS); it prints
+// Start: mono SonmaServer.exe <port> <path of Sonma.xml>; it prints
 // "SonmaServer listening on http://127.0.0.1:<port>/" once it accepts requests.
 using System;
 using System.Collections.Concurrent;
@@ -37,13 +37,12 @@ namespace SonmaServer
 
         public static int Main(string[] args)
         {
-            string port = args.Length > 0 ? args[0] : Environment.GetEnvironmentVariable("SONMA_PORT");
-            string settings = args.Length > 1 ? args[1] : Environment.GetEnvironmentVariable("SONMA_SETTINGS");
-            if (string.IsNullOrEmpty(port) || string.IsNullOrEmpty(settings))
+            if (args.Length < 2)
             {
-                Console.Error.WriteLine("usage: SonmaServer.exe <port> <path of Sonma.xml>  (or env SONMA_PORT, SONMA_SETTINGS)");
+                Console.Error.WriteLine("usage: SonmaServer.exe <port> <path of Sonma.xml>");
                 return 2;
             }
+            string port = args[0], settings = args[1];
             XmlDocument doc = new XmlDocument();
             doc.Load(settings);
             Func<string, string> get = key => { XmlNode n = doc.DocumentElement.SelectSingleNode(key); return n == null ? "" : n.InnerText.Trim(); };

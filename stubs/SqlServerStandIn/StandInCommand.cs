@@ -95,12 +95,6 @@ namespace SqlServerStandIn
 
             public void Execute()
             {
-                if (cmd.CommandType == CommandType.StoredProcedure)
-                {
-                    var args = cmd.parameters.Items.Select(p => p.Value).ToArray();
-                    RunProcedure(cmd.CommandText.Trim(), args, true);
-                    return;
-                }
                 var stmts = TSqlBatch.Parse(cmd.CommandText ?? "");
                 RunList(stmts, true);
             }

@@ -22,7 +22,7 @@ namespace SqlServerStandIn
     static class TSqlBatch
     {
         static readonly HashSet<string> Starters = new HashSet<string>(StringComparer.OrdinalIgnoreCase)
-        { "INSERT", "UPDATE", "DELETE", "CREATE", "ALTER", "DROP", "EXEC", "EXECUTE", "IF", "BEGIN", "END", "ELSE", "DECLARE", "TRUNCATE", "PRINT", "RETURN", "GO", "USE", "COMMIT", "ROLLBACK", "SET" };
+        { "INSERT", "UPDATE", "DELETE", "CREATE", "ALTER", "DROP", "EXEC", "EXECUTE", "IF", "BEGIN", "END", "ELSE", "DECLARE", "RETURN", "GO", "SET" };
 
         public static List<Stmt> Parse(string sql)
         {
@@ -65,7 +65,6 @@ namespace SqlServerStandIn
             }
             if (n.Is("BEGIN"))
             {
-                if (i + 1 < nodes.Count && (nodes[i + 1].Is("TRAN") || nodes[i + 1].Is("TRANSACTION"))) { i += 2; return new Stmt { Kind = StmtKind.Skip }; }
                 i++;
                 var block = new Stmt { Kind = StmtKind.Block, Body = new List<Stmt>() };
                 while (i < nodes.Count)
@@ -81,7 +80,6 @@ namespace SqlServerStandIn
             if (n.Is("EXEC") || n.Is("EXECUTE"))
             {
                 i++;
-                if (i < nodes.Count && nodes[i].Kind == TokKind.Param && i + 1 < nodes.Count && nodes[i + 1].IsOp("=")) i += 2; // @ret = proc
                 var name = "";
                 while (i < nodes.Count && nodes[i].IsName)
                 {
@@ -95,10 +93,8 @@ namespace SqlServerStandIn
                     var a = nodes[i];
                     if (a.IsOp(";") || (a.Kind == TokKind.Word && (Starters.Contains(a.Text) || a.Is("SELECT")))) break;
                     var arg = new List<Node>();
-                    if (a.Kind == TokKind.Param && i + 1 < nodes.Count && nodes[i + 1].IsOp("=")) i += 2; // named argument
                     if (i < nodes.Count && nodes[i].IsOp("-")) arg.Add(nodes[i++]);
                     if (i < nodes.Count) arg.Add(nodes[i++]);
-                    if (i < nodes.Count && (nodes[i].Is("OUTPUT") || nodes[i].Is("OUT"))) i++;
                     args.Add(arg);
                     if (i < nodes.Count && nodes[i].IsOp(",")) { i++; continue; }
                     break;
@@ -114,7 +110,7 @@ namespace SqlServerStandIn
                 return new Stmt { Kind = StmtKind.CreateProc, Name = name, Text = source };
             }
             if (n.Is("RETURN")) { i++; return new Stmt { Kind = StmtKind.Return }; }
-            if (n.Is("DECLARE") || n.Is("SET") || n.Is("PRINT") || n.Is("GO") || n.Is("USE") || n.Is("COMMIT") || n.Is("ROLLBACK"))
+            if (n.Is("DECLARE") || n.Is("SET") || n.Is("GO"))
             {
                 i++;
                 SkipStatement(nodes, ref i, false);

@@ -26,11 +26,8 @@ namespace SqlServerStandIn
             this.attached = attached ?? new string[0];
         }
 
-        static readonly HashSet<string> TableHints = new HashSet<string>(StringComparer.OrdinalIgnoreCase)
-        { "NOLOCK", "ROWLOCK", "UPDLOCK", "HOLDLOCK", "READPAST", "TABLOCK", "TABLOCKX", "PAGLOCK", "READUNCOMMITTED", "READCOMMITTED", "XLOCK", "INDEX", "NOWAIT" };
-
         static readonly HashSet<string> TextFunctions = new HashSet<string>(StringComparer.OrdinalIgnoreCase)
-        { "SUBSTR", "SUBSTRING", "LTRIM", "RTRIM", "TRIM", "REPLACE", "UPPER", "LOWER", "LEFT", "RIGHT", "STR", "CHAR", "NCHAR", "STRFTIME", "DATE", "DATETIME", "TIME", "PRINTF", "HEX", "QUOTENAME", "DATENAME", "SPACE", "REPLICATE" };
+        { "SUBSTR", "SUBSTRING", "TRIM", "REPLACE", "LOWER", "STR" };
 
         static readonly HashSet<string> CompareOps = new HashSet<string> { "=", "<>", "!=", "<", ">", "<=", ">=" };
 
@@ -58,7 +55,7 @@ namespace SqlServerStandIn
                     else if (attached.Contains(n.Text)) L[j] = Node.Ident(n.Text);
                 }
                 if (n.Is("WITH") && j + 1 < L.Count && L[j + 1].Kind == TokKind.Group && L[j + 1].Kids.Count > 0
-                    && L[j + 1].Kids[0].Kind == TokKind.Word && TableHints.Contains(L[j + 1].Kids[0].Text))
+                    && L[j + 1].Kids[0].Is("NOLOCK"))
                 {
                     L.RemoveRange(j, 2); j--; continue;
                 }

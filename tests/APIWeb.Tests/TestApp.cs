@@ -71,15 +71,6 @@ namespace APIWeb.Tests
             });
         }
 
-        /// <summary>POST of a form body (application/x-www-form-urlencoded).</summary>
-        public Reply PostForm(string url, params string[] namesAndValues)
-        {
-            var fields = new System.Collections.Generic.List<System.Collections.Generic.KeyValuePair<string, string>>();
-            for (int i = 0; i + 1 < namesAndValues.Length; i += 2)
-                fields.Add(new System.Collections.Generic.KeyValuePair<string, string>(namesAndValues[i], namesAndValues[i + 1]));
-            return Send(new HttpRequestMessage(HttpMethod.Post, url) { Content = new FormUrlEncodedContent(fields) });
-        }
-
         public Reply Send(HttpRequestMessage request)
         {
             using (var response = client.SendAsync(request).GetAwaiter().GetResult())

@@ -7,7 +7,7 @@ using System.Data.Common;
 namespace Bralalia.Data
 {
     /// <summary>Value types for typed parameters of the builders.</summary>
-    public enum DataTypes { String, Int32, Int64, Decimal, Double, DateTime, Boolean, Object }
+    public enum DataTypes { String }
 
     /// <summary>Opens database contexts by the name of a connection string of the config file.</summary>
     public static class Db
@@ -42,7 +42,7 @@ namespace Bralalia.Data
         /// <summary>Runs the batch; rows affected.</summary>
         int Execute();
         /// <summary>Scalar T: first column of the first row, default when no row or NULL. object: the row as a
-        /// <see cref="DynamicRow"/> or null. A class: the row mapped by column name, or null.</summary>
+        /// <see cref="DynamicRow"/> or null. A class: the row mapped by column name, or null. Callers pass no mapper.</summary>
         T QuerySingle<T>(Action<T, IDataReader> customMapper = null);
         List<T> QueryMany<T>();
     }
@@ -56,7 +56,6 @@ namespace Bralalia.Data
     public interface IUpdateBuilder
     {
         IUpdateBuilder Column(string column, object value);
-        IUpdateBuilder Where(string column, object value, DataTypes type = DataTypes.String);
         /// <summary>A condition written as SQL text, joined with AND.</summary>
         IUpdateBuilder WhereSql(string condition);
         int Execute();

@@ -151,16 +151,7 @@ namespace Bralalia.Data
         public TypedValue(object value, DataTypes type)
         {
             Value = value;
-            switch (type)
-            {
-                case DataTypes.String: Type = DbType.String; break;
-                case DataTypes.Int32: Type = DbType.Int32; break;
-                case DataTypes.Int64: Type = DbType.Int64; break;
-                case DataTypes.Decimal: Type = DbType.Decimal; break;
-                case DataTypes.Double: Type = DbType.Double; break;
-                case DataTypes.DateTime: Type = DbType.DateTime; break;
-                case DataTypes.Boolean: Type = DbType.Boolean; break;
-            }
+            if (type == DataTypes.String) Type = DbType.String;
         }
     }
 
@@ -189,9 +180,7 @@ namespace Bralalia.Data
                 using (var reader = cmd.ExecuteReader())
                 {
                     if (!reader.Read()) return default(T);
-                    var result = RowMapper.Map<T>(reader);
-                    if (customMapper != null) customMapper(result, reader);
-                    return result;
+                    return RowMapper.Map<T>(reader);
                 }
             });
         }
@@ -286,12 +275,6 @@ namespace Bralalia.Data
         public IUpdateBuilder Column(string column, object value)
         {
             columns.Add(new KeyValuePair<string, object>(column, value));
-            return this;
-        }
-
-        public IUpdateBuilder Where(string column, object value, DataTypes type = DataTypes.String)
-        {
-            AddWhere(column, value, type);
             return this;
         }
 

@@ -57,14 +57,6 @@ namespace Bralalia.Utils
                 {
                     s = s.Trim();
                     if (s.Length == 0) return false;
-                    if (target.IsEnum) { result = Enum.Parse(target, s, true); return true; }
-                    if (target == typeof(Guid)) { result = new Guid(s); return true; }
-                    if (target == typeof(DateTime)) { result = DateTime.Parse(s, CultureInfo.InvariantCulture); return true; }
-                    if (target == typeof(bool))
-                    {
-                        if (s == "1" || s == "0") { result = s == "1"; return true; }
-                        result = bool.Parse(s); return true;
-                    }
                     if (IsNumeric(target))
                     {
                         decimal d;
@@ -73,7 +65,6 @@ namespace Bralalia.Utils
                         value = d;
                     }
                 }
-                if (target.IsEnum) { result = Enum.ToObject(target, Convert.ToInt64(value, CultureInfo.InvariantCulture)); return true; }
                 if (!(value is IConvertible)) return false;
                 result = Convert.ChangeType(value, target, CultureInfo.InvariantCulture);
                 return true;

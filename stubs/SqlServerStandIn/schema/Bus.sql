@@ -1,4 +1,4 @@
--- SQL Server stand-in for this machine: schema of the ERP account database (SQLite), from shared/spec/db.md.
+-- SQL Server stand-in for this machine: schema of the ERP account database (SQLite), as the code uses it.
 -- Tables and columns that ExecuteSql creates or adds at start are left out: the program makes them through the stand-in.
 CREATE TABLE CangKu (
   BYZD15 varchar(20) COLLATE NOCASE,
