@@ -4,8 +4,6 @@ using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
-using System.Runtime.CompilerServices;
-using System.Web.Hosting;
 using Bralalia.Data;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -255,27 +253,21 @@ namespace APIWeb.Tests.Jobs
             }
         }
 
-        /// <summary>J17: the upload actions read the posted files through HttpContext, so the site runs as ASP.NET hosts it
-        /// (Global.asax, Web.config, this test's output as bin/, in its own AppDomain) and gets real multipart requests.</summary>
+        /// <summary>The upload actions read the posted files through HttpContext, so the site runs as ASP.NET hosts it
+        /// (<see cref="TestSite"/>) and gets real multipart requests.</summary>
         [Fact]
         public void J17_pictures_are_uploaded_resized_watermarked_listed_and_deleted_under_the_sites_GoodsImages()
         {
-            string root = Path.Combine(Path.GetTempPath(), "apiweb-pictures-" + Guid.NewGuid().ToString("N"));
-            try
+            using (var site = new TestSite())
             {
-                string web = Path.GetFullPath(Path.Combine(SourceDir(), "..", "..", "..", "001_APIWeb"));
-                Copy(AppDomain.CurrentDomain.BaseDirectory, Path.Combine(root, "bin"));
-                File.Copy(Path.Combine(web, "Web.config"), Path.Combine(root, "Web.config"));
-                File.Copy(Path.Combine(web, "Global.asax"), Path.Combine(root, "Global.asax"));
-                var site = (SiteHost)ApplicationHost.CreateApplicationHost(typeof(SiteHost), "/", root);
                 site.Execute("insert into DanWei(DWDM,DWMC) values('001','piece')");
                 for (int i = 1; i <= 10; i++) site.Execute("insert into FJSX" + i + "(SXDM,SXMC) values('001','one')");
                 site.Execute("insert into ShangPin(SPDM,SPMC,DWMC,FJSX1,FJSX2,FJSX3,FJSX4,FJSX5,FJSX6,FJSX7,FJSX8,FJSX9,FJSX10) values('A1001','Tee','001','001','001','001','001','001','001','001','001','001','001')");
-                string goods = Path.Combine(root, "GoodsImages", "A1001");
+                string goods = Path.Combine(site.Root, "GoodsImages", "A1001");
 
                 Assert.Equal("200 上传成功", Post(site, "UploadImg", Form("spdm", "A1001", "uploadflag", "1"), "big.jpg"));
                 using (var image = Image.FromFile(Path.Combine(goods, "big.jpg"))) Assert.Equal("800x500", image.Width + "x" + image.Height);
-                Assert.True(File.Exists(Path.Combine(root, "App_Data", "Pic3000", "big.jpg")));
+                Assert.True(File.Exists(Path.Combine(site.Root, "App_Data", "Pic3000", "big.jpg")));
                 Assert.Equal("big.jpg", site.Scalar("select PIC from ShangPin"));
 
                 Assert.Equal("200 上传成功", Post(site, "UploadMultipleImg", Form("spdm", "A1001", "uploadflag", "1", "usercode", "admin", "watermark", "1"), "b.jpg", "c.jpg"));
@@ -287,12 +279,8 @@ namespace APIWeb.Tests.Jobs
                 var reply = JToken.Parse(site.Send("POST", "api/ShangPinApi/EditDeleteMulImages", "application/json", System.Text.Encoding.UTF8.GetBytes("{\"spdm\":\"A1001\",\"pic\":\"b.jpg\"}")).Substring(4));
                 Assert.Equal("删除成功", (string)reply["msg"]);
                 Assert.False(File.Exists(Path.Combine(goods, "b.jpg")));
-                var list = JToken.Parse(site.Send("GET", "api/ShangPinApi/GetOfImageAssistant?goodsextend=A1001", null, null).Substring(4))["data"]["rows"][0];
+                var list = JToken.Parse(site.Send("GET", "api/ShangPinApi/GetOfImageAssistant?goodsextend=A1001").Substring(4))["data"]["rows"][0];
                 Assert.Equal("c.jpg/c.jpg", list["PIC"] + "/" + string.Join(",", list["MulImages"].Select(x => x["PIC"])));
-            }
-            finally
-            {
-                try { Directory.Delete(root, true); } catch (IOException) { } catch (UnauthorizedAccessException) { }
             }
         }
 
@@ -304,58 +292,12 @@ namespace APIWeb.Tests.Jobs
         }
 
         /// <summary>"status msg" of a multipart upload of the named pictures (the first 1600x1000, the others 400x300).</summary>
-        private static string Post(SiteHost site, string action, MultipartFormDataContent form, params string[] files)
+        private static string Post(TestSite site, string action, MultipartFormDataContent form, params string[] files)
         {
             for (int i = 0; i < files.Length; i++) form.Add(new ByteArrayContent(i == 0 && files.Length == 1 ? Jpeg(1600, 1000) : Jpeg(400, 300)), "file" + i, files[i]);
             byte[] body = form.ReadAsByteArrayAsync().GetAwaiter().GetResult();
             string reply = site.Send("POST", "api/ShangPinApi/" + action, form.Headers.ContentType.ToString(), body);
             return reply.Substring(0, 4) + JToken.Parse(reply.Substring(4))["msg"];
-        }
-
-        private static string SourceDir([CallerFilePath] string file = "") { return Path.GetDirectoryName(file); }
-
-        private static void Copy(string from, string to)
-        {
-            Directory.CreateDirectory(to);
-            foreach (var f in Directory.GetFiles(from)) File.Copy(f, Path.Combine(to, Path.GetFileName(f)));
-            foreach (var d in Directory.GetDirectories(from)) Copy(d, Path.Combine(to, Path.GetFileName(d)));
-        }
-
-        /// <summary>Runs inside the hosted site's AppDomain: requests through HttpRuntime, SQL on the site's database.</summary>
-        public sealed class SiteHost : MarshalByRefObject
-        {
-            public string Send(string verb, string url, string contentType, byte[] body)
-            {
-                var output = new StringWriter();
-                var parts = url.Split('?');
-                var request = new Request(parts[0], parts.Length > 1 ? parts[1] : "", output, verb, contentType, body ?? new byte[0]);
-                System.Web.HttpRuntime.ProcessRequest(request);
-                return request.Status + " " + output;
-            }
-
-            public void Execute(string sql) { using (var db = Db.Context("Bus")) db.Sql(sql).Execute(); }
-            public string Scalar(string sql) { using (var db = Db.Context("Bus")) return db.Sql(sql).QuerySingle<string>(); }
-
-            private sealed class Request : SimpleWorkerRequest
-            {
-                private readonly string verb, contentType;
-                private readonly byte[] body;
-                public Request(string page, string query, TextWriter output, string verb, string contentType, byte[] body) : base(page, query, output)
-                {
-                    this.verb = verb; this.contentType = contentType; this.body = body;
-                }
-                public int Status { get; private set; }
-                public override void SendStatus(int statusCode, string statusDescription) { Status = statusCode; base.SendStatus(statusCode, statusDescription); }
-                public override string GetHttpVerbName() { return verb; }
-                public override string GetKnownRequestHeader(int index)
-                {
-                    if (index == HeaderContentType) return contentType;
-                    if (index == HeaderContentLength) return body.Length.ToString();
-                    return base.GetKnownRequestHeader(index);
-                }
-                public override byte[] GetPreloadedEntityBody() { return body; }
-                public override bool IsEntireEntityBodyIsPreloaded() { return true; }
-            }
         }
     }
 }
