@@ -333,7 +333,7 @@ namespace API.Web.Controllers
             req.SetRequestData(data["condition"]);
             ParamQuery paramQuery = req.ToParamQuery();
             var priceField = "BZSJ";
-            var map = new string[]{"BZJJ","JJ1","JJ2","BZSJ","SJ1","SJ2","SJ3","SJ4","SJ5"};
+            var map = new string[]{"BZJJ","JJ1","JJ2","BZSJ","BZSJ","SJ1","SJ2","SJ3","SJ4","SJ5"};
             int BYZD1 = data["form"].Value<int>("BYZD1");
             if(BYZD1 > 0)
                 priceField = map[BYZD1];

@@ -158,8 +158,8 @@ namespace APIWeb.Tests.Jobs
                 Assert.Equal(780m, db.Sql("select JE from YCJRD where DJBH=@0", djbh).QuerySingle<decimal>());
                 Assert.Equal(6m, db.Sql("select SL from YCJRDMX where DJBH=@0 and SPDM='SP1'", djbh).QuerySingle<decimal>());
 
-                // BillType 2: the transfer bill itself; BYZD1 4 prices at SJ1.
-                r = app.PostJson("api/SPYCDAPi/EditAutoCreate", "{form:{BillType:2,BYZD1:4," + form + "},condition:{djbh:'GT2'}}");
+                // BillType 2: the transfer bill itself; BYZD1 5 prices at SJ1.
+                r = app.PostJson("api/SPYCDAPi/EditAutoCreate", "{form:{BillType:2,BYZD1:5," + form + "},condition:{djbh:'GT2'}}");
                 djbh = (string)r.Json["data"]["DJBH"];
                 Assert.Equal(310m, db.Sql("select JE from SPYCD where DJBH=@0", djbh).QuerySingle<decimal>());   // 2 × 80 + 3 × 50
 

@@ -91,8 +91,8 @@ namespace APIWeb.Tests.Jobs
                 var db = Seed();
                 db.Sql(@"insert into DKGZT_FH(DJBH,MXBH,SPDM,GG1DM,GG2DM,SL) values('GT1','1','SP1','01','01',5);
                          insert into DKGZT_TH(DJBH,MXBH,SPDM,GG1DM,GG2DM,SL) values('GT1','1','SP1','01','01',1)").Execute();
-                // BillType 1 = notice; BYZD1 4 prices the lines at SJ1 (8): 4 × 8 = 32.
-                var r = app.PostJson("api/SPYCDAPi/EditAutoCreate", "{form:" + Form(",BillType:1,BYZD1:4,YSR:'admin'") + ",condition:{djbh:'GT1'}}");
+                // BillType 1 = notice; BYZD1 5 prices the lines at SJ1 (8): 4 × 8 = 32.
+                var r = app.PostJson("api/SPYCDAPi/EditAutoCreate", "{form:" + Form(",BillType:1,BYZD1:5,YSR:'admin'") + ",condition:{djbh:'GT1'}}");
                 Assert.Equal("success", (string)r.Json["flag"]);
                 string djbh = (string)r.Json["data"]["DJBH"];
                 Assert.Equal("1", db.Sql("select YS from YSEND where DJBH=@0", djbh).QuerySingle<string>());
