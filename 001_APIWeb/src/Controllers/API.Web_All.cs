@@ -10,6 +10,9 @@ namespace API.Web.Controllers
 {
     public partial class ReportApiController : ApiController {
 		public object GetJXCLSForDJ(RequestWrapper request) {
+            var checkArgument = CheckArgumentForGetJXCLSForDJ(request);
+            if (!checkArgument.Item1)
+                return GenRet.Error(checkArgument.Item2, "");
             dynamic result = new JXCLSTJService().GetJXCLSForDJ(request);
             return GenRet.Success("按单据级", result);
         }

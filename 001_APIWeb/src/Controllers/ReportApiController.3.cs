@@ -11,6 +11,9 @@ namespace API.Web.Controllers
     {
         public object GetSummaryOfOperations(RequestWrapper request)
         {
+            var checkArgument = CheckArgumentForGetSummaryOfOperations(request);
+            if (!checkArgument.Item1)
+                return GenRet.Error(checkArgument.Item2, "");
             // Each property set on this ExpandoObject becomes a field of the returned object under
             // the same name.
             dynamic ret = new ExpandoObject();

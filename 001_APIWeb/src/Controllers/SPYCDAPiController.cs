@@ -24,6 +24,9 @@ namespace API.Web.Controllers
         /// <returns>商品移仓单列表</returns>
         public object Get(RequestWrapper request)
         {
+            var checkArgument = CheckArgumentForGet(request);
+            if(!checkArgument.Item1)
+                return GenRet.Error(checkArgument.Item2);
             // 加载接口设置
             string setting = @"<settings defaultOrderBy='SPYCD.RQ Desc,SPYCD.DJBH Desc'>
                             <select>

@@ -94,7 +94,7 @@ namespace APIWeb.Tests.Jobs
             using (var app = new TestApp().Start())
             {
                 Seed();
-                var d = Data(app, "api/ReportApi/GetSummaryOfOperations?qddm=QD1&rq=" + Range);
+                var d = Data(app, "api/ReportApi/GetSummaryOfOperations?qddm=QD1&dm2=CK1&rq=" + Range);
                 // wholesale 250 + 300 - 100 (return) plus store distribution 270
                 Assert.Equal(720m, (decimal)d["TodaySaleMoney"]);
                 Assert.Equal(720m, (decimal)d["SevenDaysMoney"]);
@@ -102,6 +102,7 @@ namespace APIWeb.Tests.Jobs
                 Assert.Equal(new[] { 5m, 450m, 3m, 270m, -1m, -120m }, new[] { "PFXHDOfQuantity", "PFXHDOfMoney", "SDPHDOfQuantity", "SDPHDOfMoney", "RetailOfQuantity", "RetailOfMoney" }.Select(k => (decimal)d[k]));
                 Assert.Equal(new[] { 400m, 800m, 150m }, new[] { "TotalCustomerDebt", "TotalSupplierDebt", "SaleTotalIncome" }.Select(k => (decimal)d[k]));
                 Assert.Equal("现金:100, 银行:50", (string)d["SaleTotalIncomeDescribe"]);
+                Assert.Equal("对不起,缺少参数dm2", Error(app, "api/ReportApi/GetSummaryOfOperations?qddm=QD1&rq=" + Range));
             }
         }
 
@@ -130,6 +131,7 @@ namespace APIWeb.Tests.Jobs
                 Assert.Equal(new[] { null, "J1", "H1", "P1", "X1", "X2", "T1", null }, rows.Select(x => (string)x["DJBH"]));
                 Assert.Equal(new[] { 0m, 15m, 14m, 11m, 9m, 6m, 7m, 7m }, rows.Select(x => (decimal)x["SL"]));
                 Assert.Equal(new[] { 16m, 9m }, new[] { (decimal)d["footer"]["SL1"], (decimal)d["footer"]["SL2"] });
+                Assert.Equal("对不起,缺少参数rqlx", Error(app, "api/ReportApi/GetJXCLSForDJ?ckdm=CK1&spdm=SP1&rq_s=2026-12-01&rq_e=2026-12-31"));
             }
         }
 

@@ -48,8 +48,9 @@ namespace APIWeb.Tests.Jobs
                 r = app.Get("api/SPYCDAPi/GetDetails?djbh=" + djbh);
                 Assert.Equal(2m, (decimal)r.Json["data"][0]["SL"]);
                 Assert.Equal(8m, (decimal)r.Json["data"][0]["Details"][0]["AvailableSL"]);
-                r = app.Get("api/SPYCDAPi?usercode=admin&pageindex=0&pagesize=10&billstatus=1");
+                r = app.Get("api/SPYCDAPi?rq=2026-12-01~2026-12-31&allchannels=1&stocksbrowse=1&usercode=admin&pageindex=0&pagesize=10&billstatus=1");
                 Assert.Equal(djbh, (string)r.Json["data"]["rows"][0]["DJBH"]);
+                Assert.Equal("对不起,缺少参数usercode", (string)app.Get("api/SPYCDAPi?rq=2026-12-01~2026-12-31&allchannels=1&stocksbrowse=1&billstatus=1").Json["msg"]);
                 r = app.Get("api/SPYCDAPi/GetHistorySale?qddm=QD1&ckdm=CK1&khdm=CK2&spdm=SP1");
                 Assert.Equal(10m, (decimal)r.Json["data"]["LatestSale"]["DJ"]);
                 Assert.Equal(2m, (decimal)r.Json["data"]["LatestSaleCount"]["sale"]);
