@@ -138,7 +138,7 @@ namespace API.Web.Models
             ParamQuery query = request.ToParamQuery();
 
 
-            query.AndWhere("", "", (cp => string.Format("(A.RQ BETWEEN '{0}' AND '{1}')", SqlEscape(request["rq_s"]), SqlEscape(request["rq_e"]))));
+            query.AndWhere("", "", (cp => string.Format("({2} BETWEEN '{0}' AND '{1}')", SqlEscape(request["rq_s"]), SqlEscape(request["rq_e"]), request["rqlx"] == "1" ? "A.QRRQ" : "A.RQ")));
             //只查看自己管理的品牌
             if (!ValidateHelper.IsNull(request["allbreeds"]) && request["allbreeds"] == "0")
             {

@@ -132,6 +132,11 @@ namespace APIWeb.Tests.Jobs
                 Assert.Equal(new[] { 0m, 15m, 14m, 11m, 9m, 6m, 7m, 7m }, rows.Select(x => (decimal)x["SL"]));
                 Assert.Equal(new[] { 16m, 9m }, new[] { (decimal)d["footer"]["SL1"], (decimal)d["footer"]["SL2"] });
                 Assert.Equal("对不起,缺少参数rqlx", Error(app, "api/ReportApi/GetJXCLSForDJ?ckdm=CK1&spdm=SP1&rq_s=2026-12-01&rq_e=2026-12-31"));
+
+                // On the confirm date (rqlx 1) the rows are picked as the balances are: H1, confirmed after the period, is left out.
+                Db.Context("Bus").Sql("update SPTHD set YSRQ='2027-01-05' where DJBH='H1'").Execute();
+                rows = Data(app, "api/ReportApi/GetJXCLSForDJ?ckdm=CK1&spdm=SP1&qr=1&rqlx=1&rq_s=2026-12-01&rq_e=2026-12-31")["rows"];
+                Assert.Equal(new[] { 0m, 15m, 12m, 10m, 7m, 8m, 8m }, rows.Select(x => (decimal)x["SL"]));
             }
         }
 
