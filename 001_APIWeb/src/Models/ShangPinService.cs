@@ -580,10 +580,10 @@ namespace API.Web.Models
                     }
                 }
                 string sql = "SELECT TOP 1 1 FROM ShangPin WHERE SPDM = @0";
-                // Barcodes are replaced only when the product row exists, e.g. after the first
-                // transaction committed it.
+                // Barcodes are replaced only when the goods save went through and the product row
+                // exists, e.g. after the first transaction committed it.
                 int isnew = db.Sql(sql, Convert.ToString(data["goods"]["SPDM"])).QuerySingle<int>();
-                if (isnew > 0)
+                if (isnew > 0 && rowsAffected > 0)
                 {
                     // Delete-then-insert replaces the whole barcode set with the one sent. An
                     // empty "tms" leaves the product with no barcodes.

@@ -157,7 +157,10 @@ namespace APIWeb.Tests.Jobs
                 SeedGoodsCodes();
                 Assert.Equal("A1001", (string)Log(app.PostJson("api/ShangPinApi/Edit", Goods(1, 0, "A1001"))).Json["data"]);
                 Assert.Equal("success", (string)app.PostJson("api/ShangPinApi/Edit", Goods(1, 0, "A1002")).Json["flag"]);
-                Assert.Equal("对不起,款号:A1001 已存在,请重新输入", (string)app.PostJson("api/ShangPinApi/Edit", Goods(1, 0, "A1001")).Json["msg"]);
+                var refused = JObject.Parse(Goods(1, 0, "A1001"));
+                refused["tms"] = JArray.Parse("[{\"TMID\":\"6900000000099\",\"bPrint\":0}]");
+                Assert.Equal("对不起,款号:A1001 已存在,请重新输入", (string)app.PostJson("api/ShangPinApi/Edit", refused.ToString()).Json["msg"]);
+                Assert.Equal("6900000000011,6900000000028", Scalar("select group_concat(TMID) from (select TMID from ShangPinTM where SPDM='A1001' order by TMID)"));
                 Assert.Equal("success", (string)Log(app.PostJson("api/ShangPinApi/Edit", Goods(0, 0, "A1001", sizes: "\"M\",\"L\""))).Json["flag"]);
 
                 var rows = Log(app.Get("api/ShangPinApi/Get?goodsextend=A100&fjsx1=001&pageindex=0&pagesize=20")).Json["data"]["rows"];
