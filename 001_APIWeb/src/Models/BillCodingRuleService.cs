@@ -7,8 +7,9 @@ namespace API.Web.Models
     /// 单据编码规则: document numbers from the numbering rules of the system database (SM_BillCodingRule,
     /// one row per listID/moduleID/funcID). A number is the prefix, the date in the rule's format and the
     /// running number padded with zeros to its length; the running number starts again at 1 when the date
-    /// part changes. A function without a rule row numbers as yyyyMMdd + four digits, and the row is written
-    /// the first time a number is taken.
+    /// part changes. The functions without a rule row draw from one shared series (the row of empty ids):
+    /// yyyyMMdd + four digits, so no two bills of any type share a number; that row is written the first
+    /// time a number is taken.
     /// </summary>
     [Module("Sys")]
     public class BillCodingRuleService : ServiceBase<ModelBase>
@@ -22,6 +23,8 @@ namespace API.Web.Models
             if (flag) db.UseTransaction(true);
             try
             {
+                if (db.Sql("SELECT COUNT(1) FROM SM_BillCodingRule" + where, listID, moduleID, funcID).QuerySingle<int>() == 0)
+                    listID = moduleID = funcID = "";
                 // Taking the rule's row lock first keeps two saves from reading the same counter.
                 if (flag) db.Sql("UPDATE SM_BillCodingRule SET iSerialNo = iSerialNo" + where, listID, moduleID, funcID).Execute();
                 string sql = "SELECT vPrefix, vDateFormat, iSerialLen, iSerialNo, vSerialDate FROM SM_BillCodingRule" + where;

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using Bralalia.Data;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -77,6 +78,8 @@ namespace APIWeb.Tests.Jobs
                 Assert.Equal(124m, Num(db, "select JE from YSYF where DM='MD1'"));
                 Assert.Equal(60m, Num(db, "select JE1 from YSYF where DM='MD1'"));
                 Assert.Equal(20m, Num(db, "select JE from XHSKD where BYZD3=@0", djbh));
+                // Rounding, fee and receipt have no rule row: they draw from one shared series, so each has its own number.
+                Assert.Equal(3, new[] { "YSTZD", "XHFYD", "XHSKD" }.Select(t => db.Sql("select DJBH from " + t).QuerySingle<string>()).Distinct().Count());
                 Assert.Equal("error", Flag(app.PostJson("api/WPPHDApi/Edit", "{form:{DJBH:'" + djbh + "',YS:1}}")));
 
                 Assert.Equal("success", Flag(app.PostJson("api/WPPHDApi/EditPrint", "{djbh:'" + djbh + "',count:2}")));
@@ -131,6 +134,7 @@ namespace APIWeb.Tests.Jobs
                 r = app.PostJson("api/SDPHDApi/Edit", "{form:{BillType:1,DJBH:''," + Head + ",YS:1,YSR:'admin',YSRQ:'2026-12-02',SL:6,JE:80,LL:1,BYZD8:0},list:{inserted:" + Lines + "}}");
                 Assert.Equal("success", Flag(r));
                 Assert.StartsWith("PT" + Today, (string)r.Json["data"]["djbh"]);
+                Assert.Equal("PT" + Today + "0001", (string)r.Json["data"]["djbh"]);  // its rule row keeps its own series
                 Assert.Equal(11m, Num(db, "select SL from SPKCB where CKDM='CK1' and SPDM='SP1'"));
             }
         }
