@@ -379,7 +379,7 @@ namespace API.Web.Models
                 // The voucher amount is the negated ZRJE, so ZRJE 0.50 posts -0.50 and lowers the
                 // receivable by 0.50.
                 sql = @"insert into YSTZD (DJBH,RQ,RQ_4,YDJH,QDDM,DM1,DM2,JE,JE_1,ZDR,FPLX,DAYS,JE_3,JZ,JZRQ,JZR,BZ) 
-                       select @0 AS DJBH,@1 AS RQ,CONVERT(VARCHAR(10),GETDATE(),120) AS RQ_4,DJBH AS YDJH,QDDM,'000' AS DM1,DM1 AS DM2,(-1)*ZRJE AS JE,0 AS JE_1,ZDR,FPLX,4 AS DAYS,@2 AS JE_3,'1' AS JZ,YSRQ AS JZRQ,YSR AS JZR,'抹零' AS BZ from QDDBD where DJBH=@3";
+                       select @0 AS DJBH,@1 AS RQ,CONVERT(VARCHAR(10),GETDATE(),120) AS RQ_4,DJBH AS YDJH,QDDM,'000' AS DM1,DM3 AS DM2,(-1)*ZRJE AS JE,0 AS JE_1,ZDR,FPLX,4 AS DAYS,@2 AS JE_3,'1' AS JZ,YSRQ AS JZRQ,YSR AS JZR,'抹零' AS BZ from QDDBD where DJBH=@3";
                 db.Sql(sql, str, arg.form.Value<string>("YSRQ"), ysze, arg.form.Value<string>("DJBH")).Execute();
 
                 //回写应收接口
@@ -409,7 +409,7 @@ namespace API.Web.Models
                 }
                 fy = fyd.Item2;
                 sql = @"insert into dbo.XHFYD(DJBH,RQ,YDJH,LXDJ,QDDM,DM2,FFXZ,FPLX,DAYS,YGDM,JE,JE_1,LL,ZDR,RQ_4,BZ,JZ,JZRQ,JZR) 
-                        select @0 AS DJBH,@1 AS RQ,DJBH AS YDJH,DJBH AS LXDJ,QDDM,DM1 AS DM2,'1' AS FFXZ,0 AS FPLX,4 AS DAYS,YGDM,FYJE AS JE,0 AS JE_1,LL,ZDR,CONVERT(VARCHAR(10),GETDATE(),120) AS RQ_4,'费用' AS BZ,'1' AS JZ,YSRQ AS JZRQ,YSR AS JZR from QDDBD where DJBH=@2";
+                        select @0 AS DJBH,@1 AS RQ,DJBH AS YDJH,DJBH AS LXDJ,QDDM,DM3 AS DM2,'1' AS FFXZ,0 AS FPLX,4 AS DAYS,YGDM,FYJE AS JE,0 AS JE_1,LL,ZDR,CONVERT(VARCHAR(10),GETDATE(),120) AS RQ_4,'费用' AS BZ,'1' AS JZ,YSRQ AS JZRQ,YSR AS JZR from QDDBD where DJBH=@2";
                 db.Sql(sql, fy, arg.form.Value<string>("YSRQ"), arg.form.Value<string>("DJBH")).Execute();
                 sql = @"insert into XHFYDMX(DJBH,MXBH,KMDM,JE,BYZD3,BZ) 
                         select @0 AS DJBH,MXBH,KMDM,JE,@1 AS BYZD3,BZ from QDDBD_FY where DJBH=@2";

@@ -100,6 +100,7 @@ namespace APIWeb.Tests.Jobs
                 Assert.Equal(bt == 0 ? new[] { 8m, 4m, 1m, 1m } : new[] { 10m, 5m, -1m, 0m }, Stock(db, "CK1").Concat(Stock(db, "CK2")));
                 Assert.Equal(new[] { 4.4m * debt, 3.4m * debt }, new[] { "JE", "JE1" }.Select(c => db.Sql("select " + c + " from YSYF where DM='KH1'").QuerySingle<decimal>()));
                 Assert.Equal(djbh, db.Sql("select BYZD3 from XHSKD where DJBH='SK001'").QuerySingle<string>());
+                Assert.Equal(new[] { "KH1", "KH1" }, new[] { "YSTZD", "XHFYD" }.Select(t => db.Sql("select DM2 from " + t).QuerySingle<string>()));  // the customer, DM3
                 Assert.Equal(debt, (decimal)app.Get("api/QDDBDApi/GetLedger?khdm=KH1").Json["data"]["DebtMoney"]);
                 Assert.Equal("error", (string)app.PostJson("api/QDDBDApi/Edit", "{form:{BillType:" + bt + ",DJBH:'" + djbh + "'," + Head + "," + settle + "}}").Json["flag"]);
 
