@@ -688,7 +688,7 @@ namespace API.Web.Controllers
             {
                 return "W";
             }
-            else if ((iCnChar >= 52980) && (iCnChar <= 53640))
+            else if ((iCnChar >= 52980) && (iCnChar <= 53688))
             {
                 return "X";
             }

@@ -123,6 +123,9 @@ namespace APIWeb.Tests.Jobs
                 Assert.Equal("CS|A1001|CK|", goods["SPMCPY"] + "|" + goods["DMPY"] + "|" + r.Json["data"]["rows"][1]["SPMCPY"] + "|" + r.Json["data"]["rows"][1]["PIC"]);
 
                 EditedRowComesBack(app, "api/ShangPinApi/GetDifference", "SPDM", new[] { "A1001", "A1002" }, "update ShangPin set BZSJ=99 where SPDM='A1002'", "A1002");
+                // GB2312's X runs from 选 to 迅.
+                Db.Context("Bus").Sql("update ShangPin set SPMC='迅捷雪纺衫' where SPDM='A1002'").Execute();
+                Assert.Equal("XJXFS", (string)app.Get("api/ShangPinApi/GetDifference?pageindex=0&pagesize=200").Json["data"]["rows"][1]["SPMCPY"]);
             }
         }
     }
