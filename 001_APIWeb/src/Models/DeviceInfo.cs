@@ -18,6 +18,10 @@ namespace API.Web.Models
         /// </summary>
         public int StoreCode { get; set; }
         /// <summary>
+        /// 门店名称
+        /// </summary>
+        public string StoreName { get; set; }
+        /// <summary>
         /// 使用人
         /// </summary>
         public string UsePerson { get; set; }

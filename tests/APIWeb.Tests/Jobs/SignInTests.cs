@@ -138,6 +138,7 @@ namespace APIWeb.Tests.Jobs
                 Assert.Equal("success", (string)app.PostJson("api/DeviceInfoApi/Edit", "{form:{DeviceID:'DEV-0002',StoreCode:3,UsePerson:'li',RegDate:'2026-12-01 09:00:00'}}").Json["flag"]);
                 r = app.Get("api/DeviceInfoApi/Get");
                 Assert.Equal(new[] { "DEV-0001 2 admin", "DEV-0002 3 li" }, r.Json["data"].Select(s => s["DeviceID"] + " " + s["StoreCode"] + " " + s["UsePerson"]));
+                Assert.Equal(new[] { "广州一店", "深圳店" }, r.Json["data"].Select(s => (string)s["StoreName"]));
                 Assert.Equal(3, (int)app.Get("api/DeviceInfoApi/Get?deviceid=DEV-0002").Json["data"].Single()["StoreCode"]);
                 Assert.Empty(app.Get("api/DeviceInfoApi/Get?deviceid=NOPE").Json["data"]);
 
