@@ -205,7 +205,22 @@ namespace API.Web.Models
         /// </summary>
         public object EditAutoCreate(JObject request, object details)
         {
-            return Edit(CreateBillData(request, details));
+            return EditFromTickets(db, request, details, Edit);
+        }
+
+        /// <summary>
+        /// Saves through <paramref name="edit"/> the bill that CreateBillData builds, with the counter tickets
+        /// of condition.djbh marked as built (DKGZT.IsGenSPYC = 1) in the transaction that the save joins; a
+        /// save that writes nothing leaves them unmarked. Shared by the request and the notice services.
+        /// </summary>
+        internal static object EditFromTickets(IDbContext db, JObject request, object details, Func<JObject, object> edit)
+        {
+            db.UseTransaction(true);
+            foreach (var djbh in Convert.ToString(request.SelectToken("condition.djbh")).Split(','))
+                db.Sql("update DKGZT set IsGenSPYC = 1 where DJBH = @0", djbh.Trim().Trim('\'')).Execute();
+            var ret = edit(CreateBillData(request, details));
+            db.Rollback();
+            return ret;
         }
 
         /// <summary>

@@ -103,7 +103,7 @@ namespace API.Web.Models
         /// </summary>
         public object EditAutoCreate(JObject request, object details)
         {
-            return Edit(SPYCDService.CreateBillData(request, details));
+            return SPYCDService.EditFromTickets(db, request, details, Edit);
         }
 
         protected override bool OnBeforEditMaster(EditEventArgs arg)

@@ -150,6 +150,7 @@ namespace APIWeb.Tests.Jobs
                          insert into DKGZT_FH(DJBH,MXBH,SPDM,GG1DM,GG2DM,SL) values('GT2',1,'SP1','01','01',2);
                          insert into DKGZT_FH(DJBH,MXBH,SPDM,GG1DM,GG2DM,SL) values('GT2',2,'SP2','01','01',3);
                          insert into DKGZT_TH(DJBH,MXBH,SPDM,GG1DM,GG2DM,SL) values('GT1',1,'SP1','01','01',1)").Execute();
+                db.Sql("insert into DKGZT(DJBH) values('GT1'); insert into DKGZT(DJBH) values('GT2')").Execute();
                 const string form = "RQ:'2026-12-01',QDDM:'QD1',DM1:'CK1',DM2:'CK2',DM4:'01',ZDR:'admin'";
 
                 // BillType 0: request YCJRD; BYZD1 3 prices at BZSJ. Sold minus returned: SP1 6 × 100, SP2 3 × 60.
@@ -157,6 +158,7 @@ namespace APIWeb.Tests.Jobs
                 string djbh = (string)r.Json["data"]["DJBH"];
                 Assert.Equal(780m, db.Sql("select JE from YCJRD where DJBH=@0", djbh).QuerySingle<decimal>());
                 Assert.Equal(6m, db.Sql("select SL from YCJRDMX where DJBH=@0 and SPDM='SP1'", djbh).QuerySingle<decimal>());
+                Assert.Equal(new[] { 1, 1 }, db.Sql("select IsGenSPYC from DKGZT order by DJBH").QueryMany<int>());  // built, out of the ticket list
 
                 // BillType 2: the transfer bill itself; BYZD1 5 prices at SJ1.
                 r = app.PostJson("api/SPYCDAPi/EditAutoCreate", "{form:{BillType:2,BYZD1:5," + form + "},condition:{djbh:'GT2'}}");
