@@ -190,24 +190,19 @@ namespace Bralalia.Core
         public int Update(ParamUpdate param) { return BuilderParse(param).Execute(); }
         protected int Insert(ParamInsert param) { return BuilderParse(param).Execute(); }
 
-        /// <summary>The next value of <paramref name="field"/> in the service's table (the table of the running
-        /// base Edit, else typeof(T).Name): "dateplus" = yyyyMMdd + a 4-digit number following today's highest,
-        /// "maxplus" = the highest value + <paramref name="qty"/>.</summary>
+        /// <summary>The next value of <paramref name="field"/>: "dateplus" = the next number (yyyyMMdd + 4 digits) of the
+        /// series that the bills without a numbering rule share (<see cref="BillCodingRuleService"/>), so it is no other
+        /// bill's number; "maxplus" = the highest value in the service's table (the table of the running base Edit, else
+        /// typeof(T).Name) + <paramref name="qty"/>.</summary>
         protected string GetNewKey(string field, string rule, int qty = 1)
         {
+            if (string.Equals(rule, "dateplus", StringComparison.OrdinalIgnoreCase))
+                return new BillCodingRuleService().GetNewKey("", "", "");
             var table = TableName;
             if (editWrapper != null)
             {
                 var insert = editWrapper.ToParamInsert();
                 if (!string.IsNullOrEmpty(insert.Table)) table = insert.Table;
-            }
-            if (string.Equals(rule, "dateplus", StringComparison.OrdinalIgnoreCase))
-            {
-                var date = DateTime.Now.ToString("yyyyMMdd");
-                var max = db.Sql("select max(" + field + ") from " + table + " where " + field + " like @0", date + "%").QuerySingle<string>();
-                long last;
-                if (max == null || !long.TryParse(max.Substring(date.Length), out last)) last = 0;
-                return date + (last + qty).ToString("D4");
             }
             if (string.Equals(rule, "maxplus", StringComparison.OrdinalIgnoreCase))
             {

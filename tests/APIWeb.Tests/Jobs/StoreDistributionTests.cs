@@ -78,8 +78,8 @@ namespace APIWeb.Tests.Jobs
                 Assert.Equal(124m, Num(db, "select JE from YSYF where DM='MD1'"));
                 Assert.Equal(60m, Num(db, "select JE1 from YSYF where DM='MD1'"));
                 Assert.Equal(20m, Num(db, "select JE from XHSKD where BYZD3=@0", djbh));
-                // Rounding, fee and receipt have no rule row: they draw from one shared series, so each has its own number.
-                Assert.Equal(3, new[] { "YSTZD", "XHFYD", "XHSKD" }.Select(t => db.Sql("select DJBH from " + t).QuerySingle<string>()).Distinct().Count());
+                // The ticket, rounding, fee and receipt have no rule row: they draw from one shared series, so each has its own number.
+                Assert.Equal(4, new[] { "YSTZD", "XHFYD", "XHSKD" }.Select(t => db.Sql("select DJBH from " + t).QuerySingle<string>()).Concat(new[] { djbh }).Distinct().Count());
                 Assert.Equal("error", Flag(app.PostJson("api/WPPHDApi/Edit", "{form:{DJBH:'" + djbh + "',YS:1}}")));
 
                 Assert.Equal("success", Flag(app.PostJson("api/WPPHDApi/EditPrint", "{djbh:'" + djbh + "',count:2}")));

@@ -1,7 +1,6 @@
 using System;
-using Bralalia.Core;
 
-namespace API.Web.Models
+namespace Bralalia.Core
 {
     /// <summary>
     /// 单据编码规则: document numbers from the numbering rules of the system database (SM_BillCodingRule,
