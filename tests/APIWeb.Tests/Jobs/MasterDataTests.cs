@@ -11,7 +11,7 @@ using Xunit.Abstractions;
 
 namespace APIWeb.Tests.Jobs
 {
-    /// <summary>J12–J18: master data (attribute values, customers, suppliers, warehouses, goods, goods pictures) and the
+    /// <summary>Master data (attribute values, customers, suppliers, warehouses, goods, goods pictures) and the
     /// barcode scan, through the app's own Web API registration on the SQL Server stand-in.</summary>
     public class MasterDataTests
     {
@@ -23,7 +23,7 @@ namespace APIWeb.Tests.Jobs
         private static void Sql(string sql) { Db.Context("Bus").Sql(sql).Execute(); }
 
         [Fact]
-        public void J12_attribute_values_of_FJSX1_to_10_get_the_next_free_code_and_are_edited_by_code()
+        public void Attribute_values_of_FJSX1_to_10_get_the_next_free_code_and_are_edited_by_code()
         {
             using (var app = new TestApp().Start())
             {
@@ -56,7 +56,7 @@ namespace APIWeb.Tests.Jobs
         }
 
         [Fact]
-        public void J13_customers_get_a_code_and_a_pinyin_mnemonic_a_store_gets_its_warehouse_and_search_finds_them()
+        public void Customers_get_a_code_and_a_pinyin_mnemonic_a_store_gets_its_warehouse_and_search_finds_them()
         {
             using (var app = new TestApp().Start())
             {
@@ -81,7 +81,7 @@ namespace APIWeb.Tests.Jobs
         }
 
         [Fact]
-        public void J13_a_typed_customer_code_must_be_new_and_an_auto_coded_name_must_be_new_within_its_area()
+        public void A_typed_customer_code_must_be_new_and_an_auto_coded_name_must_be_new_within_its_area()
         {
             using (var app = new TestApp().Start())
             {
@@ -96,7 +96,7 @@ namespace APIWeb.Tests.Jobs
         }
 
         [Fact]
-        public void J14_suppliers_are_added_with_the_attribute_defaults_searched_viewed_and_edited()
+        public void Suppliers_are_added_with_the_attribute_defaults_searched_viewed_and_edited()
         {
             using (var app = new TestApp().Start())
             {
@@ -119,7 +119,7 @@ namespace APIWeb.Tests.Jobs
         }
 
         [Fact]
-        public void J15_a_warehouse_row_is_updated_by_its_code_and_a_new_code_is_added()
+        public void A_warehouse_row_is_updated_by_its_code_and_a_new_code_is_added()
         {
             using (var app = new TestApp().Start())
             {
@@ -150,7 +150,7 @@ namespace APIWeb.Tests.Jobs
         }
 
         [Fact]
-        public void J16_goods_are_added_with_colours_sizes_and_barcodes_searched_viewed_edited_and_deleted()
+        public void Goods_are_added_with_colours_sizes_and_barcodes_searched_viewed_edited_and_deleted()
         {
             using (var app = new TestApp().Start())
             {
@@ -179,7 +179,7 @@ namespace APIWeb.Tests.Jobs
         }
 
         [Fact]
-        public void J16_auto_codes_follow_SPEncodeSet_with_a_running_number_per_attribute_combination_and_a_colour_in_use_stays()
+        public void Auto_codes_follow_SPEncodeSet_with_a_running_number_per_attribute_combination_and_a_colour_in_use_stays()
         {
             using (var app = new TestApp().Start())
             {
@@ -199,7 +199,7 @@ namespace APIWeb.Tests.Jobs
         }
 
         [Fact]
-        public void J16_the_goods_list_sends_the_main_picture_from_the_3000_folder_when_there_is_no_gallery()
+        public void The_goods_list_sends_the_main_picture_from_the_3000_folder_when_there_is_no_gallery()
         {
             using (var app = new TestApp().Start())
             {
@@ -217,7 +217,7 @@ namespace APIWeb.Tests.Jobs
         }
 
         [Fact]
-        public void J18_a_barcode_resolves_by_its_rule_or_mapping_to_goods_price_and_stock()
+        public void A_barcode_resolves_by_its_rule_or_mapping_to_goods_price_and_stock()
         {
             using (var app = new TestApp().Start())
             {
@@ -259,7 +259,7 @@ namespace APIWeb.Tests.Jobs
         /// <summary>The upload actions read the posted files through HttpContext, so the site runs as ASP.NET hosts it
         /// (<see cref="TestSite"/>) and gets real multipart requests.</summary>
         [Fact]
-        public void J17_pictures_are_uploaded_resized_watermarked_listed_and_deleted_under_the_sites_GoodsImages()
+        public void Pictures_are_uploaded_resized_watermarked_listed_and_deleted_under_the_sites_GoodsImages()
         {
             using (var site = new TestSite())
             {

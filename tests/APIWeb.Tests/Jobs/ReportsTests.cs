@@ -6,7 +6,7 @@ using Xunit;
 
 namespace APIWeb.Tests.Jobs
 {
-    /// <summary>The reports (J41–J53) and the bill sharing (J54) on one set of bills: purchase J1 (15 SP1 + 4 SP2 into CK1)
+    /// <summary>The reports and the bill sharing on one set of bills: purchase J1 (15 SP1 + 4 SP2 into CK1)
     /// and its return H1 (1 SP1), wholesale sales X1 (K1: 2 SP1 + 1 SP2) and X2 (K2: 3 SP1), wholesale return T1 (K1: 1 SP1),
     /// store distribution P1 (3 SP1 from CK1 to store S1), retail sale L1 (1 SP1 in S1), a receipt, a payment, orders.</summary>
     public class ReportsTests

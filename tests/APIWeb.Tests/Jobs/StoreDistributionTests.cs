@@ -6,7 +6,7 @@ using Xunit;
 
 namespace APIWeb.Tests.Jobs
 {
-    /// <summary>Store distribution through the app (J26–J29): ticket WangPuPH, store bills SDPHD/SDTHD, replenishment
+    /// <summary>Store distribution through the app: ticket WangPuPH, store bills SDPHD/SDTHD, replenishment
     /// orders PHJRD/PTSQD and notices PSEND/PTSND. Warehouse CK1 holds 10 of SP1 and of SP2; store MD1 owes 60 (100 − 40).</summary>
     public class StoreDistributionTests
     {
