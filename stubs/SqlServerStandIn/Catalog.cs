@@ -61,25 +61,29 @@ CREATE VIEW IF NOT EXISTS sysindexes AS
             return map;
         }
 
-        /// <summary>The column names declared as text in the schema files (used to tell string + from numeric +).</summary>
+        /// <summary>The column names declared as text in the schema files (used to tell string + from numeric +), and as
+        /// table.column those declared as text in their table.</summary>
         internal static readonly HashSet<string> TextColumns = LoadTextColumns();
 
         static HashSet<string> LoadTextColumns()
         {
             var text = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
             var other = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+            var qualified = new List<string>();
             foreach (var schema in new[] { "Bus", "Sys" })
             {
-                string sql;
+                string sql, table = "";
                 try { sql = StandInConnection.ReadSchema(schema); } catch (Exception) { continue; }
-                foreach (Match m in Regex.Matches(sql, @"^\s+(\w+) (\w+)", RegexOptions.Multiline))
+                foreach (Match m in Regex.Matches(sql, @"^(?:CREATE TABLE (\w+)|[ \t]+(\w+) (\w+))", RegexOptions.Multiline))
                 {
-                    var type = m.Groups[2].Value.ToLowerInvariant();
-                    if (type.Contains("char") || type == "text") text.Add(m.Groups[1].Value);
-                    else other.Add(m.Groups[1].Value);
+                    if (m.Groups[1].Success) { table = m.Groups[1].Value; continue; }
+                    var type = m.Groups[3].Value.ToLowerInvariant();
+                    if (type.Contains("char") || type == "text") { text.Add(m.Groups[2].Value); qualified.Add(table + "." + m.Groups[2].Value); }
+                    else other.Add(m.Groups[2].Value);
                 }
             }
             text.ExceptWith(other);
+            text.UnionWith(qualified);
             foreach (var extra in new[] { "GoodsCode", "GoodsName", "GoodsImage", "DJMC", "SPMC", "KHMC" }) text.Add(extra);
             return text;
         }

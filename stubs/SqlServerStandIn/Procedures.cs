@@ -138,7 +138,7 @@ namespace SqlServerStandIn
                 + "WHERE GHSDM = @__g AND YS = '1' AND RQ < @__f", g, P("@__f", args.ElementAtOrDefault(1)));
             run.NonQuery("INSERT INTO " + table + " (NOID, RQ, DJBH, DJMC, SL, JE_DEC, JE_ADD, JE_JYSK, DJJE, ZJE, QMJE3) "
                 + "SELECT ROW_NUMBER() OVER (ORDER BY RQ, DJXZ), RQ, DJBH, CASE DJXZ WHEN '0' THEN '商品进货单' WHEN '1' THEN '商品退货单' "
-                + "WHEN 'A' THEN '应付调整单' WHEN 'B' THEN '进货费用单' ELSE '进货付款单' END, 0, IFNULL(JE2, 0), IFNULL(JE1, 0), IFNULL(JE, 0), IFNULL(JE1, 0), IFNULL(JE1, 0) - IFNULL(JE2, 0), "
+                + "WHEN 'A' THEN '应付调整单' WHEN 'B' THEN '进货费用单' ELSE '进货付款单' END, IFNULL(SL, 0), IFNULL(JE2, 0), IFNULL(JE1, 0), IFNULL(JE, 0), IFNULL(JE1, 0), IFNULL(JE1, 0) - IFNULL(JE2, 0), "
                 + "(SELECT QMJE3 FROM " + table + " WHERE NOID = 0) + SUM(IFNULL(JE1, 0) - IFNULL(JE2, 0)) OVER (ORDER BY RQ, DJXZ ROWS UNBOUNDED PRECEDING) "
                 + "FROM VW_GHSYFMX WHERE GHSDM = @__g AND YS = '1' AND RQ >= @__f AND RQ <= @__t",
                 P("@__g", Arg(args, 0)), P("@__f", args.ElementAtOrDefault(1)), P("@__t", args.ElementAtOrDefault(2)));

@@ -105,7 +105,8 @@ namespace SqlServerStandIn
             var a = Args(group);
             switch (name.Upper)
             {
-                case "ISNULL":
+                case "ISNULL": // the type of its first argument: ISNULL(text, 0) gives '0'
+                    if (a.Count == 2 && a[1].Count == 1 && a[1][0].Kind == TokKind.Num && ExprIsText(a[0])) a[1][0].Kind = TokKind.Str;
                     return new List<Node> { Node.Word("IFNULL"), group };
                 case "GETDATE":
                     return One(Node.Raw("datetime('now','localtime')", true));
@@ -292,7 +293,7 @@ namespace SqlServerStandIn
             if (k.Any(x => x.IsOp("||"))) return true;
             if (k.Count == 1) return PrimaryIsText(k[0]) || (k[0].Kind == TokKind.Group && GroupIsText(k[0]));
             if (k.Count == 2 && k[0].Kind == TokKind.Word && k[1].Kind == TokKind.Group) return CallIsText(k[0], k[1]);
-            if (k.Count == 3 && k[0].IsName && k[1].IsOp(".") && k[2].IsName) return PrimaryIsText(k[2]);
+            if (k.Count == 3 && k[0].IsName && k[1].IsOp(".") && k[2].IsName) return PrimaryIsText(k[2]) || Catalog.TextColumns.Contains(k[0].Text + "." + k[2].Text);
             return false;
         }
 
