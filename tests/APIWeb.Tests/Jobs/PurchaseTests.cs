@@ -127,6 +127,7 @@ namespace APIWeb.Tests.Jobs
                 Assert.Equal(djbh, (string)r.Json["data"]["rows"][0]["DJBH"]);
                 r = app.Get("api/JORDERApi/GetDetails?billtype=0&djbh=" + djbh);
                 Assert.Equal(10m, (decimal)r.Json["data"][0]["Details"][0]["AvailableSL"]);
+                Assert.Equal("0", (string)r.Json["data"][0]["Details"][0]["BYZD1"]);  // isnull(text, 0) is text
                 r = app.Get("api/JORDERApi/GetDetailsByGoods?billtype=0&djbh=" + djbh);
                 Assert.Equal(4m, (decimal)r.Json["data"][0]["SL"]);
                 Assert.Equal("件", (string)r.Json["data"][1]["DWMC"]);
@@ -208,6 +209,13 @@ namespace APIWeb.Tests.Jobs
                 Assert.Equal("1", db.Sql("select JS from JSEND where DJBH='JT0001'").QuerySingle<string>());
                 Assert.Equal(11m, Num(db, "select SL_2 from JORDER where DJBH='JD0001'"));
                 Assert.Null(db.Sql("select JS from JORDER where DJBH='JD0001'").QuerySingle<string>());
+                // Each order line holds what was executed and received; executing and receiving the rest (4 of SP1) closes the order.
+                Assert.Equal(new[] { 8m, 3m, 8m, 3m }, db.Sql("select SL_1 from JORDERMX union all select SL_2 from JORDERMX").QueryMany<decimal>());
+                Assert.Equal("JT0002", (string)app.PostJson("api/JORDERApi/EditJS", "{djbh:'JD0001',billtype:0,ckdm:'CK1',gentype:2,username:'admin'}").Json["data"]);
+                Assert.Equal(4m, Num(db, "select SL from JSEND where DJBH='JT0002'"));
+                app.PostJson("api/JSENDApi/1005", "{djbh:'JT0002',billtype:0,khdm:'G1',ckdm:'CK1',gentype:1,username:'admin',spArr:['SP1']}");
+                Assert.Equal("success", (string)app.PostJson("api/SPJHDApi/Edit", "{form:{BillType:0,DJBH:'JH0002'," + Head + ",YS:1,YSR:'admin'}}").Json["flag"]);
+                Assert.Equal("1", db.Sql("select JS from JORDER where DJBH='JD0001'").QuerySingle<string>());
 
                 Assert.Equal("对不起,缺少参数djbh", (string)app.PostJson("api/JSENDApi/1003", "{billtype:0}").Json["msg"]);
                 Assert.Equal("success", (string)app.PostJson("api/JSENDApi/1003", "{djbh:'JT0001',billtype:0}").Json["flag"]);

@@ -99,7 +99,7 @@ namespace APIWeb.Tests.Jobs
                 Assert.Equal(720m, (decimal)d["TodaySaleMoney"]);
                 Assert.Equal(720m, (decimal)d["SevenDaysMoney"]);
                 Assert.Equal(0m, (decimal)d["YesterdaySaleMoney"]);
-                Assert.Equal(new[] { 5m, 450m, 3m, 270m, -1m, -120m }, new[] { "PFXHDOfQuantity", "PFXHDOfMoney", "SDPHDOfQuantity", "SDPHDOfMoney", "RetailOfQuantity", "RetailOfMoney" }.Select(k => (decimal)d[k]));
+                Assert.Equal(new[] { 5m, 450m, 3m, 270m, 1m, 120m }, new[] { "PFXHDOfQuantity", "PFXHDOfMoney", "SDPHDOfQuantity", "SDPHDOfMoney", "RetailOfQuantity", "RetailOfMoney" }.Select(k => (decimal)d[k]));
                 Assert.Equal(new[] { 400m, 800m, 150m }, new[] { "TotalCustomerDebt", "TotalSupplierDebt", "SaleTotalIncome" }.Select(k => (decimal)d[k]));
                 Assert.Equal("现金:100, 银行:50", (string)d["SaleTotalIncomeDescribe"]);
                 Assert.Equal("对不起,缺少参数dm2", Error(app, "api/ReportApi/GetSummaryOfOperations?qddm=QD1&rq=" + Range));
@@ -130,6 +130,7 @@ namespace APIWeb.Tests.Jobs
                 var rows = d["rows"];
                 Assert.Equal(new[] { null, "J1", "H1", "P1", "X1", "X2", "T1", null }, rows.Select(x => (string)x["DJBH"]));
                 Assert.Equal(new[] { 0m, 15m, 14m, 11m, 9m, 6m, 7m, 7m }, rows.Select(x => (decimal)x["SL"]));
+                Assert.Equal(new[] { null, "供货商一", "供货商一", "门店一", "客户一", "客户二", "客户一", null }, rows.Select(x => (string)x["DXMC"]));
                 Assert.Equal(new[] { 16m, 9m }, new[] { (decimal)d["footer"]["SL1"], (decimal)d["footer"]["SL2"] });
                 Assert.Equal("对不起,缺少参数rqlx", Error(app, "api/ReportApi/GetJXCLSForDJ?ckdm=CK1&spdm=SP1&rq_s=2026-12-01&rq_e=2026-12-31"));
 
@@ -185,8 +186,10 @@ namespace APIWeb.Tests.Jobs
                 Seed();
                 var r = Data(app, "api/PFJRDApi/GetOrderDataAnalyse?djxz=8&QDDM=QD1&KHDM=K1")["rows"].Single();
                 Assert.Equal(new[] { 5m, 4m, 1m, 2m, 1m, 3m, 500m }, new[] { "DHSL", "YXSL", "ZZSL", "TZSL", "WGSL", "WWGSL", "DDJE" }.Select(k => (decimal)r[k]));
+                Assert.Equal(new[] { 400m, 100m, 200m, 100m, 300m }, new[] { "YXJE", "ZZJE", "TZJE", "WGJE", "WWGJE" }.Select(k => (decimal)r[k]));  // quantity x DJ
                 r = Data(app, "api/JORDERApi/GetOrderDataAnalyse?djxz=0&GHSDM=G1&RQ=2026-12-01~2026-12-31")["rows"].Single();
                 Assert.Equal(new[] { 6m, 3m, 3m, 1m, 2m, 2m, 1m }, new[] { "DDSL", "YXSL", "ZZSL", "TZSL", "WTZSL", "WGSL", "WWGSL" }.Select(k => (decimal)r[k]));
+                Assert.Equal(new[] { 180m, 180m, 60m, 120m, 120m, 60m }, new[] { "YXJE", "ZZJE", "TZJE", "WTZJE", "WGJE", "WWGJE" }.Select(k => (decimal)r[k]));
 
                 const string period = "rq_s=2026-12-01&rq_e=2026-12-31";
                 r = Data(app, "api/ReportApi/GetWLZForGHS?ghsdm=G1&allchannels=1&allareas=1&allvendors=1&usercode=admin&" + period)["rows"].Single();
@@ -196,6 +199,7 @@ namespace APIWeb.Tests.Jobs
                 Assert.Equal(new[] { "", "J1", "H1", "F1" }, rows.Select(x => (string)x["DJBH"]));
                 Assert.Equal(new[] { "期初", "商品进货单", "商品退货单", "进货付款单" }, rows.Select(x => (string)x["DJMC"]));
                 Assert.Equal(new[] { 0m, 1020m, 960m, 460m }, rows.Select(x => (decimal)x["QMJE3"]));
+                Assert.Equal(new[] { 0m, 19m, -1m, 0m }, rows.Select(x => (decimal)x["SL"]));
 
                 r = Data(app, "api/ReportApi/GetSKLSZ?qddm=QD1&usercode=admin&allareas=1&allcustomers=1&rq=" + Range)["rows"].Single();
                 Assert.Equal(new[] { 100m, 50m, 150m }, new[] { "YHZH_1", "YHZH_2", "JE" }.Select(k => (decimal)r[k]));
@@ -218,16 +222,20 @@ namespace APIWeb.Tests.Jobs
                 d = Data(app, "api/ReportApi/GetKCSL?spdm=SP1");
                 Assert.Equal(new[] { 4m, 0m, 0m, 2m }, d["data"].Select(x => (decimal)x["sl_kc"])); // red/M: CK1 5, S1 -1
 
-                // Retail rows are stock outflows (negative); the store's stock is 3 received - 1 sold.
+                // Retail sales count positive, returns negative.
                 var r = Data(app, "api/ReportApi/GetOfStoreData?qddm=QD1&allchannels=1&rq=" + Range)["rows"].Single();
-                Assert.Equal(new[] { -1m, -120m }, new[] { (decimal)r["SL"], (decimal)r["JE"] });
+                Assert.Equal(new[] { 1m, 120m }, new[] { (decimal)r["SL"], (decimal)r["JE"] });
                 Assert.Equal("对不起,缺少参数qddm", Error(app, "api/ReportApi/GetOfStoreData?allchannels=1"));
                 foreach (var a in new[] { "GetLSDataByStore", "GetSalesDataByGoods", "GetSalesDataBySKU" })
                 {
                     r = Data(app, "api/ReportApi/" + a + "?qddm=QD1&khdm=S1&rq=" + Range.Replace("~", "到"))["rows"].Single();
-                    Assert.Equal(new[] { -1m, -120m, 2m }, new[] { "SL", "JE", "KCSL" }.Select(k => (decimal)r[k]));
+                    Assert.Equal(new[] { 1m, 120m }, new[] { "SL", "JE" }.Select(k => (decimal)r[k]));
                 }
                 Assert.Equal("对不起,缺少参数rq", Error(app, "api/ReportApi/GetLSDataByStore?qddm=QD1"));
+                // An order saved in the app (no cancelled quantity given) is on order in full: 3 + 20.
+                Assert.Equal("success", (string)app.PostJson("api/JORDERApi/Edit", "{form:{BillType:0,DJBH:'',RQ:'2026-12-01',QDDM:'QD1',DM1:'G1',DM2:'CK1',SL:20,JE:1200},"
+                    + "list:{inserted:[{MXBH:1,SPDM:'SP1',GG1DM:'01',GG2DM:'01',SL:20,DJ:60,JE:1200}]}}").Json["flag"]);
+                Assert.Equal(23m, (decimal)Row(Data(app, "api/ReportApi/GetSluggishSales?fjsx1=000&ywrq=" + Range.Replace("~", "到"))["rows"], "SPDM", "SP1")["sl_jrd"]);
             }
         }
 

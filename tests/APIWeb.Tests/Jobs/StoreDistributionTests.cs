@@ -173,6 +173,9 @@ namespace APIWeb.Tests.Jobs
                     Assert.Equal(12m, Num(db, "select SL from " + table + " where DJBH=@0 and LXDJ=@1", notice, djbh));
                     Assert.Equal(140m, Num(db, "select JE from " + table + " where DJBH=@0", notice));
                     Assert.Equal(60m, Num(db, "select JE_2 from " + table + " where DJBH=@0", notice)); // the store's debt
+                    // Executing the notice into a store bill adds its quantities (SP1 10, SP2 2) to the order lines.
+                    Assert.Equal("success", Flag(app.PostJson("api/PSENDApi/EditJS", "{billtype:" + bt + ",djbh:'" + notice + "',khdm:'MD1',ckdm:'CK1',gentype:1,username:'admin',spArr:['SP1','SP2']}")));
+                    Assert.Equal(new[] { 10m, 2m }, db.Sql("select SL_1 from " + (bt == 0 ? "PHJRDMX" : "PTSQDMX") + " order by MXBH").QueryMany<decimal>());
 
                     Assert.Equal("success", Flag(app.PostJson("api/PHJRDApi/EditDelete", "{billtype:" + bt + ",djbh:'" + djbh + "'}")));
                     Assert.Equal("error", Flag(app.PostJson("api/PHJRDApi/EditDelete", "{djbh:'" + djbh + "'}")));

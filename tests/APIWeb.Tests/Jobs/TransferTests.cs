@@ -129,6 +129,12 @@ namespace APIWeb.Tests.Jobs
                 r = app.Get("api/QDDBDApi/GetHistorySale?qddm=QD1&ckdm=CK1&khdm=CK2&spdm=SP1");
                 Assert.Equal(2m, (decimal)r.Json["data"]["lastestsale"]["SL"]);
                 Assert.Equal("DB001", (string)app.Get("api/QDDBDApi/GetMoreHistorySale?qddm=QD1&khdm=CK2&spdm=SP1&pageindex=0&pagesize=10").Json["data"]["rows"].Single()["DJBH"]);
+                // A received return of 1 is counted apart, as a negative quantity.
+                Ok(app.PostJson("api/QDDBDApi/Edit", "{form:{BillType:1,DJBH:''," + Head + ",SL:1,JE:10},list:{inserted:[{MXBH:1,SPDM:'SP1',GG1DM:'01',GG2DM:'01',SL:1,CKJ:10,ZK:1,DJ:10,JE:10}]}}"));
+                Ok(app.PostJson("api/QDDBDApi/Edit", "{form:{BillType:1,DJBH:'DT001'," + Head + ",YS:0,SH:1,SHR:'admin'}}"));
+                Ok(app.PostJson("api/QDDBDApi/Edit", "{form:{BillType:1,DJBH:'DT001'," + Head + ",YS:1,SH:1,YSR:'admin',SHR:'admin'}}"));
+                r = app.Get("api/QDDBDApi/GetHistorySale?qddm=QD1&ckdm=CK1&khdm=CK2&spdm=SP1");
+                Assert.Equal(new[] { 2m, -1m }, new[] { "sale", "count" }.Select(k => (decimal)r.Json["data"]["totalsale"][k]));
                 Assert.Equal("对不起,缺少参数spdm", (string)app.Get("api/QDDBDApi/GetInventory?ckdm=CK1").Json["msg"]);
             }
         }
