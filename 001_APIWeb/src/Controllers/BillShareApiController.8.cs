@@ -60,8 +60,8 @@ namespace API.Web.Controllers
             #endregion
             SDTHDService service = new SDTHDService();
 
-            // Any level other than "0", "1" or "2" leaves both group-by strings empty. The detail
-            // query then mixes SUM with ungrouped columns.
+            // Any level other than "0" or "1" is handled as level "2". The detail query is then
+            // grouped by every non-aggregated column.
             string strLevel = request["level"];
             string strMMasterGroupBy = "";
             string strMMsterGroupBy = "";
@@ -84,9 +84,9 @@ namespace API.Web.Controllers
                 strMMasterGroupBy = "A.HH,A.SPDM,SHANGPIN.SPMC,A.GG1DM,GuiGe1.GGMC,A.CKJ,A.ZK,A.DJ,A.BZ,A.DJBH";
                 strMMsterGroupBy = "A.HH,A.SPDM,A.GG1DM";
             }
-            else if (strLevel == "2")
+            else
             {
-                // Level "2" keeps both specifications, so no select text is removed.
+                // Level "2", or any other value, keeps both specifications, so no select text is removed.
                 strMMasterGroupBy = "A.HH,A.SPDM,SHANGPIN.SPMC,A.GG1DM,GuiGe1.GGMC,A.GG2DM,GuiGe2.GGMC,A.CKJ,A.ZK,A.DJ,A.BZ,A.DJBH";
                 strMMsterGroupBy = "A.HH,A.SPDM,A.GG1DM,A.GG2DM";
             }
