@@ -63,8 +63,8 @@ namespace API.Web.Controllers
             string groupByLevel = "";
 
             // Level "0" groups per line number and item, "1" adds the first spec code, and "2"
-            // adds both spec codes. Any other value, or no level at all, leaves both lists empty
-            // and keeps the full select, so the spec columns are then not grouped.
+            // adds both spec codes. Any other value, or no level at all, is handled like "2" and
+            // keeps the full select grouped by both spec codes.
             if (orderByLevel == "0")
             {
                 // The text to remove must match the select text character for character, including
@@ -81,7 +81,7 @@ namespace API.Web.Controllers
                 selectLevel = "A.HH,A.SPDM,SHANGPIN.SPMC,A.GG1DM,GuiGe1.GGMC,A.CKJ,A.ZK,A.DJ,A.BZ,A.DJBH";
                 groupByLevel = "A.HH,A.SPDM,A.GG1DM";
             }
-            else if (orderByLevel == "2")
+            else
             {
                 selectLevel = "A.HH,A.SPDM,SHANGPIN.SPMC,A.GG1DM,GuiGe1.GGMC,A.GG2DM,GuiGe2.GGMC,A.CKJ,A.ZK,A.DJ,A.BZ,A.DJBH";
                 groupByLevel = "A.HH,A.SPDM,A.GG1DM,A.GG2DM";
