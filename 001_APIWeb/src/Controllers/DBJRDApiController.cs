@@ -106,8 +106,7 @@ namespace API.Web.Controllers
                 });
             }
             var connstrSys = System.Configuration.ConfigurationManager.ConnectionStrings["Sys"].ConnectionString;
-            var findex = connstrSys.IndexOf("database=");
-            var dataBaseName = connstrSys.Substring(findex + "database=".Length);
+            var dataBaseName = new System.Data.Common.DbConnectionStringBuilder { ConnectionString = connstrSys }["database"].ToString();
             if (!ValidateHelper.IsNull(request["onlyeditselfbill"]) && request["onlyeditselfbill"] == "1" && !request["usercode"].ToLower().Equals("admin"))
             {
                 param.AndWhere("", "", data =>
@@ -253,8 +252,7 @@ namespace API.Web.Controllers
                 });
             }
             var connstrSys = System.Configuration.ConfigurationManager.ConnectionStrings["Sys"].ConnectionString;
-            var findex = connstrSys.IndexOf("database=");
-            var dataBaseName = connstrSys.Substring(findex + "database=".Length);
+            var dataBaseName = new System.Data.Common.DbConnectionStringBuilder { ConnectionString = connstrSys }["database"].ToString();
             if (!ValidateHelper.IsNull(request["onlyeditselfbill"]) && request["onlyeditselfbill"] == "1" && !request["usercode"].ToLower().Equals("admin"))
             {
                 param.AndWhere("", "", data =>
