@@ -281,7 +281,7 @@ namespace API.Web.Controllers
                 param.AndWhere(data => "(isnull(FTSND.JZ,0) = 1 and isnull(FTSND.JS,0) = 0 and isnull(FTSND.SP,0) = 0)");
 
             else if (billStatus == 4) //单据状态 :已结算
-                param.AndWhere(data => "(isnull(FTSND.JS,0) = 0 and isnull(FTSND.SP,0) = 1)");
+                param.AndWhere(data => "(isnull(FTSND.JS,0) = 1 and isnull(FTSND.SP,0) = 1)");
         }
 
 
