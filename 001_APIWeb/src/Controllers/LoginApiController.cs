@@ -57,7 +57,7 @@ namespace API.Web.Controllers
         /// <returns></returns>
         private int ConvertVersion(string version)
         {
-            string tempVersion = version.Replace("v", "").Replace("V", "").Replace(".", "");
+            string tempVersion = (version ?? "").Replace("v", "").Replace("V", "").Replace(".", "");
             if (!tempVersion.IsNumber())
                 return 0;
 
