@@ -117,8 +117,7 @@ namespace API.Web.Controllers
             }
 
             var cs = System.Configuration.ConfigurationManager.ConnectionStrings["Sys"].ConnectionString;
-            var startIndex = cs.IndexOf("database=");
-            var dbNameUng = cs.Substring(startIndex + 9);
+            var dbNameUng = new System.Data.Common.DbConnectionStringBuilder { ConnectionString = cs }["database"].ToString();
             //只能查本人自己的单据
             if (!ValidateHelper.IsNull(request["onlyeditselfbill"]) && request["onlyeditselfbill"] == "1" && !request["usercode"].ToLower().Equals("admin"))
             {
@@ -241,8 +240,7 @@ namespace API.Web.Controllers
             }
 
             var cs = System.Configuration.ConfigurationManager.ConnectionStrings["Sys"].ConnectionString;
-            var startIndex = cs.IndexOf("database=");
-            var dbNameUng = cs.Substring(startIndex + 9);
+            var dbNameUng = new System.Data.Common.DbConnectionStringBuilder { ConnectionString = cs }["database"].ToString();
             //只能查本人自己的单据
             if (!ValidateHelper.IsNull(request["onlyeditselfbill"]) && request["onlyeditselfbill"] == "1" && !request["usercode"].ToLower().Equals("admin"))
             {
