@@ -78,8 +78,7 @@ namespace API.Web.Controllers
             }
 
             var sysConnStr = ConfigurationManager.ConnectionStrings["Sys"].ConnectionString;
-            var sysPos = sysConnStr.IndexOf("database=");
-            var sysDbName = sysConnStr.Substring(sysPos + "database=".Length);
+            var sysDbName = new System.Data.Common.DbConnectionStringBuilder { ConnectionString = sysConnStr }["database"].ToString();
             //只允许编辑自己开出的配货通知单
             if (!ValidateHelper.IsNull(request["onlyeditselfbill"]) && request["onlyeditselfbill"] == "1" && !request["usercode"].ToLower().Equals("admin"))
             {
@@ -162,8 +161,7 @@ namespace API.Web.Controllers
             }
 
             var sysConnStr = ConfigurationManager.ConnectionStrings["Sys"].ConnectionString;
-            var sysPos = sysConnStr.IndexOf("database=");
-            var sysDbName = sysConnStr.Substring(sysPos + "database=".Length);
+            var sysDbName = new System.Data.Common.DbConnectionStringBuilder { ConnectionString = sysConnStr }["database"].ToString();
             //只允许编辑自己开出的退货通知单
             if (!ValidateHelper.IsNull(request["onlyeditselfbill"]) && request["onlyeditselfbill"] == "1" && !request["usercode"].ToLower().Equals("admin"))
             {
