@@ -119,7 +119,7 @@ namespace API.Web.Controllers
             // 助记符单据定位优化
             if (ValidateHelper.IsNull(request["DJBH"]) && ValidateHelper.IsNull(request["spdm"]) && !ValidateHelper.IsNull(request["ZJF"]))
             {
-                string exists_condition = string.Format("(SELECT DJBH FROM dbo.QDDBDMX WITH (NOLOCK) WHERE QDDBDMX.SPDM = '{0}')", EscapeSql(request["ZJF"]));
+                string exists_condition = string.Format("(SELECT QDDBDMX.DJBH FROM dbo.QDDBDMX WITH (NOLOCK) INNER JOIN dbo.ShangPin ON QDDBDMX.SPDM = ShangPin.SPDM WHERE ShangPin.ZJF = '{0}')", EscapeSql(request["ZJF"]));
                 param.AndWhere("", 0, data => "DJBH in " + exists_condition);
             }
 
@@ -231,7 +231,7 @@ namespace API.Web.Controllers
             // 助记符单据定位优化
             if (ValidateHelper.IsNull(request["DJBH"]) && ValidateHelper.IsNull(request["spdm"]) && !ValidateHelper.IsNull(request["ZJF"]))
             {
-                string exists_condition = string.Format("(SELECT DJBH FROM dbo.QDTHDMX WITH (NOLOCK) WHERE QDTHDMX.SPDM = '{0}')", EscapeSql(request["ZJF"]));
+                string exists_condition = string.Format("(SELECT QDTHDMX.DJBH FROM dbo.QDTHDMX WITH (NOLOCK) INNER JOIN dbo.ShangPin ON QDTHDMX.SPDM = ShangPin.SPDM WHERE ShangPin.ZJF = '{0}')", EscapeSql(request["ZJF"]));
                 param.AndWhere("", 0, data => "DJBH in " + exists_condition);
             }
 
