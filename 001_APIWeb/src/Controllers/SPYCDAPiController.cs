@@ -103,7 +103,7 @@ namespace API.Web.Controllers
                 param.AndWhere("", 0, data => "DJBH in " + filterCondition);
             }
             if(ValidateHelper.IsNull(request["DJBH"]) && ValidateHelper.IsNull(request["spdm"]) && !ValidateHelper.IsNull(request["ZJF"])){
-                var filterCondition = string.Format("(SELECT DJBH FROM dbo.SPYCDMX WITH (NOLOCK) WHERE SPYCDMX.SPDM = '{0}')", SqlSafe(request["ZJF"]));
+                var filterCondition = string.Format("(SELECT SPYCDMX.DJBH FROM dbo.SPYCDMX WITH (NOLOCK) INNER JOIN dbo.SHANGPIN WITH (NOLOCK) ON SPYCDMX.SPDM = SHANGPIN.SPDM WHERE SHANGPIN.ZJF = '{0}')", SqlSafe(request["ZJF"]));
                 param.AndWhere("", 0, data => "DJBH in " + filterCondition);
             }
             // 处理统计数据
