@@ -87,8 +87,7 @@ namespace API.Web.Controllers
 
             //求dbname
             var conn = C.ConnectionStrings["Sys"].ConnectionString;
-            var firstPos = conn.IndexOf("database=");
-            var dbname = conn.Substring(firstPos + 9);
+            var dbname = new System.Data.Common.DbConnectionStringBuilder { ConnectionString = conn }["database"].ToString();
             if (!ValidateHelper.IsNull(request["onlyeditselfbill"]) &&
                 request["onlyeditselfbill"] == "1" &&
                 !request["usercode"].ToLower().Equals("admin"))
