@@ -69,8 +69,7 @@ namespace API.Web.Controllers
 
             //  用户相关过滤条件
             var database = ConfigurationManager.ConnectionStrings["Sys"].ConnectionString;
-            var startIndex = database.IndexOf("database=");
-            var dbSys = database.Substring(startIndex + 9);
+            var dbSys = new System.Data.Common.DbConnectionStringBuilder { ConnectionString = database }["database"].ToString();
 
             if (!ValidateHelper.IsNull(request["onlyeditselfbill"]) && request["onlyeditselfbill"] == "1"
                 && !request["usercode"].ToLower().Equals("admin"))
