@@ -72,8 +72,7 @@ namespace API.Web.Controllers
             }
 
             string connStr = System.Configuration.ConfigurationManager.ConnectionStrings["Sys"].ConnectionString;
-            int accountDatabaseNameIndex = connStr.IndexOf("database=");
-            string accountDatabaseName = connStr.Substring(accountDatabaseNameIndex + 9);
+            string accountDatabaseName = new System.Data.Common.DbConnectionStringBuilder { ConnectionString = connStr }["database"].ToString();
 
             // 只浏览自己创建的单据,且当前用户不是admin
             if (!ValidateHelper.IsNull(request["onlyeditselfbill"])
