@@ -446,7 +446,7 @@ namespace API.Web.Models
 
             var service = new YSYFService();
             RequestWrapper request = RequestWrapper.Instance()
-                .SetRequestData("khdm", data["dm1"]);
+                .SetRequestData("khdm", data["khdm"]);
             dynamic ret = service.GetDebtMoney(request, 1);
             DebtMoney = GConvert.ToDecimal(ret.DebtMoney);
 
