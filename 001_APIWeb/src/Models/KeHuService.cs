@@ -116,7 +116,7 @@ namespace API.Web.Models
             // warehouse exists, nothing is changed.
             if (!arg.formIsNew)
             {
-                sql = @"update dbo.CangKu set CKMC= B.KHMC,ZJF = B.ZJF,QDDM=B.QDDM,LBDM = B.LBDM,QYDM = B.QYDM,YGDM = B.YGDM,JGSD = B.JGSD,ZK = B.ZK,TZSY = B.TZSY,XTMR = B.XTMR,BYZD8 = '1',BYZD4 = '1',DtYjRq = B.BYZD14,BYZD15 = b.BYZD15,BZ = b.BZ, SJ = B.SJ, DH1 = B.DH1 from dbo.CangKu A,dbo.KeHu B WHERE B.KHDM = @0 and A.CKDM = B.KHDM";
+                sql = @"update dbo.CangKu set CKMC= B.KHMC,ZJF = B.ZJF,QDDM=B.QDDM,LBDM = A.LBDM,QYDM = B.QYDM,YGDM = B.YGDM,JGSD = B.JGSD,ZK = B.ZK,TZSY = B.TZSY,XTMR = B.XTMR,BYZD8 = '1',BYZD4 = '1',DtYjRq = B.BYZD14,BYZD15 = b.BYZD15,BZ = b.BZ, SJ = B.SJ, DH1 = B.DH1 from dbo.CangKu A,dbo.KeHu B WHERE B.KHDM = @0 and A.CKDM = B.KHDM";
             }
             db.Sql(sql, arg.form.Value<string>("KHDM")).Execute();
         }
