@@ -276,9 +276,10 @@ namespace API.Web.Models
             {
                 return;
             }
-            // The returned tuple is ignored here, so a failed bill number inside settlement still
-            // lets the save commit with settlement partly done.
-            EditSettlement(arg);
+            // A failed bill number inside settlement is raised so the whole save rolls back.
+            var settled = EditSettlement(arg);
+            if (!settled.Item1)
+                throw new Exception(settled.Item2);
         }
 
         /// <summary>
