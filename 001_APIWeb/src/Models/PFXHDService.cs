@@ -296,7 +296,8 @@ namespace API.Web.Models
             if (ys == 0) return;
 
             //销售确认生成出库单
-            EditSettlement(arg);
+            var settlementResult = EditSettlement(arg);
+            if (!settlementResult.Item1) throw new Exception(settlementResult.Item2);
         }
 
         private Tuple<bool, string> EditSettlement(EditEventArgs arg)
@@ -629,7 +630,7 @@ namespace API.Web.Models
             if (SpkcbList == null)
             {
                 SpkcbList = new SPKCBService().GetInventory(ckdm, spdm);
-                dicSPKCB.Add(spdm, SpkcbList);
+                dicSPKCB[spdm] = SpkcbList;
             }
             if (SpkcbList == null) //没有库存数据
             {
@@ -660,7 +661,7 @@ namespace API.Web.Models
             if (SpkcbList == null)
             {
                 SpkcbList = new SPKCBService().GetInventory(ckdm, spdm);
-                dicSPKCB.Add(spdm, SpkcbList);
+                dicSPKCB[spdm] = SpkcbList;
             }
             if (SpkcbList == null) //没有库存数据
             {
