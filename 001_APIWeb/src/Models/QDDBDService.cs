@@ -316,7 +316,11 @@ namespace API.Web.Models
             // on the raw request.
             if (yes == 1 && sh == 0)
             {
-                this.EditSettlement(arg);
+                var result = this.EditSettlement(arg);
+                if (!result.Item1)
+                {
+                    throw new Exception(result.Item2);
+                }
             }
             if (sh == 1 && yes == 1)
             {
