@@ -213,7 +213,7 @@ namespace API.Web.Models
             db.Sql(sql_kehu_where, ywrq_s, ywrq_e).Execute();
 
             //数量统计(没做送货的客户数)
-            sql_t = "UPDATE " + Dynamicstable + " SET SL_UNPFKEHU =KEHU.SL_UNPFKEHU-SL_PFKEHU" +
+            sql_t = "UPDATE " + Dynamicstable + " SET SL_UNPFKEHU =KEHU.SL_UNPFKEHU-ISNULL(SL_PFKEHU,0)" +
                 "   FROM (   SELECT COUNT(*)AS SL_UNPFKEHU FROM KEHU WHERE ISNULL(TZSY,'0')='0' " +
                 "   AND XZDM='1' " +
                 " ) KEHU";
