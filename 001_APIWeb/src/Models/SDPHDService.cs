@@ -358,6 +358,13 @@ namespace API.Web.Models
                 editArgs.wrapper = formWrapper;
                 OnAfterEdit(editArgs);
 
+                if (rowsAffected > 0 && (int)editArgs.executeValue == 0)
+                {
+                    db.Rollback();
+                    rowsAffected = 0;
+                    return;
+                }
+
                 // With no affected form or detail rows nothing is committed and no success message
                 // is set, even if the receipt and cost lines changed.
                 if (rowsAffected > 0)
@@ -398,7 +405,12 @@ namespace API.Web.Models
             }
 
             // 结算
-            EditSettlement(arg);
+            var result = EditSettlement(arg);
+            if (result.Item1 == false)
+            {
+                Msg.Set(MsgType.Error, result.Item2);
+                arg.executeValue = 0;
+            }
         }
 
         /// <summary>
