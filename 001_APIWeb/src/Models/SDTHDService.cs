@@ -375,7 +375,9 @@ namespace API.Web.Models
             // it runs inside OnAfterEdit, it shares the save transaction.
             if (status == 0)
                 return;
-            EditSettlement(arg);
+            var tuple = EditSettlement(arg);
+            if (!tuple.Item1)
+                throw new Exception(tuple.Item2);
         }
 
         /// <summary>
@@ -496,12 +498,12 @@ namespace API.Web.Models
                 ).Execute();
                 sql = "select count(1) from YSYF where DM=@0 and SFLX='1'";
                 int exists = db.Sql(sql, arg.form.Value<string>("DM1")).QuerySingle<int>();
-                // An existing balance is reduced by the voucher JE (so raised by FYJE), but a
-                // missing row is created holding +JE; the two branches give opposite signs.
+                // An existing balance is reduced by the voucher JE (so raised by FYJE), and a
+                // missing row is created holding -JE; both branches apply the same sign.
                 if (exists > 0)
                     sql = "update YSYF set JE=isnull(YSYF.JE, 0) - A.JE from XHFYD as A where A.DJBH=@1 and YSYF.DM=@0 and YSYF.SFLX='1'";
                 else
-                    sql = "insert into YSYF(SFLX,DM,JE,JE1,JE2) select '1', @0, isnull(+A.JE, 0), 0, 0 from XHFYD as A where A.DJBH=@1";
+                    sql = "insert into YSYF(SFLX,DM,JE,JE1,JE2) select '1', @0, isnull(-A.JE, 0), 0, 0 from XHFYD as A where A.DJBH=@1";
 
                 db.Sql(sql, arg.form.Value<string>("DM1"), YDJH).Execute();
             }
@@ -872,13 +874,14 @@ namespace API.Web.Models
                 db.UseTransaction(true);
 
                 // Each target customer gets a new number and copied header and lines; a duplicate
-                // number aborts the loop without committing, leaving the transaction open.
+                // number aborts the loop and rolls back the copies made so far.
                 foreach (JToken jt in list.Children())
                 {
                     //生成新单号
                     var tuple = GetNewKey("005", "806", "80603003", "SDTHD");
                     if (!tuple.Item1)
                     {
+                        db.Rollback();
                         Msg.Set(MsgType.Error, tuple.Item2);
                         return;
                     }
