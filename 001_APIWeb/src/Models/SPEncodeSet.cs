@@ -7,6 +7,8 @@ namespace API.Web.Models
 {
     public class SPEncodeSetService : ServiceBase<SPEncodeSet>
     {
+        private static readonly object lshLock = new object();
+
         /// <summary>
         /// 获取新的商品编码
         /// </summary>
@@ -67,25 +69,28 @@ namespace API.Web.Models
 
             if (m.L6 > 0)
             {
-                //当前流水号
-                sql = "SELECT LSH FROM SPENCODESETLSH WHERE SX1=@0 And SX2=@1 And SX3=@2 And SX4=@3 and SX7=@4 and SX8=@5";
-                SPEncodeSetLSH LSH = db.Sql(sql, s1, s2, s3, s4,s7,s8).QuerySingle<SPEncodeSetLSH>();
-                if (LSH == null)
+                lock (lshLock)
                 {
-                    sql = "INSERT INTO SPENCODESETLSH(SX1,SX2,SX3,SX4,SX7,SX8,LSH) VALUES(@0,@1,@2,@3,@4,@5,@6)";
-                    db.Sql(sql, s1, s2, s3, s4, s7, s8, lsh + 1).Execute();
-                }
-                else
-                {
-                    sql = "UPDATE SPENCODESETLSH set LSH=Isnull(LSH,0)+1  Where SX1=@0 And SX2=@1 And SX3=@2 And SX4=@3 and SX7=@4 and SX8=@5 ";
-                    db.Sql(sql, s1, s2, s3, s4, s7, s8).Execute();
+                    //当前流水号
+                    sql = "SELECT LSH FROM SPENCODESETLSH WHERE SX1=@0 And SX2=@1 And SX3=@2 And SX4=@3 and SX7=@4 and SX8=@5";
+                    SPEncodeSetLSH LSH = db.Sql(sql, s1, s2, s3, s4,s7,s8).QuerySingle<SPEncodeSetLSH>();
+                    if (LSH == null)
+                    {
+                        sql = "INSERT INTO SPENCODESETLSH(SX1,SX2,SX3,SX4,SX7,SX8,LSH) VALUES(@0,@1,@2,@3,@4,@5,@6)";
+                        db.Sql(sql, s1, s2, s3, s4, s7, s8, lsh + 1).Execute();
+                    }
+                    else
+                    {
+                        sql = "UPDATE SPENCODESETLSH set LSH=Isnull(LSH,0)+1  Where SX1=@0 And SX2=@1 And SX3=@2 And SX4=@3 and SX7=@4 and SX8=@5 ";
+                        db.Sql(sql, s1, s2, s3, s4, s7, s8).Execute();
 
-                    lsh =LSH.LSH;
-                }
+                        lsh =LSH.LSH;
+                    }
 
-                key = key + SubAndPaddingString(lsh.ToString(), m.L6, m.D6);				
-                sql = "UPDATE SPENCODESET set BYZD19 =@0 WHERE ID=@1 ";
-                db.Sql(sql, lsh + 1, 0).Execute();
+                    key = key + SubAndPaddingString(lsh.ToString(), m.L6, m.D6);				
+                    sql = "UPDATE SPENCODESET set BYZD19 =@0 WHERE ID=@1 ";
+                    db.Sql(sql, lsh + 1, 0).Execute();
+                }
             }
 
             return key;
