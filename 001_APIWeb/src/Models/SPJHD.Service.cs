@@ -310,7 +310,9 @@ namespace API.Web.Models
             int ys = arg.form.Value<int>("YS");
             // Only accepted bills (YS = 1) go through settlement; drafts stop here.
             if (ys == 0) return;   // 这个是为  “pad直接结算” 时加
-            EditSettlement(arg);
+            var settled = EditSettlement(arg);
+            if (!settled.Item1)
+                throw new Exception(settled.Item2);
         }
 
         /// <summary>
