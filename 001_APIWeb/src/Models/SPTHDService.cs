@@ -234,7 +234,12 @@ namespace API.Web.Models
             var status = arg.form.Value<int>("YS");
             // Saving an unsettled bill (YS = 0) changes only the bill itself.
             if (status == 0) return;
-            EditSettlement(arg);
+            var settlement = EditSettlement(arg);
+            if (!settlement.Item1)
+            {
+                this.Msg.Set(MsgType.Error, settlement.Item2);
+                arg.executeValue = 0;
+            }
         }
         private Tuple<bool, string> EditSettlement(EditEventArgs arg)
         {
@@ -477,6 +482,11 @@ namespace API.Web.Models
                 // Settlement runs here, after the master and detail writes but before the commit,
                 // so its reads see this save's rows inside the same transaction.
                 OnAfterEdit(editArgs);
+                if (rowsAffected > 0 && editArgs.executeValue == 0)
+                {
+                    db.Rollback();
+                    return;
+                }
                 // The commit happens only when some row was written. If a hook returns false
                 // earlier, the method exits without reaching this commit.
                 if (rowsAffected > 0)
