@@ -382,12 +382,14 @@ namespace API.Web.Models
         /// </summary>
         protected override void OnAfterEdit(EditEventArgs arg)
         {
-            EditCommit(arg);
+            var tuple = EditCommit(arg);
+            if (!tuple.Item1) throw new Exception(tuple.Item2);
 
             var YS = arg.form.Value<int>("YS");
             if (YS == 0) return;
 
-            EditSettlement(arg);
+            tuple = EditSettlement(arg);
+            if (!tuple.Item1) throw new Exception(tuple.Item2);
 
         }
 
@@ -583,7 +585,8 @@ namespace API.Web.Models
 
             sql = @"SELECT COUNT(1) FROM dbo.WangPuPH_FH with (nolock) WHERE DJBH = @0";
             var FHCounter = db.Sql(sql, arg.form.Value<string>("DJBH")).QuerySingle<int>();
-            // If the bill has no sales lines, no outbound document is created or touched.
+            // If the bill has no sales lines, no outbound document is created, and an existing one
+            // is emptied.
             if (FHCounter > 0)
             {
                 var PHDJBH = model.PHDJBH;
@@ -596,7 +599,7 @@ namespace API.Web.Models
                 {
                     var tuple = GetNewKey("005", "806", "80602003", "SDPHD");
                     // If the generated number already exists in SDPHD, nothing is inserted. The
-                    // message is returned, but the caller ignores it.
+                    // message is returned, and the caller aborts the save.
                     if (!tuple.Item1) return tuple;
 
                     PHDJBH = tuple.Item2;
@@ -619,6 +622,11 @@ namespace API.Web.Models
                     JE=isnull((select sum(isnull(JE, 0)) from SDPHDMX where DJBH=@0), 0),
                     BZJE=isnull((select sum(isnull(BZJE, 0)) from SDPHDMX where DJBH=@0), 0) where DJBH=@0";
                 db.Sql(sql, PHDJBH).Execute();
+            }
+            else if (!string.IsNullOrEmpty(model.PHDJBH))
+            {
+                sql = @"delete from SDPHDMX where DJBH = @0;update SDPHD set SL=0,JE=0,BZJE=0 where DJBH=@0";
+                db.Sql(sql, model.PHDJBH).Execute();
             }
             sql = @"SELECT COUNT(1) FROM dbo.WangPuPH_TH with (nolock) WHERE DJBH = @0";
             var THCounter = db.Sql(sql, arg.form.Value<string>("DJBH")).QuerySingle<int>();
@@ -655,6 +663,11 @@ namespace API.Web.Models
                         JE=isnull((select sum(isnull(JE, 0)) from SDTHDMX where DJBH=@0), 0),
                         BZJE=isnull((select sum(isnull(BZJE, 0)) from SDTHDMX where DJBH=@0), 0) where DJBH=@0";
                 db.Sql(sql, THDJBH).Execute();
+            }
+            else if (!string.IsNullOrEmpty(model.THDJBH))
+            {
+                sql = @"delete from SDTHDMX where DJBH = @0;update SDTHD set SL=0,SL_1=0,SL_2=0,JE=0,BZJE=0 where DJBH=@0";
+                db.Sql(sql, model.THDJBH).Execute();
             }
 
             return Tuple.Create(true, "");
