@@ -39,6 +39,7 @@ namespace API.Web.Models
                 }
                 else
                 {
+                    db.Rollback();
                     Msg.Set(MsgType.Error, rtn.Item2);
                 }
             }, (Exception e) =>
@@ -141,7 +142,7 @@ namespace API.Web.Models
 
                 //记录已收金额
                 int billtype = form.Value<int>("BillType");
-                string DJLX = form.Value<string>("DJLX");
+                string DJLX = form.Value<string>("DJLX") ?? "";
                 if (billtype == 0)
                 {
                     if (DJLX.Equals("PFDD"))
