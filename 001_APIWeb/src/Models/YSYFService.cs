@@ -124,7 +124,7 @@ namespace API.Web.Models
         public object GetTotalDebtMoneyOfCustomer()
         {
             // Nets all customer rows; with no rows SUM yields NULL in SQL.
-            const string sql = "SELECT SUM(JE - JE1) DebtMoney FROM YSYF WHERE SFLX = '1'";
+            const string sql = "SELECT SUM(ISNULL(JE, 0) - ISNULL(JE1, 0)) DebtMoney FROM YSYF WHERE SFLX = '1'";
             var debtMoney = db.Sql(sql).QuerySingle<decimal>();
 
             return debtMoney;
@@ -136,7 +136,7 @@ namespace API.Web.Models
         public object GetTotalDebtMoneyOfVendors()
         {
             // Same netting as for customers, over supplier rows of type 0.
-            const string sql = "SELECT SUM(JE - JE1) DebtMoney FROM YSYF WHERE SFLX = '0'";
+            const string sql = "SELECT SUM(ISNULL(JE, 0) - ISNULL(JE1, 0)) DebtMoney FROM YSYF WHERE SFLX = '0'";
             var debtMoney = db.Sql(sql).QuerySingle<decimal>();
 
             return debtMoney;
