@@ -272,7 +272,8 @@ namespace API.Web.Models {
             int YS = arg.form.Value<int>("YS");
 
             if(SH == 1 && YS == 0) {//审核时 减库存 增加客户欠款 增加销货收款单
-              EditSettlement(arg);
+              var result = EditSettlement(arg);
+              if (!result.Item1) throw new Exception(result.Item2);
             }
 
             if (YS == 1 && SH == 1) { //入库
