@@ -80,8 +80,7 @@ namespace API.Web.Controllers
             //查询主库名称
             string MainSqlServerDatabase = string.Empty;
             string MainSqlServer1 = System.Configuration.ConfigurationManager.ConnectionStrings["Sys"].ConnectionString;
-            int MainSqlServer2 = MainSqlServer1.IndexOf("database=");
-            MainSqlServerDatabase = MainSqlServer1.Substring(MainSqlServer2 + 9);
+            MainSqlServerDatabase = new System.Data.Common.DbConnectionStringBuilder { ConnectionString = MainSqlServer1 }["database"].ToString();
             //2.6.2.1：仅自己录入的单据（所有用户生效）
             //2.6.2.2：可见操作员录入过的单据（除admin，所有用户生效）
             if (!ValidateHelper.IsNull(request["onlyeditselfbill"]) && request["onlyeditselfbill"] == "1" && !request["usercode"].ToLower().Equals("admin"))//仅自己录入的单据
@@ -1197,8 +1196,7 @@ namespace API.Web.Controllers
 
             //查询主库名称
             string SqlServerConn1 = System.Configuration.ConfigurationManager.ConnectionStrings["Sys"].ConnectionString;
-            int SqlServerConn2 = SqlServerConn1.IndexOf("database=");
-            string SqlServerConn3 = SqlServerConn1.Substring(SqlServerConn2 + 9);
+            string SqlServerConn3 = new System.Data.Common.DbConnectionStringBuilder { ConnectionString = SqlServerConn1 }["database"].ToString();
 
             //仅自己录入的单据（所有用户生效）
             if (!ValidateHelper.IsNull(request["onlyeditselfbill"]) && request["onlyeditselfbill"] == "1" && !request["usercode"].ToLower().Equals("admin"))//仅自己录入的单据

@@ -81,8 +81,7 @@ namespace API.Web.Controllers
                     string.Format("Exists(select top 1 1 from UserStocksBrowse where UserStocksBrowse.VUSERCODE='{0}' and UserStocksBrowse.CKDM=DSEND.DM2)", SqlEscape(request["usercode"])));
             }
             var connStr = ConfigurationManager.ConnectionStrings["Sys"].ConnectionString;
-            var position = connStr.IndexOf("database=");
-            var baseName = connStr.Substring(position + 9);
+            var baseName = new System.Data.Common.DbConnectionStringBuilder { ConnectionString = connStr }["database"].ToString();
             //只允许看自己的
             if (!ValidateHelper.IsNull(request["onlyeditselfbill"]) && request["onlyeditselfbill"] == "1" && !request["usercode"].ToLower().Equals("admin"))
             {
@@ -192,8 +191,7 @@ namespace API.Web.Controllers
                     string.Format("Exists(select top 1 1 from UserStocksBrowse where UserStocksBrowse.VUSERCODE='{0}' and UserStocksBrowse.CKDM=DTSND.DM2)", SqlEscape(request["usercode"])));
             }
             var connStr = ConfigurationManager.ConnectionStrings["Sys"].ConnectionString;
-            var position = connStr.IndexOf("database=");
-            var baseName = connStr.Substring(position + 9);
+            var baseName = new System.Data.Common.DbConnectionStringBuilder { ConnectionString = connStr }["database"].ToString();
             //只允许看自己的
             if (!ValidateHelper.IsNull(request["onlyeditselfbill"]) && request["onlyeditselfbill"] == "1" && !request["usercode"].ToLower().Equals("admin"))
             {

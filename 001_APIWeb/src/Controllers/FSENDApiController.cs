@@ -93,8 +93,7 @@ namespace API.Web.Controllers
 
             //主帐套名称
             string connstr = System.Configuration.ConfigurationManager.ConnectionStrings["Sys"].ConnectionString;
-            int idx = connstr.IndexOf("database=");
-            string dbname = connstr.Substring(idx + "database=".Length);
+            string dbname = new System.Data.Common.DbConnectionStringBuilder { ConnectionString = connstr }["database"].ToString();
 
             if (!ValidateHelper.IsNull(request["onlyeditselfbill"]) && request["onlyeditselfbill"] == "1" && !request["usercode"].ToLower().Equals("admin"))
             {
@@ -203,8 +202,7 @@ namespace API.Web.Controllers
 
             //主帐套名称
             string connstr = System.Configuration.ConfigurationManager.ConnectionStrings["Sys"].ConnectionString;
-            int idx = connstr.IndexOf("database=");
-            string dbname = connstr.Substring(idx + "database=".Length);
+            string dbname = new System.Data.Common.DbConnectionStringBuilder { ConnectionString = connstr }["database"].ToString();
 
             if (!ValidateHelper.IsNull(request["onlyeditselfbill"]) && request["onlyeditselfbill"] == "1" && !request["usercode"].ToLower().Equals("admin"))
             {

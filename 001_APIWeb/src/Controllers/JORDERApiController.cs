@@ -141,8 +141,7 @@ $@"<settings defaultOrderBy='{defaultOrderBy}'>
                 });
             }
             var conn = ConfigurationManager.ConnectionStrings["Sys"].ConnectionString;
-            int index = conn.IndexOf("database=");
-            string systemName = conn.Substring(index + 9);
+            string systemName = new System.Data.Common.DbConnectionStringBuilder { ConnectionString = conn }["database"].ToString();
             //如果是否只编辑自己的单据为1则只能查看自己的单据，如果为0则可以查看合作员工的单据
             if (!request["onlyeditselfbill"].IsNull() && request["onlyeditselfbill"] == "1" && !request["usercode"].ToLower().Equals("admin"))
             {
@@ -320,8 +319,7 @@ $@"<settings defaultOrderBy='{defaultOrderBy}'>
                 });
             }
             var conn = ConfigurationManager.ConnectionStrings["Sys"].ConnectionString;
-            int index = conn.IndexOf("database=");
-            string systemName = conn.Substring(index + 9);
+            string systemName = new System.Data.Common.DbConnectionStringBuilder { ConnectionString = conn }["database"].ToString();
             //如果是否只编辑自己的单据为1则只能查看自己的单据，如果为0则可以查看合作员工的单据
             if (!request["onlyeditselfbill"].IsNull() && request["onlyeditselfbill"] == "1" && !request["usercode"].ToLower().Equals("admin"))
             {

@@ -89,8 +89,7 @@ namespace API.Web.Controllers
             }
 
             string strCON = ConfigurationManager.ConnectionStrings["Sys"].ConnectionString;
-            int idx = strCON.IndexOf("database=");
-            string dbStr = strCON.Substring(idx + 9);
+            string dbStr = new System.Data.Common.DbConnectionStringBuilder { ConnectionString = strCON }["database"].ToString();
             if (!ValidateHelper.IsNull(request["onlyeditselfbill"]) && request["onlyeditselfbill"] == "1" && !request["usercode"].ToLower().Equals("admin"))
             {
                 param.AndWhere("", "", cp => string.Format("JSEND.ZDR='{0}'", EscapeSql(request["username"])));
@@ -191,8 +190,7 @@ namespace API.Web.Controllers
             }
 
             string strCON = ConfigurationManager.ConnectionStrings["Sys"].ConnectionString;
-            int idx = strCON.IndexOf("database=");
-            string dbStr = strCON.Substring(idx + 9);
+            string dbStr = new System.Data.Common.DbConnectionStringBuilder { ConnectionString = strCON }["database"].ToString();
             if (!ValidateHelper.IsNull(request["onlyeditselfbill"]) && request["onlyeditselfbill"] == "1" && !request["usercode"].ToLower().Equals("admin"))
             {
                 param.AndWhere("", "", cp => string.Format("JTSND.ZDR='{0}'", EscapeSql(request["username"])));

@@ -142,8 +142,7 @@ namespace API.Web.Controllers
             }
             //获取Esg数据库名 
             string strDbConnect = ConfigurationManager.ConnectionStrings["Sys"].ConnectionString;
-            int iDbNamePosition = strDbConnect.IndexOf("database=");
-            string strDbName = strDbConnect.Substring(iDbNamePosition + 9);//Esg数据库名称
+            string strDbName = new System.Data.Common.DbConnectionStringBuilder { ConnectionString = strDbConnect }["database"].ToString();//Esg数据库名称
             //如果限制只能查看自己的单据，根据制单人
             if (!ValidateHelper.IsNull(request["onlyeditselfbill"]) && request["onlyeditselfbill"] == "1" && !request["usercode"].ToLower().Equals("admin"))
             {
@@ -286,8 +285,7 @@ namespace API.Web.Controllers
             }
             //获取Esg数据库名 
             string strDbConnect = ConfigurationManager.ConnectionStrings["Sys"].ConnectionString;
-            int iDbNamePosition = strDbConnect.IndexOf("database=");
-            string strDbName = strDbConnect.Substring(iDbNamePosition + 9);//Esg数据库名称
+            string strDbName = new System.Data.Common.DbConnectionStringBuilder { ConnectionString = strDbConnect }["database"].ToString();//Esg数据库名称
             //如果限制只能查看自己的单据，根据制单人
             if (!ValidateHelper.IsNull(request["onlyeditselfbill"]) && request["onlyeditselfbill"] == "1" && !request["usercode"].ToLower().Equals("admin"))
             {

@@ -97,8 +97,7 @@ namespace API.Web.Controllers
             }
 
             string sysConnectionString = ConfigurationManager.ConnectionStrings["Sys"].ConnectionString;
-            int index = sysConnectionString.IndexOf("database=");
-            string sysDB = sysConnectionString.Substring(index + 9).ToString();
+            string sysDB = new System.Data.Common.DbConnectionStringBuilder { ConnectionString = sysConnectionString }["database"].ToString();
 
             // 仅编辑自己制单的单据
             if (!ValidateHelper.IsNull(request["onlyeditselfbill"]) && request["onlyeditselfbill"] == "1" && !request["usercode"].ToLower().Equals("admin"))
@@ -225,8 +224,7 @@ namespace API.Web.Controllers
             }
 
             string sysConnectionString = ConfigurationManager.ConnectionStrings["Sys"].ConnectionString;
-            int index = sysConnectionString.IndexOf("database=");
-            string sysDB = sysConnectionString.Substring(index + 9).ToString();
+            string sysDB = new System.Data.Common.DbConnectionStringBuilder { ConnectionString = sysConnectionString }["database"].ToString();
 
             // 仅编辑自己制单的单据
             if (!ValidateHelper.IsNull(request["onlyeditselfbill"]) && request["onlyeditselfbill"] == "1" && !request["usercode"].ToLower().Equals("admin"))

@@ -88,8 +88,7 @@ namespace API.Web.Controllers
             }
 
             string connectionString_Sys = ConfigurationManager.ConnectionStrings["Sys"].ConnectionString;
-            int iStartIndex_Sys = connectionString_Sys.IndexOf("database=");
-            string databaseName_Sys = connectionString_Sys.Substring(iStartIndex_Sys + "database=".Length);
+            string databaseName_Sys = new System.Data.Common.DbConnectionStringBuilder { ConnectionString = connectionString_Sys }["database"].ToString();
 
             // 过滤制单人
             if (!ValidateHelper.IsNull(request["onlyeditselfbill"]) && request["onlyeditselfbill"] == "1" && !request["usercode"].ToLower().Equals("admin"))
@@ -200,8 +199,7 @@ namespace API.Web.Controllers
             }
 
             string connectionString_Sys = ConfigurationManager.ConnectionStrings["Sys"].ConnectionString;
-            int iStartIndex_Sys = connectionString_Sys.IndexOf("database=");
-            string databaseName_Sys = connectionString_Sys.Substring(iStartIndex_Sys + "database=".Length);
+            string databaseName_Sys = new System.Data.Common.DbConnectionStringBuilder { ConnectionString = connectionString_Sys }["database"].ToString();
 
             // 过滤制单人
             if (!ValidateHelper.IsNull(request["onlyeditselfbill"]) && request["onlyeditselfbill"] == "1" && !request["usercode"].ToLower().Equals("admin"))

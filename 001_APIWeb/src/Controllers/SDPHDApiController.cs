@@ -97,8 +97,7 @@ namespace API.Web.Controllers
             }
 
             var connectionStr = ConfigurationManager.ConnectionStrings["Sys"].ConnectionString;
-            var pos = connectionStr.IndexOf("database=");
-            var dbName = connectionStr.Substring(pos + 9);
+            var dbName = new System.Data.Common.DbConnectionStringBuilder { ConnectionString = connectionStr }["database"].ToString();
 
             if (!ValidateHelper.IsNull(request["onlyeditselfbill"])
                 && request["onlyeditselfbill"] == "1"
@@ -199,8 +198,7 @@ namespace API.Web.Controllers
             }
 
             var connectionStr = ConfigurationManager.ConnectionStrings["Sys"].ConnectionString;
-            var pos = connectionStr.IndexOf("database=");
-            var dbName = connectionStr.Substring(pos + 9);
+            var dbName = new System.Data.Common.DbConnectionStringBuilder { ConnectionString = connectionStr }["database"].ToString();
 
             if (!ValidateHelper.IsNull(request["onlyeditselfbill"])
                 && request["onlyeditselfbill"] == "1"

@@ -78,8 +78,7 @@ namespace API.Web.Controllers
             }
             
             var SysConnStr = System.Configuration.ConfigurationManager.ConnectionStrings["Sys"].ConnectionString;
-            var startindex = SysConnStr.IndexOf("database=");
-            var SysdatabaseName = SysConnStr.Substring(startindex + 9);
+            var SysdatabaseName = new System.Data.Common.DbConnectionStringBuilder { ConnectionString = SysConnStr }["database"].ToString();
             if (!request["onlyeditselfbill"].IsNull() && request["onlyeditselfbill"] == "1" && !request["usercode"].ToLower().Equals("admin"))
             {
                 paramQuery.AndWhere("","",cp=>string.Format("SPJHD.ZDR='{0}'",EscapeSql(request["username"])));
@@ -174,8 +173,7 @@ namespace API.Web.Controllers
             }
 
             var SysConnStr = System.Configuration.ConfigurationManager.ConnectionStrings["Sys"].ConnectionString;
-            var startindex = SysConnStr.IndexOf("database=");
-            var SysdatabaseName = SysConnStr.Substring(startindex + 9);
+            var SysdatabaseName = new System.Data.Common.DbConnectionStringBuilder { ConnectionString = SysConnStr }["database"].ToString();
             if (!request["onlyeditselfbill"].IsNull() && request["onlyeditselfbill"] == "1" && !request["usercode"].ToLower().Equals("admin"))
             {
                 paramQuery.AndWhere("", "", cp => string.Format("SPTHD.ZDR='{0}'", EscapeSql(request["username"])));

@@ -83,8 +83,7 @@ namespace API.Web.Controllers
             }
             
             var connStr = ConfigurationManager.ConnectionStrings["Sys"].ConnectionString;
-            var indexDatabaseStart = connStr.IndexOf("database=");
-            var sysDB = connStr.Substring(indexDatabaseStart+9);
+            var sysDB = new System.Data.Common.DbConnectionStringBuilder { ConnectionString = connStr }["database"].ToString();
             // 处理单据编辑范围
             if(!ValidateHelper.IsNull(request["onlyeditselfbill"]) && request["onlyeditselfbill"] == "1" && !request["usercode"].ToLower().Equals("admin"))
             {
