@@ -142,7 +142,7 @@ namespace API.Web.Controllers
             //增加主键字段判断
             if (ValidateHelper.IsNull(request["DJBH"]) && ValidateHelper.IsNull(request["spdm"]) && !ValidateHelper.IsNull(request["ZJF"]))
             {
-                var whereStrMxzy = $"(SELECT DJBH FROM dbo.DBJRDMX WITH (NOLOCK) WHERE DBJRDMX.SPDM = '{EscapeSql(request["ZJF"])}')";
+                var whereStrMxzy = $"(SELECT DBJRDMX.DJBH FROM dbo.DBJRDMX WITH (NOLOCK) INNER JOIN dbo.ShangPin ON DBJRDMX.SPDM = ShangPin.SPDM WHERE ShangPin.ZJF = '{EscapeSql(request["ZJF"])}')";
                 param.AndWhere("", 0, data =>
                 {
                     return $"DJBH in {whereStrMxzy}";
@@ -288,7 +288,7 @@ namespace API.Web.Controllers
             //增加主键字段判断
             if (ValidateHelper.IsNull(request["DJBH"]) && ValidateHelper.IsNull(request["spdm"]) && !ValidateHelper.IsNull(request["ZJF"]))
             {
-                var whereStrMxzy = $"(SELECT DJBH FROM dbo.DTSQDMX WITH (NOLOCK) WHERE DTSQDMX.SPDM = '{EscapeSql(request["ZJF"])}')";
+                var whereStrMxzy = $"(SELECT DTSQDMX.DJBH FROM dbo.DTSQDMX WITH (NOLOCK) INNER JOIN dbo.ShangPin ON DTSQDMX.SPDM = ShangPin.SPDM WHERE ShangPin.ZJF = '{EscapeSql(request["ZJF"])}')";
                 param.AndWhere("", 0, data =>
                 {
                     return $"DJBH in {whereStrMxzy}";

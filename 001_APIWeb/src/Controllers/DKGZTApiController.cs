@@ -115,7 +115,7 @@ namespace API.Web.Controllers
             //解决整合分享—三处查询功能不一致的问题  20150202
             if (ValidateHelper.IsNull(request["DJBH"]) && ValidateHelper.IsNull(request["spdm"]) && !ValidateHelper.IsNull(request["ZJF"]))
             {
-                string condition = string.Format("(SELECT DJBH FROM DKGZT_FH where SPDM='{0}' UNION ALL SELECT DJBH FROM DKGZT_TH where SPDM='{0}')", EscapeSql(request["ZJF"]));
+                string condition = string.Format("(SELECT DKGZT_FH.DJBH FROM DKGZT_FH INNER JOIN ShangPin ON DKGZT_FH.SPDM = ShangPin.SPDM where ShangPin.ZJF='{0}' UNION ALL SELECT DKGZT_TH.DJBH FROM DKGZT_TH INNER JOIN ShangPin ON DKGZT_TH.SPDM = ShangPin.SPDM where ShangPin.ZJF='{0}')", EscapeSql(request["ZJF"]));
                 param.AndWhere("", 0, data => "DJBH in " + condition);
             }
 

@@ -114,7 +114,7 @@ namespace API.Web.Controllers
                 && ValidateHelper.IsNull(request["spdm"])
                 && !ValidateHelper.IsNull(request["ZJF"]))
             {
-                var condition = string.Format("(SELECT DJBH FROM dbo.DSENDMX WITH (NOLOCK) WHERE DSENDMX.SPDM = '{0}')", SqlEscape(request["ZJF"]));
+                var condition = string.Format("(SELECT DSENDMX.DJBH FROM dbo.DSENDMX WITH (NOLOCK) INNER JOIN dbo.ShangPin ON DSENDMX.SPDM = ShangPin.SPDM WHERE ShangPin.ZJF = '{0}')", SqlEscape(request["ZJF"]));
                 pq.AndWhere("", 0, data => "DJBH in " + condition);
             }
 
@@ -224,7 +224,7 @@ namespace API.Web.Controllers
                 && ValidateHelper.IsNull(request["spdm"])
                 && !ValidateHelper.IsNull(request["ZJF"]))
             {
-                var condition = string.Format("(SELECT DJBH FROM dbo.DTSNDMX WITH (NOLOCK) WHERE DTSNDMX.SPDM = '{0}')", SqlEscape(request["ZJF"]));
+                var condition = string.Format("(SELECT DTSNDMX.DJBH FROM dbo.DTSNDMX WITH (NOLOCK) INNER JOIN dbo.ShangPin ON DTSNDMX.SPDM = ShangPin.SPDM WHERE ShangPin.ZJF = '{0}')", SqlEscape(request["ZJF"]));
                 pq.AndWhere("", 0, data => "DJBH in " + condition);
             }
 

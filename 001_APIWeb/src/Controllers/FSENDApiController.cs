@@ -115,7 +115,7 @@ namespace API.Web.Controllers
 
             if (ValidateHelper.IsNull(request["DJBH"]) && ValidateHelper.IsNull(request["spdm"]) && !ValidateHelper.IsNull(request["ZJF"]))
             {
-                string condition = string.Format(@"(SELECT DJBH FROM dbo.FSENDMX WITH (NOLOCK) WHERE FSENDMX.SPDM = '{0}')", SqlEscape(request["ZJF"]));
+                string condition = string.Format(@"(SELECT FSENDMX.DJBH FROM dbo.FSENDMX WITH (NOLOCK) INNER JOIN dbo.ShangPin ON FSENDMX.SPDM = ShangPin.SPDM WHERE ShangPin.ZJF = '{0}')", SqlEscape(request["ZJF"]));
                 param.AndWhere(data => "DJBH in " + condition);
             }
 
@@ -224,7 +224,7 @@ namespace API.Web.Controllers
 
             if (ValidateHelper.IsNull(request["DJBH"]) && ValidateHelper.IsNull(request["spdm"]) && !ValidateHelper.IsNull(request["ZJF"]))
             {
-                string condition = string.Format(@"(SELECT DJBH FROM dbo.FTSNDMX WITH (NOLOCK) WHERE FTSNDMX.SPDM = '{0}')", SqlEscape(request["ZJF"]));
+                string condition = string.Format(@"(SELECT FTSNDMX.DJBH FROM dbo.FTSNDMX WITH (NOLOCK) INNER JOIN dbo.ShangPin ON FTSNDMX.SPDM = ShangPin.SPDM WHERE ShangPin.ZJF = '{0}')", SqlEscape(request["ZJF"]));
                 param.AndWhere(data => "DJBH in " + condition);
             }
 

@@ -166,7 +166,7 @@ $@"<settings defaultOrderBy='{defaultOrderBy}'>
             }
             if (request["DJBH"].IsNull() && request["spdm"].IsNull() && !request["ZJF"].IsNull())
             {
-                var sql = $"(SELECT DJBH FROM dbo.JORDERMX WITH (NOLOCK) WHERE JORDERMX.SPDM = '{EscapeSqlValue(request["ZJF"])}')";
+                var sql = $"(SELECT JORDERMX.DJBH FROM dbo.JORDERMX WITH (NOLOCK) INNER JOIN dbo.ShangPin ON JORDERMX.SPDM = ShangPin.SPDM WHERE ShangPin.ZJF = '{EscapeSqlValue(request["ZJF"])}')";
                 paramQuery.AndWhere("", 0, data => $"DJBH in {sql}");
             }
 
@@ -344,7 +344,7 @@ $@"<settings defaultOrderBy='{defaultOrderBy}'>
             }
             if (request["DJBH"].IsNull() && request["spdm"].IsNull() && !request["ZJF"].IsNull())
             {
-                var sql = $"(SELECT DJBH FROM dbo.JTSQDMX WITH (NOLOCK) WHERE JTSQDMX.SPDM = '{EscapeSqlValue(request["ZJF"])}')";
+                var sql = $"(SELECT JTSQDMX.DJBH FROM dbo.JTSQDMX WITH (NOLOCK) INNER JOIN dbo.ShangPin ON JTSQDMX.SPDM = ShangPin.SPDM WHERE ShangPin.ZJF = '{EscapeSqlValue(request["ZJF"])}')";
                 paramQuery.AndWhere("", 0, data => $"DJBH in {sql}");
             }
             paramQuery.Summary(

@@ -108,7 +108,7 @@ namespace API.Web.Controllers
             }
             if (ValidateHelper.IsNull(request["DJBH"]) && ValidateHelper.IsNull(request["spdm"]) && !ValidateHelper.IsNull(request["ZJF"]))
             {
-                string queryWhereMX = string.Format("(SELECT DJBH FROM dbo.JSENDMX WITH (NOLOCK) WHERE JSENDMX.SPDM = '{0}')", EscapeSql(request["ZJF"]));
+                string queryWhereMX = string.Format("(SELECT JSENDMX.DJBH FROM dbo.JSENDMX WITH (NOLOCK) INNER JOIN dbo.ShangPin ON JSENDMX.SPDM = ShangPin.SPDM WHERE ShangPin.ZJF = '{0}')", EscapeSql(request["ZJF"]));
                 param.AndWhere("", 0, data => "DJBH in " + queryWhereMX);
             }
 
@@ -209,7 +209,7 @@ namespace API.Web.Controllers
             }
             if (ValidateHelper.IsNull(request["DJBH"]) && ValidateHelper.IsNull(request["spdm"]) && !ValidateHelper.IsNull(request["ZJF"]))
             {
-                string queryWhereMX = string.Format("(SELECT DJBH FROM dbo.JTSNDMX WITH (NOLOCK) WHERE JTSNDMX.SPDM = '{0}')", EscapeSql(request["ZJF"]));
+                string queryWhereMX = string.Format("(SELECT JTSNDMX.DJBH FROM dbo.JTSNDMX WITH (NOLOCK) INNER JOIN dbo.ShangPin ON JTSNDMX.SPDM = ShangPin.SPDM WHERE ShangPin.ZJF = '{0}')", EscapeSql(request["ZJF"]));
                 param.AndWhere("", 0, data => "DJBH in " + queryWhereMX);
             }
 

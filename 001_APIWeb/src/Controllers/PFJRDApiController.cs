@@ -163,7 +163,7 @@ namespace API.Web.Controllers
 
             if (ValidateHelper.IsNull(request["DJBH"]) && ValidateHelper.IsNull(request["spdm"]) && !ValidateHelper.IsNull(request["ZJF"]))
             {
-                string strSql = $"(SELECT DJBH FROM dbo.PFJRDMX WITH (NOLOCK) WHERE PFJRDMX.SPDM = '{EscapeSql(request["ZJF"])}')";
+                string strSql = $"(SELECT PFJRDMX.DJBH FROM dbo.PFJRDMX WITH (NOLOCK) INNER JOIN dbo.ShangPin ON PFJRDMX.SPDM = ShangPin.SPDM WHERE ShangPin.ZJF = '{EscapeSql(request["ZJF"])}')";
                 param.AndWhere("", 0, data => "DJBH in " + strSql);
             }
             //加载零库存单据
@@ -306,7 +306,7 @@ namespace API.Web.Controllers
 
             if (ValidateHelper.IsNull(request["DJBH"]) && ValidateHelper.IsNull(request["spdm"]) && !ValidateHelper.IsNull(request["ZJF"]))
             {
-                string strSql = $"(SELECT DJBH FROM dbo.FTSQDMX WITH (NOLOCK) WHERE FTSQDMX.SPDM = '{EscapeSql(request["ZJF"])}')";
+                string strSql = $"(SELECT FTSQDMX.DJBH FROM dbo.FTSQDMX WITH (NOLOCK) INNER JOIN dbo.ShangPin ON FTSQDMX.SPDM = ShangPin.SPDM WHERE ShangPin.ZJF = '{EscapeSql(request["ZJF"])}')";
                 param.AndWhere("", 0, data => "DJBH in " + strSql);
             }
             //加载零库存单据

@@ -129,7 +129,7 @@ namespace API.Web.Controllers
             //明细证件号码查询
             if (ValidateHelper.IsNull(request["DJBH"]) && ValidateHelper.IsNull(request["spdm"]) && !ValidateHelper.IsNull(request["ZJF"]))
             {
-                string Condition = string.Format("(SELECT DJBH FROM dbo.PFXHDMX WITH (NOLOCK) WHERE PFXHDMX.SPDM = '{0}')", SqlEscape(request["ZJF"]));
+                string Condition = string.Format("(SELECT PFXHDMX.DJBH FROM dbo.PFXHDMX WITH (NOLOCK) INNER JOIN dbo.ShangPin ON PFXHDMX.SPDM = ShangPin.SPDM WHERE ShangPin.ZJF = '{0}')", SqlEscape(request["ZJF"]));
                 param.AndWhere("", 0, data => "DJBH in " + Condition);
             }
 

@@ -139,7 +139,7 @@ namespace API.Web.Controllers
             }
             if (ValidateHelper.IsNull(request["DJBH"]) && ValidateHelper.IsNull(request["spdm"]) && !ValidateHelper.IsNull(request["ZJF"]))
             {
-                var extendQuery = $"(SELECT DJBH FROM dbo.PHJRDMX WITH (NOLOCK) WHERE PHJRDMX.SPDM = '{EscapeSql(request["ZJF"])}')";
+                var extendQuery = $"(SELECT PHJRDMX.DJBH FROM dbo.PHJRDMX WITH (NOLOCK) INNER JOIN dbo.ShangPin ON PHJRDMX.SPDM = ShangPin.SPDM WHERE ShangPin.ZJF = '{EscapeSql(request["ZJF"])}')";
                 param.AndWhere("", 0, data => $"DJBH in {extendQuery}");
             }
             param.Summary($@"Isnull(sum(SL), 0) as SL,Isnull(sum(JE), 0) as JE,Isnull(sum(BZJE), 0) as BZJE");
@@ -262,7 +262,7 @@ namespace API.Web.Controllers
             }
             if (ValidateHelper.IsNull(request["DJBH"]) && ValidateHelper.IsNull(request["spdm"]) && !ValidateHelper.IsNull(request["ZJF"]))
             {
-                var extendQuery = $"(SELECT DJBH FROM dbo.PTSQDMX WITH (NOLOCK) WHERE PTSQDMX.SPDM = '{EscapeSql(request["ZJF"])}')";
+                var extendQuery = $"(SELECT PTSQDMX.DJBH FROM dbo.PTSQDMX WITH (NOLOCK) INNER JOIN dbo.ShangPin ON PTSQDMX.SPDM = ShangPin.SPDM WHERE ShangPin.ZJF = '{EscapeSql(request["ZJF"])}')";
                 param.AndWhere("", 0, data => $"DJBH in {extendQuery}");
             }
             param.Summary($@"Isnull(sum(SL), 0) as SL,Isnull(sum(JE), 0) as JE,Isnull(sum(BZJE), 0) as BZJE");

@@ -98,7 +98,7 @@ namespace API.Web.Controllers
             //如果是从明细自定义项开窗传来ZJF，则根据ZJF过滤
             if (ValidateHelper.IsNull(request["DJBH"]) && ValidateHelper.IsNull(request["spdm"]) && !ValidateHelper.IsNull(request["ZJF"]))
             {
-                var condition = string.Format(@"(SELECT DJBH FROM dbo.PSENDMX WITH (NOLOCK) WHERE PSENDMX.SPDM = '{0}')", SqlEscape(request["ZJF"]));
+                var condition = string.Format(@"(SELECT PSENDMX.DJBH FROM dbo.PSENDMX WITH (NOLOCK) INNER JOIN dbo.ShangPin ON PSENDMX.SPDM = ShangPin.SPDM WHERE ShangPin.ZJF = '{0}')", SqlEscape(request["ZJF"]));
                 param.AndWhere("", 0, data => "DJBH in " + condition);
             }
 
@@ -181,7 +181,7 @@ namespace API.Web.Controllers
             //如果是从明细自定义项开窗传来ZJF，则根据ZJF过滤
             if (ValidateHelper.IsNull(request["DJBH"]) && ValidateHelper.IsNull(request["spdm"]) && !ValidateHelper.IsNull(request["ZJF"]))
             {
-                var condition = string.Format(@"(SELECT DJBH FROM dbo.PTSNDMX WITH (NOLOCK) WHERE PTSNDMX.SPDM = '{0}')", SqlEscape(request["ZJF"]));
+                var condition = string.Format(@"(SELECT PTSNDMX.DJBH FROM dbo.PTSNDMX WITH (NOLOCK) INNER JOIN dbo.ShangPin ON PTSNDMX.SPDM = ShangPin.SPDM WHERE ShangPin.ZJF = '{0}')", SqlEscape(request["ZJF"]));
                 param.AndWhere("", 0, data => "DJBH in " + condition);
             }
 

@@ -122,7 +122,7 @@ namespace API.Web.Controllers
 
             if (ValidateHelper.IsNull(request["DJBH"]) && ValidateHelper.IsNull(request["spdm"]) && !ValidateHelper.IsNull(request["ZJF"]))
             {
-                var condition = string.Format(@"(SELECT DJBH FROM dbo.SDPHDMX WITH (NOLOCK) WHERE SDPHDMX.SPDM = '{0}')", EscapeSqlValue(request["ZJF"]));
+                var condition = string.Format(@"(SELECT SDPHDMX.DJBH FROM dbo.SDPHDMX WITH (NOLOCK) INNER JOIN dbo.ShangPin ON SDPHDMX.SPDM = ShangPin.SPDM WHERE ShangPin.ZJF = '{0}')", EscapeSqlValue(request["ZJF"]));
                 query.AndWhere("", 0, data => "DJBH in " + condition);
             }
 
@@ -223,7 +223,7 @@ namespace API.Web.Controllers
 
             if (ValidateHelper.IsNull(request["DJBH"]) && ValidateHelper.IsNull(request["spdm"]) && !ValidateHelper.IsNull(request["ZJF"]))
             {
-                var condition = string.Format(@"(SELECT DJBH FROM dbo.SDTHDMX WITH (NOLOCK) WHERE SDTHDMX.SPDM = '{0}')", EscapeSqlValue(request["ZJF"]));
+                var condition = string.Format(@"(SELECT SDTHDMX.DJBH FROM dbo.SDTHDMX WITH (NOLOCK) INNER JOIN dbo.ShangPin ON SDTHDMX.SPDM = ShangPin.SPDM WHERE ShangPin.ZJF = '{0}')", EscapeSqlValue(request["ZJF"]));
                 query.AndWhere("", 0, data => "DJBH in " + condition);
             }
 

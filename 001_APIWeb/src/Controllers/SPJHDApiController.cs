@@ -96,7 +96,7 @@ namespace API.Web.Controllers
             }
             if (request["DJBH"].IsNull() && request["spdm"].IsNull() && !request["ZJF"].IsNull())
             {
-                string condition = string.Format("(SELECT DJBH FROM dbo.SPJHDMX WITH (NOLOCK) WHERE SPJHDMX.SPDM = '{0}')", EscapeSql(request["ZJF"]));
+                string condition = string.Format("(SELECT SPJHDMX.DJBH FROM dbo.SPJHDMX WITH (NOLOCK) INNER JOIN dbo.ShangPin ON SPJHDMX.SPDM = ShangPin.SPDM WHERE ShangPin.ZJF = '{0}')", EscapeSql(request["ZJF"]));
                 paramQuery.AndWhere("", 0, data => "DJBH in " + condition);
             }
             if (!request["djzt"].IsNull() && int.Parse(request["djzt"]) < 2) //进货单中的结帐状态
@@ -191,7 +191,7 @@ namespace API.Web.Controllers
             }
             if (request["DJBH"].IsNull() && request["spdm"].IsNull() && !request["ZJF"].IsNull())
             {
-                string condition = string.Format("(SELECT DJBH FROM dbo.SPTHDMX WITH (NOLOCK) WHERE SPTHDMX.SPDM = '{0}')", EscapeSql(request["ZJF"]));
+                string condition = string.Format("(SELECT SPTHDMX.DJBH FROM dbo.SPTHDMX WITH (NOLOCK) INNER JOIN dbo.ShangPin ON SPTHDMX.SPDM = ShangPin.SPDM WHERE ShangPin.ZJF = '{0}')", EscapeSql(request["ZJF"]));
                 paramQuery.AndWhere("", 0, data => "DJBH in " + condition);
             }
             if (!request["djzt"].IsNull() && int.Parse(request["djzt"]) < 2) //进货单中的结帐状态

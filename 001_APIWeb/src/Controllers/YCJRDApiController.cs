@@ -96,7 +96,7 @@ namespace API.Web.Controllers
             //  按照主附件编码查询
             if (ValidateHelper.IsNull(request["DJBH"]) && ValidateHelper.IsNull(request["spdm"]) && !ValidateHelper.IsNull(request["ZJF"]))
             {
-                var djbh = string.Format("(SELECT DJBH FROM dbo.YCJRDMX WITH (NOLOCK) WHERE YCJRDMX.SPDM = '{0}')", SqlEscape(request["ZJF"]));
+                var djbh = string.Format("(SELECT YCJRDMX.DJBH FROM dbo.YCJRDMX WITH (NOLOCK) INNER JOIN dbo.ShangPin ON YCJRDMX.SPDM = ShangPin.SPDM WHERE ShangPin.ZJF = '{0}')", SqlEscape(request["ZJF"]));
                 paramQuery.AndWhere("", 0, data => "DJBH in " + djbh);
             }
 

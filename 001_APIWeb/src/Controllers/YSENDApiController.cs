@@ -102,7 +102,7 @@ namespace API.Web.Controllers
             }
             if (ValidateHelper.IsNull(request["DJBH"]) && ValidateHelper.IsNull(request["spdm"]) && !ValidateHelper.IsNull(request["ZJF"]))
             {
-                string conditionSql = string.Format(@"(SELECT DJBH FROM dbo.YSENDMX WITH (NOLOCK) WHERE YSENDMX.SPDM = '{0}')", SqlEscape(request["ZJF"]));
+                string conditionSql = string.Format(@"(SELECT YSENDMX.DJBH FROM dbo.YSENDMX WITH (NOLOCK) INNER JOIN dbo.ShangPin ON YSENDMX.SPDM = ShangPin.SPDM WHERE ShangPin.ZJF = '{0}')", SqlEscape(request["ZJF"]));
                 param.AndWhere("", 0, data => "DJBH in " + conditionSql);
             }
 
