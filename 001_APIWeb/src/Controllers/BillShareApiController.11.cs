@@ -83,7 +83,7 @@ namespace API.Web.Controllers
                 detailGroupByFields = "A.DJBH,A.HH,A.SPDM,SHANGPIN.SPMC,A.GG1DM,A.GG1DM,GuiGe1.GGMC,A.CKJ,A.ZK,A.DJ,A.BZ";
                 detailOrderByFields = "A.HH,A.SPDM,A.GG1DM";
             }
-            else if (level == "2")
+            else
             {
                 // Level 2 keeps every column. Each non-aggregated column in the select must be
                 // listed here, or the grouped query fails. A.GG1DM is listed twice, which does not
@@ -171,7 +171,7 @@ namespace API.Web.Controllers
                 detailGroupByFields = "A.DJBH,A.HH,A.SPDM,SHANGPIN.SPMC,A.GG1DM,A.GG1DM,GuiGe1.GGMC,A.CKJ,A.ZK,A.DJ,A.BZ";
                 detailOrderByFields = "A.HH,A.SPDM,A.GG1DM";
             }
-            else if (level == "2")
+            else
             {
                 detailGroupByFields = "A.DJBH,A.HH,A.SPDM,SHANGPIN.SPMC,A.GG1DM,A.GG1DM,GuiGe1.GGMC,A.GG2DM,GuiGe2.GGMC,A.CKJ,A.ZK,A.DJ,A.BZ";
                 detailOrderByFields = "A.HH,A.SPDM,A.GG1DM,A.GG2DM";

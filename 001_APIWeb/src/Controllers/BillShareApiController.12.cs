@@ -81,7 +81,7 @@ namespace API.Web.Controllers
                 groupby = @"A.DJBH,A.HH,A.SPDM,SHANGPIN.SPMC,A.GG1DM,A.GG1DM,GuiGe1.GGMC,A.CKJ,A.ZK,A.DJ,A.BZ";
                 orderby = @"A.HH,A.SPDM,A.GG1DM";
             }
-            else if (level == "2")
+            else
             {
                 // Level 2 keeps every column, so each product, colour and size combination is its
                 // own row. Every non-aggregated column selected must appear here.
@@ -179,7 +179,7 @@ namespace API.Web.Controllers
                 groupby = @"A.DJBH,A.HH,A.SPDM,SHANGPIN.SPMC,A.GG1DM,A.GG1DM,GuiGe1.GGMC,A.CKJ,A.ZK,A.DJ,A.BZ";
                 orderby = @"A.HH,A.SPDM,A.GG1DM";
             }
-            else if (level == "2")
+            else
             {
                 // Full detail: every selected column except the SUM columns is listed for
                 // grouping.

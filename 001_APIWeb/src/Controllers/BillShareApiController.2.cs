@@ -58,8 +58,8 @@ namespace API.Web.Controllers
             string temp = "";
             string temp1 = "";
 
-            // For any level other than 0, 1 or 2, the group and order lists stay empty and the
-            // full size/colour select is used.
+            // Any level other than 0 or 1 is handled as level 2: the full size/colour select,
+            // grouped by both specifications.
             if (level == "0")
             {
                 // Level 0 drops both size/colour columns so lines group per product; the removed
@@ -75,7 +75,7 @@ namespace API.Web.Controllers
                 temp = "A.HH,A.SPDM,SHANGPIN.SPMC,A.GG1DM,GuiGe1.GGMC,A.CKJ,A.ZK,A.DJ,A.BZ,A.DJBH";
                 temp1 = "A.HH,A.SPDM,A.GG1DM";
             }
-            else if (level == "2")
+            else
             {
                 temp = "A.HH,A.SPDM,SHANGPIN.SPMC,A.GG1DM,GuiGe1.GGMC,A.GG2DM,GuiGe2.GGMC,A.CKJ,A.ZK,A.DJ,A.BZ,A.DJBH";
                 temp1 = "A.HH,A.SPDM,A.GG1DM,A.GG2DM";

@@ -73,10 +73,9 @@ namespace API.Web.Controllers
                 groupfield = "A.HH,A.SPDM,SHANGPIN.SPMC,A.GG1DM,GuiGe1.GGMC,A.CKJ,A.ZK,A.DJ,A.BZ,A.DJBH";
                 orderfield = "A.HH,A.SPDM,A.GG1DM";
             }
-            else if (level == "2")
+            else
             {
-                // Level "2" keeps both GG columns; any other level leaves groupfield empty while
-                // SUM stays in the select.
+                // Level "2", or any other level, keeps both GG columns.
                 groupfield = "A.HH,A.SPDM,SHANGPIN.SPMC,A.GG1DM,GuiGe1.GGMC,A.GG2DM,GuiGe2.GGMC,A.CKJ,A.ZK,A.DJ,A.BZ,A.DJBH";
                 orderfield = "A.HH,A.SPDM,A.GG1DM,A.GG2DM";
             }

@@ -82,7 +82,7 @@ namespace API.Web.Controllers
                 GroupBy = "A.HH, A.SPDM,A.SL,A.JE,A.SPMC,A.GG1DM, A.GG1MC,A.DJBH,A.CKJ, A.ZK, A.DJ, A.BZ,A.IMG";
                 OrderBy = "HH,SPDM,GG1DM";
             }
-            else if (level == "2")
+            else
             {
                 FieldInfo = "A.HH,A.SPDM, D.SPMC,A.GG1DM, B.GGMC, A.GG2DM, C.GGMC,A.DJBH,A.CKJ, A.ZK, A.DJ, A.BZ";
                 GroupBy = "A.HH,A.SPDM,A.SL,A.JE, A.SPMC,A.GG1DM, A.GG1MC, A.GG2DM, A.GG2MC,A.DJBH,A.CKJ, A.ZK, A.DJ, A.BZ,A.IMG";

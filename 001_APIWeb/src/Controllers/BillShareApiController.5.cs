@@ -60,8 +60,7 @@ namespace API.Web.Controllers
             PFXHDService service = new PFXHDService();
             string groupFields = "";
             string orderFields = "";
-            // Only levels "0", "1" and "2" set grouping; any other value leaves groupFields and
-            // orderFields empty.
+            // Levels "0" and "1" narrow the grouping; any other value groups as level "2".
             if (level == "0")
             {
                 // The removed text must match the select list in SETTING2 character for character;
@@ -77,7 +76,7 @@ namespace API.Web.Controllers
                 groupFields = "A.HH,A.SPDM,SHANGPIN.SPMC,A.GG1DM,GuiGe1.GGMC,A.CKJ,A.ZK,A.DJ,A.BZ";
                 orderFields = "A.HH,A.SPDM,A.GG1DM";
             }
-            else if (level == "2")
+            else
             {
                 groupFields = "A.HH,A.SPDM,SHANGPIN.SPMC,A.GG1DM,GuiGe1.GGMC,A.GG2DM,GuiGe2.GGMC,A.CKJ,A.ZK,A.DJ,A.BZ";
                 orderFields = "A.HH,A.SPDM,A.GG1DM,A.GG2DM";

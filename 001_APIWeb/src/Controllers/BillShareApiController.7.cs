@@ -52,8 +52,7 @@ namespace API.Web.Controllers
             // 通过查询样式类型，动态修改对应Sql语句，查询对应结果
             var mxSelectGroupBy = "";
             var mxOrderBy = "";
-            // For a level other than "0", "1" or "2", the group-by and order-by strings stay
-            // empty.
+            // A level other than "0" or "1" groups and orders as level "2".
             if (level == "0")
             {
                 // The Replace text must match the select list exactly, including commas and
@@ -70,7 +69,7 @@ namespace API.Web.Controllers
                 mxSelectGroupBy = "A.HH,A.SPDM,SHANGPIN.SPMC,A.GG1DM,GuiGe1.GGMC,A.CKJ,A.ZK,A.DJ,A.BZ,A.DJBH";
                 mxOrderBy = "A.HH,A.SPDM,A.GG1DM";
             }
-            else if (level == "2")
+            else
             {
                 mxSelectGroupBy = "A.HH,A.SPDM,SHANGPIN.SPMC,A.GG1DM,GuiGe1.GGMC,A.GG2DM,GuiGe2.GGMC,A.CKJ,A.ZK,A.DJ,A.BZ,A.DJBH";
                 mxOrderBy = "A.HH,A.SPDM,A.GG1DM,A.GG2DM";

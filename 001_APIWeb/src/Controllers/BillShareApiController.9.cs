@@ -173,7 +173,7 @@ namespace API.Web.Controllers
                 selectLevel = "A.HH,A.SPDM,SHANGPIN.SPMC,A.GG1DM,GuiGe1.GGMC,A.CKJ,A.ZK,A.DJ,A.BZ,A.DJBH";
                 groupByLevel = "A.HH,A.SPDM,A.GG1DM";
             }
-            else if (orderByLevel == "2")
+            else
             {
                 selectLevel = "A.HH,A.SPDM,SHANGPIN.SPMC,A.GG1DM,GuiGe1.GGMC,A.GG2DM,GuiGe2.GGMC,A.CKJ,A.ZK,A.DJ,A.BZ,A.DJBH";
                 groupByLevel = "A.HH,A.SPDM,A.GG1DM,A.GG2DM";
@@ -260,7 +260,7 @@ namespace API.Web.Controllers
                 selectLevel = "A.DJBH,A.HH,A.SPDM,SHANGPIN.SPMC,A.GG1DM,A.GG1DM,GuiGe1.GGMC,A.CKJ,A.ZK,A.DJ,A.BZ";
                 groupByLevel = "A.HH,A.SPDM,A.GG1DM";
             }
-            else if (orderByLevel == "2")
+            else
             {
                 selectLevel = "A.DJBH,A.HH,A.SPDM,SHANGPIN.SPMC,A.GG1DM,A.GG1DM,GuiGe1.GGMC,A.GG2DM,GuiGe2.GGMC,A.CKJ,A.ZK,A.DJ,A.BZ";
                 groupByLevel = "A.HH,A.SPDM,A.GG1DM,A.GG2DM";
