@@ -647,6 +647,7 @@ namespace API.Web.Models
                     Tuple<bool, string> tmpResult = GetNewKey("004", "805", "80502002", "FSEND");
                     if (!tmpResult.Item1)
                     {
+                        db.Rollback();
                         Msg.Set(MsgType.Error, tmpResult.Item2);
                         return;
                     }

@@ -480,6 +480,7 @@ namespace API.Web.Models
                     var keyRet = GetNewKey("004", "805", "80503002", "FTSND");
                     if (!keyRet.Item1)
                     {
+                        db.Rollback();
                         Msg.Set(MsgType.Exception, keyRet.Item2);
                         return;
                     }

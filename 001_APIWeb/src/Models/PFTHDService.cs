@@ -743,9 +743,9 @@ namespace API.Web.Models
                     var keyObj = GetNewKey("004", "805", "80503003", "PFTHD");
                     if (!keyObj.Item1)
                     {
+                        db.Rollback();
                         Msg.Set(MsgType.Error, keyObj.Item2);
-                        // On a numbering clash the loop exits without commit, and copies made
-                        // earlier in the loop are not committed.
+                        // On a numbering clash the copies made earlier in the loop are rolled back.
                         return;
                     }
                     var djbh = keyObj.Item2;

@@ -934,6 +934,7 @@ namespace API.Web.Models
                     var key = GetNewKey("004", "805", "80502003", "PFXHD");
                     if (!key.Item1)
                     {
+                        db.Rollback();
                         Msg.Set(MsgType.ERROR, key.Item2);
                         return;
                     }

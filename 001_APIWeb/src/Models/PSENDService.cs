@@ -543,6 +543,7 @@ namespace API.Web.Models {
                     // A numbering failure leaves the lambda before Commit, so the method returns 0
                     // and the error message is set.
                     if (!keyResult.Item1) {
+                        db.Rollback();
                         Msg.Set(MsgType.Error, keyResult.Item2);
                         return;
                     }

@@ -637,6 +637,7 @@ namespace API.Web.Models
                     // result stays 0.
                     if (!newKeyRet.Item1)
                     {
+                        db.Rollback();
                         Msg.Set(MsgType.Error, newKeyRet.Item2);
                         return;
                     }

@@ -910,7 +910,7 @@ namespace API.Web.Models
                 string sql = "";
 
                 // All copies share one transaction; if any new number is a duplicate the loop
-                // stops before commit and result stays 0.
+                // rolls back the copies made so far and result stays 0.
                 db.UseTransaction(true);
 
                 foreach (JToken itemRow in list.Children())
@@ -919,6 +919,7 @@ namespace API.Web.Models
                     var tuple = GetNewKey("005", "806", "80602003", "SDPHD");
                     if (tuple.Item1 == false)
                     {
+                        db.Rollback();
                         Msg.Set(MsgType.Error, tuple.Item2);
                         return;
                     }
