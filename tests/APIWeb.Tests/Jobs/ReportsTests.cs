@@ -256,6 +256,8 @@ namespace APIWeb.Tests.Jobs
                 var d = Data(app, "api/BillShareApi/GetBillInfo?table=pfxhd&djbh=X1&level=2");
                 Assert.Equal("客户一", (string)d["Master"]["KHMC"]);
                 Assert.Equal(new[] { "SP1", "SP2" }, d["Items"].Select(x => (string)x["SPDM"]));
+                // Without a level the lines group as level 2.
+                Assert.Equal(new[] { "SP1", "SP2" }, Data(app, "api/BillShareApi/GetBillInfo?table=pfxhd&djbh=X1")["Items"].Select(x => (string)x["SPDM"]));
                 // Transfers name the receiving warehouse (DM1).
                 Assert.Equal("二仓", (string)Data(app, "api/BillShareApi/GetBillInfo?table=qddbd&djbh=BQDDBD&level=1")["master"]["KHMC"]);
                 Assert.Equal("二仓", (string)Data(app, "api/BillShareApi/GetBillInfo?table=dsend&djbh=BDSEND&level=1")["Bill"]["KHMC"]);

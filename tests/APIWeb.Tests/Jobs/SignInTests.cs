@@ -71,6 +71,7 @@ namespace APIWeb.Tests.Jobs
                 {
                     new[] { "api/LoginApi/VerifyLogin", Login("V1.2.8", "admin", "123456", "D"), "对不起,App版本过低,请升级!" },
                     new[] { "api/LoginApi/VerifyLogin1", Login("v1.2.8", "admin", "123456", "D"), "参数传递错误!" },
+                    new[] { "api/LoginApi/VerifyLogin1", "{}", "参数传递错误!" },
                     new[] { "api/LoginApi/VerifyLogin", Login("V1.3.0", "nobody", "123456", "D"), "对不起,用户输入错误" },
                     new[] { "api/LoginApi/VerifyLogin", Login("V1.3.0", "u2", "123456", "D"), "对不起,用户[u2]已停用" },
                     new[] { "api/LoginApi/VerifyLogin", Login("V1.3.0", "admin", "1234567", "D"), "对不起,密码输入错误" },

@@ -91,6 +91,13 @@ namespace APIWeb.Tests.Jobs
                 Assert.Equal(0m, Num(db, "select count(*) from SDPHD"));
                 // The next ticket takes the same number again; no cost line of the deleted one may remain.
                 Assert.Equal(0m, Num(db, "select count(*) from WangPuPH_FY"));
+
+                // Removing all sales lines of a ticket empties its outbound bill.
+                r = app.PostJson("api/WPPHDApi/Edit", "{form:{DJBH:''," + Head + ",YS:0},sales:{inserted:" + Lines + "}}");
+                djbh = (string)r.Json["data"]["DJBH"];
+                ph = (string)r.Json["data"]["PHDJBH"];
+                Assert.Equal("success", Flag(app.PostJson("api/WPPHDApi/Edit", "{form:{DJBH:'" + djbh + "',YS:0},sales:{deleted:[{DJBH:'" + djbh + "',MXBH:1},{DJBH:'" + djbh + "',MXBH:2}]}}")));
+                Assert.Equal(0m, Num(db, "select count(*) from SDPHDMX where DJBH=@0", ph) + Num(db, "select JE from SDPHD where DJBH=@0", ph));
             }
         }
 

@@ -67,6 +67,8 @@ namespace APIWeb.Tests.Jobs
             Assert.Equal(10m, (decimal)r.Json["data"]["DetailsOfGoods"][0]["Details"][0]["AvailableSL"]);  // free stock of DM2
             r = app.Get("api/" + api + "/Get?billtype=" + bt + "&billstatus=0&spdm=SP2&mxzy=行&bz=改&dm1=CK2&" + Rq);
             Assert.Equal(djbh, (string)r.Json["data"]["rows"].Single()["DJBH"]);
+            r = app.Get("api/" + api + "/Get?billtype=" + bt + "&billstatus=0&ZJF=KZ&" + Rq);  // SP2's mnemonic
+            Assert.Equal(djbh, (string)r.Json["data"]["rows"].Single()["DJBH"]);
             Ok(app.PostJson("api/" + api + "/EditPrint", "{djbh:'" + djbh + "',billtype:" + bt + ",count:2}"));
             return djbh;
         }
