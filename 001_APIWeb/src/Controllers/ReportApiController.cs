@@ -12,6 +12,9 @@ using API.Web.Models;
 
 namespace API.Web.Controllers
 {
+    /// <summary>
+    /// 报表API控制器
+    /// </summary>
     public partial class ReportApiController : ApiController
     {
         //商品汇总扩展统计
