@@ -1,55 +1,96 @@
-namespace API.Web.Models
-{
-    using System.Collections.Generic;
-
+using Bralalia.Core;
+using System;
+namespace API.Web.Models {
     /// <summary>
-    /// 商品种类
+    /// Record for one sales document header passed between the online shop and the back-office
+    /// system; inherits ModelBase.
     /// </summary>
-    public class SDPHDFirst
-    {
-        public string SPDM { get; set; } // 商品代码
-        public string SPMC { get; set; } // 商品名称
-        public decimal? SL { get; set; } // 数量
-        public decimal? JE { get; set; } // 金额
-        
-        /// <summary>
-        /// Child lines of this product summary. A null list and an empty list are distinct states
-        /// for callers and for Json.NET serialization.
-        /// </summary>
-        public IList<SDPHDDetails> Details { get; set; }
-    }
+    public class SDPHD : ModelBase {
 
-    /// <summary>
-    /// Amount and quantity fields are nullable, so an unset value stays null rather than zero.
-    /// </summary>
-    public class SDPHDDetails
-    {
-        public string DJBH { get; set; } // 单据编号
-        public string MXBH { get; set; } // 明细编号
         /// <summary>
-        /// Plain int, so a line with no type set reads as 0, matching neither 1 nor 2.
+        /// The document number is the record's key, so it should be unique and set before the
+        /// record is saved or looked up.
         /// </summary>
-        public int BillType { get; set; } // 单据类型 1:商品订货单 2:商品退货单
-        public string SPDM { get; set; } // 商品代码
-        public string SPMC { get; set; } // 商品名称
-        public string ZJF { get; set; } // 助记符
-        public string SPBM { get; set; } // 商品本码
-        public string GG1DM { get; set; } // 颜色代码
-        public string GG1MC { get; set; } // 颜色名称
-        public string GG2DM { get; set; } // 尺码代码
-        public string GG2MC { get; set; } // 尺码名称
-        public decimal? BYZD12 { get; set; } // 吊牌价
-        public decimal? CKJ { get; set; } // 参考价
-        public decimal? ZK { get; set; } // 折扣
-        public decimal? DJ { get; set; } // 订单单价
-        public decimal? SL { get; set; } // 数量
-        public decimal? SL_1 { get; set; } // 审核数量
-        public decimal? SL_1N { get; set; } // 订货数量
-        public decimal? JE { get; set; } // 金额
-        public decimal? BZJE { get; set; } // 本位金额
+        [PrimaryKey]
+        public string DJBH { get; set; }
+
         /// <summary>
-        /// Free-text remark, also used to carry stock.
+        /// Non-nullable, so an unset date stays DateTime.MinValue rather than null.
         /// </summary>
-        public string BZ { get; set; } // 备注 暂时做库存
+        public DateTime RQ { get; set; }
+
+        public string QDDM { get; set; }
+
+        public string DM1 { get; set; }
+
+        public string DM2 { get; set; }
+
+        public string BYZD1 { get; set; }
+
+        public string BYZD5 { get; set; }
+
+        /// <summary>
+        /// Non-nullable, unlike the other amounts, so a missing value reads as 0.
+        /// </summary>
+        public decimal BYZD12 { get; set; }
+
+        public string YGDM { get; set; }
+
+        public string DM4 { get; set; }
+
+        /// <summary>
+        /// Nullable, so a missing quantity stays distinct from zero.
+        /// </summary>
+        public decimal? SL { get; set; }
+
+        public decimal? JE { get; set; }
+
+        public decimal? BZJE { get; set; }
+
+        public decimal? JE_2 { get; set; }
+
+        public decimal? FYJE { get; set; }
+
+        public decimal? ZRJE { get; set; }
+
+        public decimal? HXJE { get; set; }
+
+        public decimal? YSJE { get; set; }
+
+        public decimal? BYZD8 { get; set; }
+
+        public decimal? JE_1 { get; set; }
+
+        public string OutTradeID { get; set; }
+
+        public string LL { get; set; }
+
+        public string FPLX { get; set; }
+
+        public string ZSR { get; set; }
+
+        public string LLR { get; set; }
+
+        public string BYZD6 { get; set; }
+
+        public decimal? BYZD9 { get; set; }
+
+        public string YS { get; set; }
+
+        public DateTime? YSRQ { get; set; }
+
+        public string YSR { get; set; }
+
+        public string ZDR { get; set; }
+
+        public DateTime? RQ_4 { get; set; }
+
+        public string BYZD4 { get; set; }
+
+        public DateTime? RQ_3 { get; set; }
+
+        public string BZ { get; set; }
+
+
     }
 }
