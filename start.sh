@@ -1,13 +1,13 @@
 #!/usr/bin/env bash
-# Builds the site (001_APIWeb, into 001_APIWeb/bin) and serves it as IIS would: fastcgi-mono-server4 runs the
+# Builds the site (APIWeb, into APIWeb/bin) and serves it as IIS would: fastcgi-mono-server4 runs the
 # application, nginx in front of it, both on 127.0.0.1; also the SONMA stand-in (stubs/SonmaServer). Prints the base URL.
 #   bash start.sh          build and start (APIWEB_PORT=8080, APIWEB_FCGI_PORT=9000 by default)
 #   bash start.sh stop     stop what it started
-# Logs and pids are in run/; the stand-in databases are in 001_APIWeb/App_Data.
+# Logs and pids are in run/; the stand-in databases are in APIWeb/App_Data.
 set -euo pipefail
 cd "$(dirname "$0")"
 ROOT=$PWD
-SITE=$ROOT/001_APIWeb
+SITE=$ROOT/APIWeb
 RUN=$ROOT/run
 PORT=${APIWEB_PORT:-8080}
 FCGI_PORT=${APIWEB_FCGI_PORT:-9000}
@@ -32,7 +32,7 @@ if [ "${1:-}" = "stop" ]; then
 fi
 
 stop
-dotnet build 001_APIWeb/APIWeb.csproj -nologo -v q
+dotnet build APIWeb/APIWeb.csproj -nologo -v q
 dotnet build stubs/SonmaServer/SonmaServer.csproj -nologo -v q -o "$RUN/sonma"
 
 mkdir -p "$RUN/tmp" "$SITE/App_Data"

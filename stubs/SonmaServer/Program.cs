@@ -1,5 +1,5 @@
 // Stand-in of the SONMA server (not the real service), for SONMAApiController/SonmaService to talk to on 127.0.0.1.
-// It reads TokenUrl, LoginUrl, TemplateUrl and AppSecret from the app's settings file (001_APIWeb/Config/Sonma.xml):
+// It reads TokenUrl, LoginUrl, TemplateUrl and AppSecret from the app's settings file (APIWeb/Config/Sonma.xml):
 //   GET  TokenUrl?exp=..&scope=..  checks the Timestamp header (within 5 minutes) and the Authorization header
 //                                  (hex HMAC-SHA256 with AppSecret of timestamp + "\n" + query) and answers {"token": ...}
 //                                  issued for that request (valid until exp, for that scope);

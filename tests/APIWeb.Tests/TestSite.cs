@@ -7,7 +7,7 @@ using Bralalia.Data;
 namespace APIWeb.Tests
 {
     /// <summary>
-    /// The site as ASP.NET hosts it, in its own AppDomain (ApplicationHost, as xsp does): a temp copy of 001_APIWeb's
+    /// The site as ASP.NET hosts it, in its own AppDomain (ApplicationHost, as xsp does): a temp copy of APIWeb's
     /// Global.asax, Web.config and Views with this test's output as bin/. Requests go through HttpRuntime, so actions that
     /// read HttpContext (uploads) and the Razor views run as on the server; the stand-in's files are in the site's App_Data.
     /// </summary>
@@ -18,7 +18,7 @@ namespace APIWeb.Tests
 
         public TestSite()
         {
-            string web = Path.GetFullPath(Path.Combine(SourceDir(), "..", "..", "001_APIWeb"));
+            string web = Path.GetFullPath(Path.Combine(SourceDir(), "..", "..", "APIWeb"));
             Copy(Path.Combine(web, "Views"), Path.Combine(Root, "Views"));
             File.Copy(Path.Combine(web, "Web.config"), Path.Combine(Root, "Web.config"));
             File.Copy(Path.Combine(web, "Global.asax"), Path.Combine(Root, "Global.asax"));

@@ -22,10 +22,10 @@ namespace APIWeb.Tests.Jobs
             int port = ((IPEndPoint)listener.LocalEndpoint).Port;
             listener.Stop();
 
-            // The shipped settings (001_APIWeb/Config/Sonma.xml) with HostUrl on the free port, where SonmaService reads it
+            // The shipped settings (APIWeb/Config/Sonma.xml) with HostUrl on the free port, where SonmaService reads it
             // outside ASP.NET: <base directory>/Config/Sonma.xml.
             var doc = new XmlDocument();
-            doc.Load(Path.Combine(Path.GetDirectoryName(SourceFile()), "..", "..", "..", "001_APIWeb", "Config", "Sonma.xml"));
+            doc.Load(Path.Combine(Path.GetDirectoryName(SourceFile()), "..", "..", "..", "APIWeb", "Config", "Sonma.xml"));
             doc.DocumentElement["HostUrl"].InnerText = "http://127.0.0.1:" + port;
             string settings = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Config", "Sonma.xml");
             Directory.CreateDirectory(Path.GetDirectoryName(settings));
