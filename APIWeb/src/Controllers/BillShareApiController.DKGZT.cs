@@ -11,7 +11,7 @@ namespace API.Web.Controllers
     {
         private Object GetBillInfoForDKGZT(RequestWrapper request)
         {
-            string xml = @"<settings>
+            string masterSetting = @"<settings>
                                             <select>
                                                 A.DJBH, A.RQ, A.DM2 AS CKDM, C.CKMC, A.DM1 AS KHDM, B.KHMC, A.YGDM, D.YGMC,
                                                 A.SL, A.JE, A.FYJE, A.BYZD20 AS ZRJE, A.HXJE, A.YSJE, A.YKJE AS SSJE,
@@ -28,7 +28,7 @@ namespace API.Web.Controllers
                                                 <field name='A.djbh' cp='equal'></field>
                                             </where>
                                         </settings>";
-            string xml1 = @"<settings>
+            string detailSetting = @"<settings>
                                            <select>
                                                 *
                                            </select>
@@ -58,7 +58,7 @@ namespace API.Web.Controllers
 
             var level = request["level"];
             var service = new API.Web.Models.DKGZTService();
-            request.LoadSettingXmlString(xml);
+            request.LoadSettingXmlString(masterSetting);
             var query = request.ToParamQuery();
             var obj = service.GetDynamic(query);
 
@@ -68,7 +68,7 @@ namespace API.Web.Controllers
 
             if (level == "0")
             {
-                xml1 = xml1.Replace("A.GG1DM, B.GGMC AS GG1MC, A.GG2DM, C.GGMC AS GG2MC,", "");
+                detailSetting = detailSetting.Replace("A.GG1DM, B.GGMC AS GG1MC, A.GG2DM, C.GGMC AS GG2MC,", "");
 
                 FieldInfo = "A.HH,A.SPDM,D.SPMC,A.DJBH,A.CKJ, A.ZK, A.DJ, A.BZ";
                 GroupBy = "A.HH,A.SPDM,A.SL,A.JE,A.SPMC,A.DJBH,A.CKJ, A.ZK, A.DJ, A.BZ,A.IMG";
@@ -76,7 +76,7 @@ namespace API.Web.Controllers
             }
             else if (level == "1")
             {
-                xml1 = xml1.Replace(" A.GG2DM, C.GGMC AS GG2MC,", "");
+                detailSetting = detailSetting.Replace(" A.GG2DM, C.GGMC AS GG2MC,", "");
 
                 FieldInfo = "A.HH, A.SPDM,D.SPMC,A.GG1DM, B.GGMC,A.DJBH,A.CKJ, A.ZK, A.DJ, A.BZ";
                 GroupBy = "A.HH, A.SPDM,A.SL,A.JE,A.SPMC,A.GG1DM, A.GG1MC,A.DJBH,A.CKJ, A.ZK, A.DJ, A.BZ,A.IMG";
@@ -90,8 +90,8 @@ namespace API.Web.Controllers
             }
 
             string djbh = (request["djbh"] ?? "").Replace("'", "''");
-            xml1 = string.Format(xml1, djbh, FieldInfo);
-            request.LoadSettingXmlString(xml1);
+            detailSetting = string.Format(detailSetting, djbh, FieldInfo);
+            request.LoadSettingXmlString(detailSetting);
             query = request.ToParamQuery();
             query.GroupBy(GroupBy);
             query.OrderBy(OrderBy);

@@ -54,27 +54,27 @@ namespace API.Web.Controllers
                         </settings>";
             var level = request["level"];
             var service = new PFTHDService();
-            var selectMxField = "";
-            var groupByField = "";
+            var groupFields = "";
+            var orderFields = "";
             if (level == "0")
             {
                 // The search text must match the select list character for character; otherwise
                 // the size and colour columns stay selected without being grouped.
                 detailXml = detailXml.Replace("A.GG1DM, GuiGe1.GGMC AS GG1MC, A.GG2DM, GuiGe2.GGMC AS GG2MC,", "");
-                selectMxField = "A.HH,A.SPDM,SHANGPIN.SPMC,A.CKJ, A.ZK, A.DJ, A.BZ";
-                groupByField = "A.HH,A.SPDM";
+                groupFields = "A.HH,A.SPDM,SHANGPIN.SPMC,A.CKJ, A.ZK, A.DJ, A.BZ";
+                orderFields = "A.HH,A.SPDM";
             }
             else if (level == "1")
             {
                 // Drops only the colour columns, so lines are grouped by product and size.
                 detailXml = detailXml.Replace("A.GG2DM, GuiGe2.GGMC AS GG2MC,", "");
-                selectMxField = "A.HH,A.SPDM,SHANGPIN.SPMC,A.GG1DM,GuiGe1.GGMC,A.CKJ,A.ZK,A.DJ,A.BZ";
-                groupByField = "A.HH,A.SPDM,A.GG1DM";
+                groupFields = "A.HH,A.SPDM,SHANGPIN.SPMC,A.GG1DM,GuiGe1.GGMC,A.CKJ,A.ZK,A.DJ,A.BZ";
+                orderFields = "A.HH,A.SPDM,A.GG1DM";
             }
             else
             {
-                selectMxField = "A.HH,A.SPDM,SHANGPIN.SPMC,A.GG1DM,GuiGe1.GGMC,A.GG2DM,GuiGe2.GGMC,A.CKJ,A.ZK,A.DJ,A.BZ";
-                groupByField = "A.HH,A.SPDM,A.GG1DM,A.GG2DM";
+                groupFields = "A.HH,A.SPDM,SHANGPIN.SPMC,A.GG1DM,GuiGe1.GGMC,A.GG2DM,GuiGe2.GGMC,A.CKJ,A.ZK,A.DJ,A.BZ";
+                orderFields = "A.HH,A.SPDM,A.GG1DM,A.GG2DM";
             }
 
             request.LoadSettingXmlString(headerXml);
@@ -86,8 +86,8 @@ namespace API.Web.Controllers
             var detailParamQuery = request.ToParamQuery();
             // Every non-aggregated column left in the select must appear here, or the grouped
             // query is rejected.
-            detailParamQuery.GroupBy(selectMxField);
-            detailParamQuery.OrderBy(groupByField);
+            detailParamQuery.GroupBy(groupFields);
+            detailParamQuery.OrderBy(orderFields);
             var detailModelList = service.GetDynamicList(detailParamQuery);
             headerModel.SKFS = GetSKInfo(request);
             // Receivable is recomputed here rather than taken from the stored YSJE: JE - FYJE +

@@ -22,7 +22,7 @@ namespace API.Web.Controllers
         private object GetBillInfoForPFXHD(RequestWrapper request) {
             // Empty-value filters are not ignored here, so the bill number must be supplied for
             // the header lookup.
-            string SETTING1 = @"<settings>
+            string masterSetting = @"<settings>
                                 <select>
                                     A.DJBH, A.RQ, A.DM2 AS CKDM, CANGKU.CKMC as CKMC, A.DM1 AS KHDM, KEHU.KHMC as KHMC, A.YGDM, YUANGONG.YGMC as YGMC,
                                     A.SL, A.JE, A.FYJE, A.ZRJE, A.YSJE, A.BYZD11 AS SSJE,A.HXJE,
@@ -41,7 +41,7 @@ namespace API.Web.Controllers
                             </settings>";
             // Every non-aggregated column selected here must also appear in groupFields for the
             // chosen level; SL and JE are summed across rows that share those fields.
-            string SETTING2 = @"<settings defaultOrderBy='A.HH,A.SPDM,A.GG1DM,A.GG2DM'>
+            string detailSetting = @"<settings defaultOrderBy='A.HH,A.SPDM,A.GG1DM,A.GG2DM'>
                                <select>
                                     A.SPDM, SHANGPIN.SPMC as SPMC,A.GG1DM, GuiGe1.GGMC AS GG1MC, A.GG2DM, GuiGe2.GGMC AS GG2MC,
                                     A.CKJ, A.ZK, A.DJ, SUM(A.SL) AS SL, SUM(A.JE) AS JE, A.BZ,(SELECT TOP 1 (NAME + '.jpg')  FROM dbo.SPTPK WHERE SPDM = A.SPDM ORDER BY ID) as IMG
@@ -63,16 +63,16 @@ namespace API.Web.Controllers
             // Levels "0" and "1" narrow the grouping; any other value groups as level "2".
             if (level == "0")
             {
-                // The removed text must match the select list in SETTING2 character for character;
+                // The removed text must match the select list in detailSetting character for character;
                 // if it drifts, Replace does nothing and the size columns stay selected without
                 // being grouped.
-                SETTING2 = SETTING2.Replace("A.GG1DM, GuiGe1.GGMC AS GG1MC, A.GG2DM, GuiGe2.GGMC AS GG2MC,", "");
+                detailSetting = detailSetting.Replace("A.GG1DM, GuiGe1.GGMC AS GG1MC, A.GG2DM, GuiGe2.GGMC AS GG2MC,", "");
                 groupFields = "A.HH,A.SPDM,SHANGPIN.SPMC,A.CKJ, A.ZK, A.DJ, A.BZ";
                 orderFields = "A.HH,A.SPDM";
             }
             else if (level == "1")
             {
-                SETTING2 = SETTING2.Replace("A.GG2DM, GuiGe2.GGMC AS GG2MC,", "");
+                detailSetting = detailSetting.Replace("A.GG2DM, GuiGe2.GGMC AS GG2MC,", "");
                 groupFields = "A.HH,A.SPDM,SHANGPIN.SPMC,A.GG1DM,GuiGe1.GGMC,A.CKJ,A.ZK,A.DJ,A.BZ";
                 orderFields = "A.HH,A.SPDM,A.GG1DM";
             }
@@ -83,10 +83,10 @@ namespace API.Web.Controllers
             }
             // Both queries read from the same request, so the header is fetched before the second
             // settings are loaded into it.
-            request.LoadSettingXmlString(SETTING1);
+            request.LoadSettingXmlString(masterSetting);
             var param = request.ToParamQuery();
             var master = service.GetDynamic(param);
-            request.LoadSettingXmlString(SETTING2);
+            request.LoadSettingXmlString(detailSetting);
             param = request.ToParamQuery();
             param.GroupBy(groupFields);
             param.OrderBy(orderFields);

@@ -24,7 +24,7 @@ namespace API.Web.Controllers
         {
             #region sql
 
-            string strMMMasterSettingXML = @"<settings>
+            string masterSetting = @"<settings>
                                 <select>
                                     A.DJBH, A.RQ, A.DM2 AS CKDM, CANGKU.CKMC as CKMC, A.DM1 AS KHDM, KEHU.KHMC as KHMC, A.YGDM, YUANGONG.YGMC as YGMC, -A.SL AS SL, -A.JE AS JE, A.BZ,
                                     A.FYJE, A.ZRJE, A.YSJE, A.BYZD8 AS SSJE,A.HXJE,
@@ -41,7 +41,7 @@ namespace API.Web.Controllers
                                 </where>
                             </settings>";
 
-            string strMMsterSettingXML = @"<settings defaultOrderBy='A.HH,A.SPDM,A.GG1DM,A.GG2DM'>
+            string detailSetting = @"<settings defaultOrderBy='A.HH,A.SPDM,A.GG1DM,A.GG2DM'>
                                <select>
                                     A.DJBH, A.SPDM, SHANGPIN.SPMC as SPMC,A.GG1DM, GuiGe1.GGMC AS GG1MC, A.GG2DM, GuiGe2.GGMC AS GG2MC,
                                     A.CKJ, A.ZK, A.DJ, -SUM(A.SL) AS SL, -SUM(A.JE) AS JE, A.BZ,(SELECT TOP 1 (NAME + '.jpg')  FROM dbo.SPTPK WHERE SPDM = A.SPDM ORDER BY ID) as IMG
@@ -63,50 +63,50 @@ namespace API.Web.Controllers
             // Any level other than "0" or "1" is handled as level "2". The detail query is then
             // grouped by every non-aggregated column.
             string strLevel = request["level"];
-            string strMMasterGroupBy = "";
-            string strMMsterGroupBy = "";
+            string groupFields = "";
+            string orderFields = "";
             if (strLevel == "0")
             {
                 // Level "0" drops both specification columns from the select, so lines are summed
                 // per product only. The replaced text must match the select exactly; otherwise the
                 // columns remain and are not grouped.
-                strMMsterSettingXML = strMMsterSettingXML.Replace("A.GG1DM, GuiGe1.GGMC AS GG1MC, A.GG2DM, GuiGe2.GGMC AS GG2MC,", "");
-                strMMasterGroupBy = "A.HH,A.SPDM,SHANGPIN.SPMC,A.CKJ, A.ZK, A.DJ, A.BZ,A.DJBH";
+                detailSetting = detailSetting.Replace("A.GG1DM, GuiGe1.GGMC AS GG1MC, A.GG2DM, GuiGe2.GGMC AS GG2MC,", "");
+                groupFields = "A.HH,A.SPDM,SHANGPIN.SPMC,A.CKJ, A.ZK, A.DJ, A.BZ,A.DJBH";
                 // This is the ORDER BY list passed to param.OrderBy. It replaces the default
                 // order, which would still name the removed GG1DM and GG2DM columns.
-                strMMsterGroupBy = "A.HH,A.SPDM";
+                orderFields = "A.HH,A.SPDM";
             }
             else if (strLevel == "1")
             {
                 // Level "1" keeps the first specification, so lines are summed per product and
                 // GG1DM.
-                strMMsterSettingXML = strMMsterSettingXML.Replace("A.GG2DM, GuiGe2.GGMC AS GG2MC,", "");
-                strMMasterGroupBy = "A.HH,A.SPDM,SHANGPIN.SPMC,A.GG1DM,GuiGe1.GGMC,A.CKJ,A.ZK,A.DJ,A.BZ,A.DJBH";
-                strMMsterGroupBy = "A.HH,A.SPDM,A.GG1DM";
+                detailSetting = detailSetting.Replace("A.GG2DM, GuiGe2.GGMC AS GG2MC,", "");
+                groupFields = "A.HH,A.SPDM,SHANGPIN.SPMC,A.GG1DM,GuiGe1.GGMC,A.CKJ,A.ZK,A.DJ,A.BZ,A.DJBH";
+                orderFields = "A.HH,A.SPDM,A.GG1DM";
             }
             else
             {
                 // Level "2", or any other value, keeps both specifications, so no select text is removed.
-                strMMasterGroupBy = "A.HH,A.SPDM,SHANGPIN.SPMC,A.GG1DM,GuiGe1.GGMC,A.GG2DM,GuiGe2.GGMC,A.CKJ,A.ZK,A.DJ,A.BZ,A.DJBH";
-                strMMsterGroupBy = "A.HH,A.SPDM,A.GG1DM,A.GG2DM";
+                groupFields = "A.HH,A.SPDM,SHANGPIN.SPMC,A.GG1DM,GuiGe1.GGMC,A.GG2DM,GuiGe2.GGMC,A.CKJ,A.ZK,A.DJ,A.BZ,A.DJBH";
+                orderFields = "A.HH,A.SPDM,A.GG1DM,A.GG2DM";
             }
 
             //主单
-            request.LoadSettingXmlString(strMMMasterSettingXML);
+            request.LoadSettingXmlString(masterSetting);
             ParamQuery param = request.ToParamQuery();
 
             dynamic master = service.GetDynamic(param);
 
             //明细
-            request.LoadSettingXmlString(strMMsterSettingXML);
+            request.LoadSettingXmlString(detailSetting);
             // The request is reloaded with the detail settings, so the master query has to run
             // first.
             param = request.ToParamQuery();
 
             // Every non-aggregated column left in the detail select must appear here, or the
             // SUM(A.SL) and SUM(A.JE) query cannot be grouped.
-            param.GroupBy(strMMasterGroupBy);
-            param.OrderBy(strMMsterGroupBy);
+            param.GroupBy(groupFields);
+            param.OrderBy(orderFields);
 
             List<dynamic> list = service.GetDynamicList(param);
 

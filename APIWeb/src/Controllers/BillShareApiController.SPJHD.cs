@@ -55,8 +55,8 @@ namespace API.Web.Controllers
             var service = new SPJHDService();
 
             string level = request["level"];
-            string temp = "";
-            string temp1 = "";
+            string groupFields = "";
+            string orderFields = "";
 
             // Any level other than 0 or 1 is handled as level 2: the full size/colour select,
             // grouped by both specifications.
@@ -66,19 +66,19 @@ namespace API.Web.Controllers
                 // text must match the select list exactly, character for character, or the column
                 // stays and breaks the GROUP BY.
                 SettingOfDetail = SettingOfDetail.Replace("A.GG1DM, GuiGe1.GGMC AS GG1MC, A.GG2DM, GuiGe2.GGMC AS GG2MC,", "");
-                temp = "A.HH,A.SPDM,SHANGPIN.SPMC,A.CKJ, A.ZK, A.DJ, A.BZ,A.DJBH";
-                temp1 = "A.HH,A.SPDM";
+                groupFields = "A.HH,A.SPDM,SHANGPIN.SPMC,A.CKJ, A.ZK, A.DJ, A.BZ,A.DJBH";
+                orderFields = "A.HH,A.SPDM";
             }
             else if (level == "1")
             {
                 SettingOfDetail = SettingOfDetail.Replace("A.GG2DM, GuiGe2.GGMC AS GG2MC,", "");
-                temp = "A.HH,A.SPDM,SHANGPIN.SPMC,A.GG1DM,GuiGe1.GGMC,A.CKJ,A.ZK,A.DJ,A.BZ,A.DJBH";
-                temp1 = "A.HH,A.SPDM,A.GG1DM";
+                groupFields = "A.HH,A.SPDM,SHANGPIN.SPMC,A.GG1DM,GuiGe1.GGMC,A.CKJ,A.ZK,A.DJ,A.BZ,A.DJBH";
+                orderFields = "A.HH,A.SPDM,A.GG1DM";
             }
             else
             {
-                temp = "A.HH,A.SPDM,SHANGPIN.SPMC,A.GG1DM,GuiGe1.GGMC,A.GG2DM,GuiGe2.GGMC,A.CKJ,A.ZK,A.DJ,A.BZ,A.DJBH";
-                temp1 = "A.HH,A.SPDM,A.GG1DM,A.GG2DM";
+                groupFields = "A.HH,A.SPDM,SHANGPIN.SPMC,A.GG1DM,GuiGe1.GGMC,A.GG2DM,GuiGe2.GGMC,A.CKJ,A.ZK,A.DJ,A.BZ,A.DJBH";
+                orderFields = "A.HH,A.SPDM,A.GG1DM,A.GG2DM";
             }
 
             // The same request is loaded with two settings in turn; the header query must be built
@@ -90,8 +90,8 @@ namespace API.Web.Controllers
             query = request.ToParamQuery();
             // Every selected non-aggregate column must appear in this list, since SL and JE are
             // summed in the detail select.
-            query.GroupBy(temp);
-            query.OrderBy(temp1);
+            query.GroupBy(groupFields);
+            query.OrderBy(orderFields);
             List<dynamic> items = service.GetDynamicList(query);
 
             // SKFS is selected as an empty placeholder and filled here with the payment methods.

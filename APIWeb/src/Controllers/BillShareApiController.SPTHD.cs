@@ -20,7 +20,7 @@ namespace API.Web.Controllers
         {
             // SL and JE are negated so the return shows positive quantities and amounts; LJQKJE
             // and SKFS are placeholders filled in below.
-            string msql = @"<settings>
+            string masterSetting = @"<settings>
                                 <select>
                                     A.DJBH, A.RQ, A.DM2 AS CKDM, CANGKU.CKMC as CKMC, A.DM1 AS KHDM, GONGHUOSHANG.GHSMC as KHMC, A.YGDM, YUANGONG.YGMC as YGMC, -A.SL AS SL, -A.JE AS JE, A.BZ,
                                     A.FYJE, A.ZRJE, A.YSJE, A.BYZD8 AS SSJE,A.HXJE,
@@ -38,7 +38,7 @@ namespace API.Web.Controllers
                             </settings>";
 
             // IMG takes the first SPTPK row by ID for the product, or null when it has none.
-            string mindexsql = @"<settings defaultOrderBy='A.HH,A.SPDM,A.GG1DM,A.GG2DM'>
+            string detailSetting = @"<settings defaultOrderBy='A.HH,A.SPDM,A.GG1DM,A.GG2DM'>
                                <select>
                                     A.DJBH, A.SPDM, SHANGPIN.SPMC as SPMC,A.GG1DM, GuiGe1.GGMC AS GG1MC, A.GG2DM, GuiGe2.GGMC AS GG2MC,
                                     A.CKJ, A.ZK, A.DJ, -SUM(A.SL) AS SL, -SUM(A.JE) AS JE, A.BZ,(SELECT TOP 1 (NAME + '.jpg')  FROM dbo.SPTPK WHERE SPDM = A.SPDM ORDER BY ID) as IMG
@@ -63,13 +63,13 @@ namespace API.Web.Controllers
             {
                 // The Replace text must match the select list exactly, spaces included, or the
                 // columns stay and the GROUP BY no longer covers them.
-                mindexsql = mindexsql.Replace("A.GG1DM, GuiGe1.GGMC AS GG1MC, A.GG2DM, GuiGe2.GGMC AS GG2MC,", "");
+                detailSetting = detailSetting.Replace("A.GG1DM, GuiGe1.GGMC AS GG1MC, A.GG2DM, GuiGe2.GGMC AS GG2MC,", "");
                 groupfield = "A.HH,A.SPDM,SHANGPIN.SPMC,A.CKJ, A.ZK, A.DJ, A.BZ,A.DJBH";
                 orderfield = "A.HH,A.SPDM";
             }
             else if (level == "1")
             {
-                mindexsql = mindexsql.Replace("A.GG2DM, GuiGe2.GGMC AS GG2MC,", "");
+                detailSetting = detailSetting.Replace("A.GG2DM, GuiGe2.GGMC AS GG2MC,", "");
                 groupfield = "A.HH,A.SPDM,SHANGPIN.SPMC,A.GG1DM,GuiGe1.GGMC,A.CKJ,A.ZK,A.DJ,A.BZ,A.DJBH";
                 orderfield = "A.HH,A.SPDM,A.GG1DM";
             }
@@ -80,12 +80,12 @@ namespace API.Web.Controllers
                 orderfield = "A.HH,A.SPDM,A.GG1DM,A.GG2DM";
             }
 
-            request.LoadSettingXmlString(msql);
+            request.LoadSettingXmlString(masterSetting);
             ParamQuery query = request.ToParamQuery();
             dynamic bill = billservice.GetDynamic(query);
             // The same request is reloaded with the item settings, so the header query must be
             // built before this point.
-            request.LoadSettingXmlString(mindexsql);
+            request.LoadSettingXmlString(detailSetting);
             query = request.ToParamQuery();
             query.GroupBy(groupfield);
             query.OrderBy(orderfield);

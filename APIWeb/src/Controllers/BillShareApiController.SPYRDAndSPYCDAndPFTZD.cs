@@ -22,7 +22,7 @@ namespace API.Web.Controllers
             // DM2 gives the destination, returned under the customer column names KHDM/KHMC. This
             // lets every bill type share one header shape. With defaultIgnoreEmpty false, an empty
             // bill number is still used as a filter and is not dropped.
-            var settingXmlstring31 = @"<settings>
+            var masterSetting = @"<settings>
                                 <select>
                                     A.DJBH, A.RQ, A.DM1 AS CKDM, YCCK.CKMC as CKMC, A.DM2 AS KHDM, YRCK.CKMC as KHMC, A.YGDM, YUANGONG.YGMC as YGMC, A.SL, A.JE, A.BZ
                                 </select>
@@ -39,7 +39,7 @@ namespace API.Web.Controllers
 
             // The IMG subquery returns the lowest-ID picture name for the item with ".jpg"
             // appended, or null when the item has no picture.
-            var settingXmlstring = @"<settings defaultOrderBy='A.HH,A.SPDM,A.GG1DM,A.GG2DM'>
+            var detailSetting = @"<settings defaultOrderBy='A.HH,A.SPDM,A.GG1DM,A.GG2DM'>
                                <select>
                                     A.DJBH, SHANGPIN.SPMC as SPMC,A.GG1DM, GuiGe1.GGMC AS GG1MC, A.GG2DM, GuiGe2.GGMC AS GG2MC,
                                     A.CKJ, A.ZK, A.DJ, SUM(A.SL) AS SL, SUM(A.JE) AS JE, A.BZ,(SELECT TOP 1 (NAME + '.jpg')  FROM dbo.SPTPK WHERE SPDM = A.SPDM ORDER BY ID) as IMG
@@ -59,8 +59,8 @@ namespace API.Web.Controllers
 
             string orderByLevel = request["level"];
 
-            string selectLevel = "";
-            string groupByLevel = "";
+            string groupFields = "";
+            string orderFields = "";
 
             // Level "0" groups per line number and item, "1" adds the first spec code, and "2"
             // adds both spec codes. Any other value, or no level at all, is handled like "2" and
@@ -70,38 +70,38 @@ namespace API.Web.Controllers
                 // The text to remove must match the select text character for character, including
                 // spaces. If it does not match, Replace removes nothing and the spec columns stay
                 // in a query that is not grouped by them.
-                settingXmlstring = settingXmlstring.Replace("A.GG1DM, GuiGe1.GGMC AS GG1MC, A.GG2DM, GuiGe2.GGMC AS GG2MC,",
+                detailSetting = detailSetting.Replace("A.GG1DM, GuiGe1.GGMC AS GG1MC, A.GG2DM, GuiGe2.GGMC AS GG2MC,",
                     "");
-                selectLevel = "A.HH,A.SPDM,SHANGPIN.SPMC,A.CKJ, A.ZK, A.DJ, A.BZ,A.DJBH";
-                groupByLevel = "A.HH,A.SPDM";
+                groupFields = "A.HH,A.SPDM,SHANGPIN.SPMC,A.CKJ, A.ZK, A.DJ, A.BZ,A.DJBH";
+                orderFields = "A.HH,A.SPDM";
             }
             else if (orderByLevel == "1")
             {
-                settingXmlstring = settingXmlstring.Replace("A.GG2DM, GuiGe2.GGMC AS GG2MC,", "");
-                selectLevel = "A.HH,A.SPDM,SHANGPIN.SPMC,A.GG1DM,GuiGe1.GGMC,A.CKJ,A.ZK,A.DJ,A.BZ,A.DJBH";
-                groupByLevel = "A.HH,A.SPDM,A.GG1DM";
+                detailSetting = detailSetting.Replace("A.GG2DM, GuiGe2.GGMC AS GG2MC,", "");
+                groupFields = "A.HH,A.SPDM,SHANGPIN.SPMC,A.GG1DM,GuiGe1.GGMC,A.CKJ,A.ZK,A.DJ,A.BZ,A.DJBH";
+                orderFields = "A.HH,A.SPDM,A.GG1DM";
             }
             else
             {
-                selectLevel = "A.HH,A.SPDM,SHANGPIN.SPMC,A.GG1DM,GuiGe1.GGMC,A.GG2DM,GuiGe2.GGMC,A.CKJ,A.ZK,A.DJ,A.BZ,A.DJBH";
-                groupByLevel = "A.HH,A.SPDM,A.GG1DM,A.GG2DM";
+                groupFields = "A.HH,A.SPDM,SHANGPIN.SPMC,A.GG1DM,GuiGe1.GGMC,A.GG2DM,GuiGe2.GGMC,A.CKJ,A.ZK,A.DJ,A.BZ,A.DJBH";
+                orderFields = "A.HH,A.SPDM,A.GG1DM,A.GG2DM";
             }
 
             // The header query runs first because the same request object is reloaded with the
             // detail settings below. Each ParamQuery must be built right after its own
             // LoadSettingXmlString call.
-            request.LoadSettingXmlString(settingXmlstring31);
+            request.LoadSettingXmlString(masterSetting);
             var pq31 = request.ToParamQuery();
             var mainData = mainDataAccess.GetDynamic(pq31);
 
-            request.LoadSettingXmlString(settingXmlstring);
+            request.LoadSettingXmlString(detailSetting);
             var pq = request.ToParamQuery();
             // The select-level string is passed to GroupBy and the group-level string to OrderBy.
             // Every non-aggregated column in the select must appear in the grouping list, so
             // columns removed from the select for a level must also be left out of that level's
             // list.
-            pq.GroupBy(selectLevel);
-            pq.OrderBy(groupByLevel);
+            pq.GroupBy(groupFields);
+            pq.OrderBy(orderFields);
 
             var data = mainDataAccess.GetDynamicList(pq);
 
@@ -117,7 +117,7 @@ namespace API.Web.Controllers
         {
             // Quantity and amount are negated for the header. The detail sums below are negated in
             // the same way, so header and lines keep the same sign.
-            var settingXmlstring31 = @"<settings>
+            var masterSetting = @"<settings>
                                 <select>
                                     A.DJBH, A.RQ, A.DM1 AS CKDM, YCCK.CKMC as CKMC, A.DM2 AS KHDM, YRCK.CKMC as KHMC, A.YGDM, YUANGONG.YGMC as YGMC, -A.SL AS SL, -A.JE AS JE, A.BZ
                                 </select>
@@ -132,7 +132,7 @@ namespace API.Web.Controllers
                                 </where>
                             </settings>";
 
-            var settingXmlstring = @"<settings defaultOrderBy='A.HH,A.SPDM,A.GG1DM,A.GG2DM'>
+            var detailSetting = @"<settings defaultOrderBy='A.HH,A.SPDM,A.GG1DM,A.GG2DM'>
                                <select>
                                     A.DJBH, A.SPDM, SHANGPIN.SPMC as SPMC,A.GG1DM, GuiGe1.GGMC AS GG1MC, A.GG2DM, GuiGe2.GGMC AS GG2MC,
                                     A.CKJ, A.ZK, A.DJ, -SUM(A.SL) AS SL, -SUM(A.JE) AS JE, A.BZ,(SELECT TOP 1 (NAME + '.jpg')  FROM dbo.SPTPK WHERE SPDM = A.SPDM ORDER BY ID) as IMG
@@ -150,43 +150,43 @@ namespace API.Web.Controllers
 
             // {0} is the table name taken from the request. The detail template appends "MX" to
             // the same name, so the header table and its line table are always used as a pair.
-            settingXmlstring31 = string.Format(settingXmlstring31, SanitizeTableName(request["table"]));
+            masterSetting = string.Format(masterSetting, SanitizeTableName(request["table"]));
 
-            settingXmlstring = string.Format(settingXmlstring, SanitizeTableName(request["table"]));
+            detailSetting = string.Format(detailSetting, SanitizeTableName(request["table"]));
 
             var mainDataAccess = new SPYCDService();
 
             string orderByLevel = request["level"];
 
-            string selectLevel = "";
-            string groupByLevel = "";
+            string groupFields = "";
+            string orderFields = "";
 
             if (orderByLevel == "0")
             {
-                settingXmlstring = settingXmlstring.Replace("A.GG1DM, GuiGe1.GGMC AS GG1MC, A.GG2DM, GuiGe2.GGMC AS GG2MC,", "");
-                selectLevel = "A.HH,A.SPDM,SHANGPIN.SPMC,A.CKJ, A.ZK, A.DJ, A.BZ,A.DJBH";
-                groupByLevel = "A.HH,A.SPDM";
+                detailSetting = detailSetting.Replace("A.GG1DM, GuiGe1.GGMC AS GG1MC, A.GG2DM, GuiGe2.GGMC AS GG2MC,", "");
+                groupFields = "A.HH,A.SPDM,SHANGPIN.SPMC,A.CKJ, A.ZK, A.DJ, A.BZ,A.DJBH";
+                orderFields = "A.HH,A.SPDM";
             }
             else if (orderByLevel == "1")
             {
-                settingXmlstring = settingXmlstring.Replace("A.GG2DM, GuiGe2.GGMC AS GG2MC,", "");
-                selectLevel = "A.HH,A.SPDM,SHANGPIN.SPMC,A.GG1DM,GuiGe1.GGMC,A.CKJ,A.ZK,A.DJ,A.BZ,A.DJBH";
-                groupByLevel = "A.HH,A.SPDM,A.GG1DM";
+                detailSetting = detailSetting.Replace("A.GG2DM, GuiGe2.GGMC AS GG2MC,", "");
+                groupFields = "A.HH,A.SPDM,SHANGPIN.SPMC,A.GG1DM,GuiGe1.GGMC,A.CKJ,A.ZK,A.DJ,A.BZ,A.DJBH";
+                orderFields = "A.HH,A.SPDM,A.GG1DM";
             }
             else
             {
-                selectLevel = "A.HH,A.SPDM,SHANGPIN.SPMC,A.GG1DM,GuiGe1.GGMC,A.GG2DM,GuiGe2.GGMC,A.CKJ,A.ZK,A.DJ,A.BZ,A.DJBH";
-                groupByLevel = "A.HH,A.SPDM,A.GG1DM,A.GG2DM";
+                groupFields = "A.HH,A.SPDM,SHANGPIN.SPMC,A.GG1DM,GuiGe1.GGMC,A.GG2DM,GuiGe2.GGMC,A.CKJ,A.ZK,A.DJ,A.BZ,A.DJBH";
+                orderFields = "A.HH,A.SPDM,A.GG1DM,A.GG2DM";
             }
 
-            request.LoadSettingXmlString(settingXmlstring31);
+            request.LoadSettingXmlString(masterSetting);
             var pq31 = request.ToParamQuery();
             var mainData = mainDataAccess.GetDynamic(pq31);
 
-            request.LoadSettingXmlString(settingXmlstring);
+            request.LoadSettingXmlString(detailSetting);
             var pq = request.ToParamQuery();
-            pq.GroupBy(selectLevel);
-            pq.OrderBy(groupByLevel);
+            pq.GroupBy(groupFields);
+            pq.OrderBy(orderFields);
 
             var data = mainDataAccess.GetDynamicList(pq);
 
@@ -204,7 +204,7 @@ namespace API.Web.Controllers
             // Here DM2 is the warehouse and DM1 is the customer, the reverse of the transfer
             // bills. LJQKJE and SSJE start as 0.00 placeholders, and LJQKJE is filled in after the
             // query.
-            var settingXmlstring31 = @"<settings>
+            var masterSetting = @"<settings>
                                 <select>
                                     A.DJBH, A.RQ, A.DM2 AS CKDM, CANGKU.CKMC as CKMC, A.DM1 AS KHDM, KEHU.KHMC as KHMC, A.YGDM, YUANGONG.YGMC as YGMC, A.SL, A.JE, A.BZ,A.JE_2 AS SCQKJE, 0.00 AS LJQKJE, 0.00 AS SSJE
                                 </select>
@@ -219,7 +219,7 @@ namespace API.Web.Controllers
                                 </where>
                             </settings>";
 
-            var settingXmlstring = @"<settings defaultOrderBy='A.HH,A.SPDM,A.GG1DM,A.GG2DM'>
+            var detailSetting = @"<settings defaultOrderBy='A.HH,A.SPDM,A.GG1DM,A.GG2DM'>
                                 <select>
                                     A.SPDM, SHANGPIN.SPMC as SPMC,A.GG1DM, GuiGe1.GGMC AS GG1MC, A.GG2DM, GuiGe2.GGMC AS GG2MC,
                                     A.CKJ, A.ZK, A.DJ, SUM(A.SL) AS SL, SUM(A.JE) AS JE, A.BZ,(SELECT TOP 1 (NAME + '.jpg')  FROM dbo.SPTPK WHERE SPDM = A.SPDM ORDER BY ID) as IMG
@@ -235,47 +235,47 @@ namespace API.Web.Controllers
                                 </where>
                         </settings>";
 
-            settingXmlstring31 = string.Format(settingXmlstring31, SanitizeTableName(request["table"]));
+            masterSetting = string.Format(masterSetting, SanitizeTableName(request["table"]));
 
-            settingXmlstring = string.Format(settingXmlstring, SanitizeTableName(request["table"]));
+            detailSetting = string.Format(detailSetting, SanitizeTableName(request["table"]));
 
             var mainDataAccess = new FSENDService();
 
             string orderByLevel = request["level"];
 
-            string selectLevel = "";
-            string groupByLevel = "";
+            string groupFields = "";
+            string orderFields = "";
 
             if (orderByLevel == "0")
             {
-                settingXmlstring = settingXmlstring.Replace("A.GG1DM, GuiGe1.GGMC AS GG1MC, A.GG2DM, GuiGe2.GGMC AS GG2MC,", "");
-                selectLevel = "A.DJBH,A.HH,A.SPDM,SHANGPIN.SPMC,A.CKJ, A.ZK, A.DJ, A.BZ";
-                groupByLevel = "A.HH,A.SPDM";
+                detailSetting = detailSetting.Replace("A.GG1DM, GuiGe1.GGMC AS GG1MC, A.GG2DM, GuiGe2.GGMC AS GG2MC,", "");
+                groupFields = "A.DJBH,A.HH,A.SPDM,SHANGPIN.SPMC,A.CKJ, A.ZK, A.DJ, A.BZ";
+                orderFields = "A.HH,A.SPDM";
             }
             else if (orderByLevel == "1")
             {
-                settingXmlstring = settingXmlstring.Replace("A.GG2DM, GuiGe2.GGMC AS GG2MC,", "");
+                detailSetting = detailSetting.Replace("A.GG2DM, GuiGe2.GGMC AS GG2MC,", "");
                 // A.GG1DM appears twice in this list. Repeating a column in the grouping does not
                 // change the groups.
-                selectLevel = "A.DJBH,A.HH,A.SPDM,SHANGPIN.SPMC,A.GG1DM,A.GG1DM,GuiGe1.GGMC,A.CKJ,A.ZK,A.DJ,A.BZ";
-                groupByLevel = "A.HH,A.SPDM,A.GG1DM";
+                groupFields = "A.DJBH,A.HH,A.SPDM,SHANGPIN.SPMC,A.GG1DM,A.GG1DM,GuiGe1.GGMC,A.CKJ,A.ZK,A.DJ,A.BZ";
+                orderFields = "A.HH,A.SPDM,A.GG1DM";
             }
             else
             {
-                selectLevel = "A.DJBH,A.HH,A.SPDM,SHANGPIN.SPMC,A.GG1DM,A.GG1DM,GuiGe1.GGMC,A.GG2DM,GuiGe2.GGMC,A.CKJ,A.ZK,A.DJ,A.BZ";
-                groupByLevel = "A.HH,A.SPDM,A.GG1DM,A.GG2DM";
+                groupFields = "A.DJBH,A.HH,A.SPDM,SHANGPIN.SPMC,A.GG1DM,A.GG1DM,GuiGe1.GGMC,A.GG2DM,GuiGe2.GGMC,A.CKJ,A.ZK,A.DJ,A.BZ";
+                orderFields = "A.HH,A.SPDM,A.GG1DM,A.GG2DM";
             }
 
-            request.LoadSettingXmlString(settingXmlstring31);
+            request.LoadSettingXmlString(masterSetting);
             var pq31 = request.ToParamQuery();
             // Declared dynamic so that YSJE and LJQKJE can be read and assigned on the returned
             // header by name; this assumes the header row exposes writable members.
             dynamic mainData = mainDataAccess.GetDynamic(pq31);
 
-            request.LoadSettingXmlString(settingXmlstring);
+            request.LoadSettingXmlString(detailSetting);
             var pq = request.ToParamQuery();
-            pq.GroupBy(selectLevel);
-            pq.OrderBy(groupByLevel);
+            pq.GroupBy(groupFields);
+            pq.OrderBy(orderFields);
 
             var data = mainDataAccess.GetDynamicList(pq);
 
