@@ -79,8 +79,8 @@ namespace API.Web.Controllers
             }
             //查询主库名称
             string MainSqlServerDatabase = string.Empty;
-            string MainSqlServer1 = System.Configuration.ConfigurationManager.ConnectionStrings["Sys"].ConnectionString;
-            MainSqlServerDatabase = new System.Data.Common.DbConnectionStringBuilder { ConnectionString = MainSqlServer1 }["database"].ToString();
+            string sysConnectionString = System.Configuration.ConfigurationManager.ConnectionStrings["Sys"].ConnectionString;
+            MainSqlServerDatabase = new System.Data.Common.DbConnectionStringBuilder { ConnectionString = sysConnectionString }["database"].ToString();
             //2.6.2.1：仅自己录入的单据（所有用户生效）
             //2.6.2.2：可见操作员录入过的单据（除admin，所有用户生效）
             if (!ValidateHelper.IsNull(request["onlyeditselfbill"]) && request["onlyeditselfbill"] == "1" && !request["usercode"].ToLower().Equals("admin"))//仅自己录入的单据
@@ -1195,8 +1195,8 @@ namespace API.Web.Controllers
             }
 
             //查询主库名称
-            string SqlServerConn1 = System.Configuration.ConfigurationManager.ConnectionStrings["Sys"].ConnectionString;
-            string SqlServerConn3 = new System.Data.Common.DbConnectionStringBuilder { ConnectionString = SqlServerConn1 }["database"].ToString();
+            string sysConnectionString = System.Configuration.ConfigurationManager.ConnectionStrings["Sys"].ConnectionString;
+            string sysDatabaseName = new System.Data.Common.DbConnectionStringBuilder { ConnectionString = sysConnectionString }["database"].ToString();
 
             //仅自己录入的单据（所有用户生效）
             if (!ValidateHelper.IsNull(request["onlyeditselfbill"]) && request["onlyeditselfbill"] == "1" && !request["usercode"].ToLower().Equals("admin"))//仅自己录入的单据
@@ -1206,7 +1206,7 @@ namespace API.Web.Controllers
             //可见操作员录入过的单据（除admin，所有用户生效）
             else if ((ValidateHelper.IsNull(request["onlyeditselfbill"]) || request["onlyeditselfbill"] == "0") && !request["usercode"].ToLower().Equals("admin") && !ValidateHelper.IsNull(request["vDefine3"]) && request["vDefine3"] == "0")
             {
-                string condition = string.Format("(SELECT b.vUserName FROM UserCoop A,[{0}].dbo.SM_USER B Where A.USDM=B.vUserCode And A.VUSCode='{1}')", SqlServerConn3, EscapeSql(request["usercode"]));
+                string condition = string.Format("(SELECT b.vUserName FROM UserCoop A,[{0}].dbo.SM_USER B Where A.USDM=B.vUserCode And A.VUSCode='{1}')", sysDatabaseName, EscapeSql(request["usercode"]));
                 param.AndWhere("", "", data => "A.ZDR in " + condition);
             }
 

@@ -445,16 +445,16 @@ namespace API.Web.Models
                 return skjyd;
             }
             string skd2 = skjyd.Item2;
-            string syjy = "0";
+            string fplx = "0";
             decimal SL = arg.form.Value<decimal>("SL");
             if (SL == 0 && string.IsNullOrEmpty(str) && string.IsNullOrEmpty(fy))
             {
-                syjy = "1";
+                fplx = "1";
             }
 
             sql = @"insert into XHSKD(DJBH,RQ,QDDM,DM1,FPLX,DM2,SJJE,JE,JE_1,JE_3,BYZD3,RQ_4,SYJY,ZDR,YGDM,BZ) 
                     select @0 AS DJBH,@1 AS RQ,QDDM,@2 AS DM1,@5 AS FPLX,ISNULL(ZSR,'000') AS DM2,SSJE AS SJJE,0 AS JE,0 AS JE_1,@6 AS JE_3,DJBH AS BYZD3,CONVERT(VARCHAR(10),GETDATE(),120) AS RQ_4,'0' AS SYJY,ZDR,YGDM,@4 AS BZ from QDDBD where DJBH=@3";
-            db.Sql(sql, skd2, arg.form.Value<string>("YSRQ"), arg.form.Value<string>("DM3"), arg.form.Value<string>("DJBH"),arg.form.Value<string>("SKBZ"), syjy, ysze).Execute();
+            db.Sql(sql, skd2, arg.form.Value<string>("YSRQ"), arg.form.Value<string>("DM3"), arg.form.Value<string>("DJBH"),arg.form.Value<string>("SKBZ"), fplx, ysze).Execute();
 
             // The line amount is capped at the order's open balance: JE 100, JE_1 20 and SSJE 90
             // give 80. With SSJE 70 it gives 70.

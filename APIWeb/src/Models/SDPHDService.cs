@@ -316,7 +316,7 @@ namespace API.Web.Models
                             }
 
                             editArgs.executeValue = handles[property.Name](listWrapper.SetRequestData(row));
-                            rowsAffected += (int)editArgs.executeValue;
+                            rowsAffected += editArgs.executeValue;
 
                             OnAfterEditDetail(editArgs);
                         }
@@ -358,7 +358,7 @@ namespace API.Web.Models
                 editArgs.wrapper = formWrapper;
                 OnAfterEdit(editArgs);
 
-                if (rowsAffected > 0 && (int)editArgs.executeValue == 0)
+                if (rowsAffected > 0 && editArgs.executeValue == 0)
                 {
                     db.Rollback();
                     rowsAffected = 0;
