@@ -312,8 +312,8 @@ namespace API.Web.Models
             int yes = arg.form.Value<int>("YS");
             int sh = arg.form.Value<int>("SH");
 
-            // The settlement runs on the form values after the merge with the stored header, not
-            // on the raw request.
+            // The stored header is read with the form settings' select (top 1 1), so the merge
+            // adds no header field: YS and SH are the ones this request sent.
             if (yes == 1 && sh == 0)
             {
                 var result = this.EditSettlement(arg);
@@ -643,9 +643,9 @@ namespace API.Web.Models
 
                     OnAfterEditMaster(editArgs);
 
-                    // Fields the client left out are filled from the stored header, so OnAfterEdit
-                    // sees LL, DM3, SSJE, ZRJE, FYJE and the rest even on a partial save. Missing
-                    // old values become empty strings.
+                    // Fields the client left out are filled from the stored row, which the form
+                    // settings read as top 1 1, so no header field is added; OnAfterEdit reads
+                    // what the client sent.
                     if (editArgs.formOld != null && editArgs.formOld.GetType() != typeof(JObject))
                     {
                         EachHelper.EachObjectProperty(editArgs.formOld, (i, name, value) =>

@@ -273,9 +273,8 @@ namespace API.Web.Models
 
                     #endregion
 
-                    // Fields missing from the posted form are filled from the stored order, so
-                    // settlement reads full values such as YS, LL and DM2 even when the client
-                    // sends only changed fields.
+                    // Fields missing from the posted form are filled from the stored row, which the
+                    // form settings read as top 1 1, so settlement reads the fields the client sent.
                     if (editArgs.formOld != null)
                     {
                         if (editArgs.formOld.GetType() != typeof(JObject))

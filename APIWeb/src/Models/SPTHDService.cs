@@ -431,9 +431,8 @@ namespace API.Web.Models
                     if ((dynamic)editArgs.formOld != null && (dynamic)editArgs.formOld.GetType() != typeof(JObject))
                         EachHelper.EachObjectProperty(editArgs.formOld, (i,name, value) =>
                         {
-                            // Fields the client left out are filled in from the stored row, so
-                            // later steps such as settlement can read values like DM1, YSR or FYJE
-                            // from the form even on a partial update.
+                            // Fields the client left out are filled in from the stored row, which the
+                            // form settings read as top 1 1, so settlement reads what the client sent.
                             if ((dynamic)editArgs.form[name] == null) editArgs.form[name] = JToken.FromObject(value ?? string.Empty);
                         });
                 }
