@@ -1,4 +1,5 @@
 using Bralalia.Core;
+using Bralalia.Utils;
 using System;
 using System.Linq;
 
@@ -27,6 +28,11 @@ namespace API.Web.Models
             {
                 return GenRet.Error("对不起,该用户已停用");
             }
+
+            string pwdUser = string.IsNullOrEmpty(password) ? string.Empty : GEncypt.Encrypt(password);
+            //密码被编码过  sqlserver 密码存在其他符号
+            if (!pwdUser.Equals((user.PassWord ?? string.Empty).Replace("/U", "").Replace("+", "")))
+                return GenRet.Error("对不起,密码输入错误");
 
             //获取用户关联门店
             pc = ParamQuery.Instance().Select("ORG_UNUSED1").From("SYS_ORGANIZATION")

@@ -93,17 +93,17 @@ namespace APIWeb.Tests.Jobs
             using (var app = new TestApp().Start())
             {
                 Db.Context("Bus").Sql(@"insert into Main(ID,SPJMC5) values(0,'门店价');
-                    insert into UR_USERS(USER_ID,USER_LOGIN_NAME,USER_NAME,USER_ORG_ID,USER_ACTIVE) values('1','shop01','店长','O1',1);
-                    insert into UR_USERS(USER_ID,USER_LOGIN_NAME,USER_NAME,USER_ORG_ID,USER_ACTIVE) values('2','shop02','离职','O1',0);
-                    insert into UR_USERS(USER_ID,USER_LOGIN_NAME,USER_NAME,USER_ORG_ID,USER_ACTIVE) values('3','shop03','无店','O9',1);
+                    insert into UR_USERS(USER_ID,USER_LOGIN_NAME,USER_NAME,USER_ORG_ID,USER_ACTIVE,USER_LOGIN_PASSWD) values('1','shop01','店长','O1',1,@0);
+                    insert into UR_USERS(USER_ID,USER_LOGIN_NAME,USER_NAME,USER_ORG_ID,USER_ACTIVE,USER_LOGIN_PASSWD) values('2','shop02','离职','O1',0,@0);
+                    insert into UR_USERS(USER_ID,USER_LOGIN_NAME,USER_NAME,USER_ORG_ID,USER_ACTIVE,USER_LOGIN_PASSWD) values('3','shop03','无店','O9',1,@0);
                     insert into SYS_ORGANIZATION(ORG_ID,ORG_UNUSED1) values('O1','S001');
                     insert into KEHU(KHDM,KHMC,QYDM,QDDM,MRCK,JGSD,ZK) values('S001','一号店','QY1','QD1','CK1','sj1',0.9);
                     insert into DianYuan(DYDM,DYMC,XZDM,KHDM,DYXB,ZDZK) values('D1','甲','0','S001',null,0.8);
                     insert into DianYuan(DYDM,DYMC,XZDM,KHDM,DYXB,ZDZK) values('D2','乙','0','S001','1',0.7);
                     insert into DianYuan(DYDM,DYMC,XZDM,KHDM) values('D3','丙','1','S001');
                     insert into DianYuan(DYDM,DYMC,XZDM,KHDM) values('D4','丁','0','S002');
-                    insert into PosJS(JSDM,JSMC,XZDM,JSZL) values('01','现金','0','0'); insert into PosJS(JSDM,JSMC,XZDM,JSZL) values('02','刷卡','0','1')").Execute();
-                var r = app.PostJson("api/LoginApi/VerifyLoginShop", "{usercode:'shop01',password:'x',token:'POS-01'}");
+                    insert into PosJS(JSDM,JSMC,XZDM,JSZL) values('01','现金','0','0'); insert into PosJS(JSDM,JSMC,XZDM,JSZL) values('02','刷卡','0','1')", Bralalia.Utils.GEncypt.Encrypt("123456")).Execute();
+                var r = app.PostJson("api/LoginApi/VerifyLoginShop", "{usercode:'shop01',password:'123456',token:'POS-01'}");
                 Assert.Equal("success", (string)r.Json["flag"]);
                 var shop = r.Json["data"]["ShopInfo"];
                 Assert.Equal("S001", (string)shop["ShopCode"]);
@@ -114,8 +114,9 @@ namespace APIWeb.Tests.Jobs
                 Assert.Equal("门店价", (string)r.Json["data"]["UserPrice"][4]["Name"]);
 
                 Assert.Equal("对不起,该用户已停用", (string)app.PostJson("api/LoginApi/VerifyLoginShop1", "{usercode:'shop02'}").Json["msg"]);
-                Assert.Equal("对不起,关联门店不存在", (string)app.PostJson("api/LoginApi/VerifyLoginShop1", "{usercode:'shop03'}").Json["msg"]);
+                Assert.Equal("对不起,关联门店不存在", (string)app.PostJson("api/LoginApi/VerifyLoginShop1", "{usercode:'shop03',password:'123456'}").Json["msg"]);
                 Assert.Equal("对不起,用户输入错误", (string)app.PostJson("api/LoginApi/VerifyLoginShop", "{usercode:'nobody'}").Json["msg"]);
+                Assert.Equal("对不起,密码输入错误", (string)app.PostJson("api/LoginApi/VerifyLoginShop", "{usercode:'shop01',password:'x'}").Json["msg"]);
             }
         }
 
