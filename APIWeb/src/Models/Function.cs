@@ -23,8 +23,10 @@ namespace API.Web.Models
             
             var requst = RequestWrapper.Instance().LoadSettingXmlString(settingXml);
 
+            db.UseTransaction();
             OnBeforeSave();
             var ret = base.Edit(null, requst, data);
+            db.Commit();
             return GenRet.Msg(base.Msg, "");
         }
         private void OnBeforeSave()

@@ -169,6 +169,9 @@ namespace APIWeb.Tests.Jobs
                 r = app.PostJson("api/ParamSettingApi/EditFunction", "{list:{inserted:[{FuncCode:'DKGZT'}]}}");
                 Assert.Equal("success", (string)r.Json["flag"]);
                 Assert.Equal(new[] { "DKGZT" }, db.Sql("select FuncCode from WangPu_Function").QueryMany<string>());
+                r = app.PostJson("api/ParamSettingApi/EditFunction", "{list:{inserted:[{FuncCode:'PFXHD'},{FuncCode:'PFXHD'}]}}");
+                Assert.Equal("error", (string)r.Json["flag"]);
+                Assert.Equal(new[] { "DKGZT" }, db.Sql("select FuncCode from WangPu_Function").QueryMany<string>());
             }
         }
 
