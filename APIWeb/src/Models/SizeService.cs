@@ -97,6 +97,7 @@ namespace API.Web.Models
         {
             //新增时，检查代码是否有重复
             //插入,则判断代码是否存在
+            if (!arg.formIsNew) return true;
             string ggdm = arg.form.Value<string>("GGDM");
             string sql;
             sql = @"SELECT TOP 1 1 FROM dbo.GuiGe2 WHERE GGDM = @0";
