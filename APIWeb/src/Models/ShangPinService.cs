@@ -580,10 +580,10 @@ namespace API.Web.Models
                     }
                 }
                 string sql = "SELECT TOP 1 1 FROM ShangPin WHERE SPDM = @0";
-                // Barcodes are replaced only when the goods save went through and the product row
-                // exists, e.g. after the first transaction committed it.
+                // Barcodes are replaced only when the goods save went through, the product row
+                // exists, e.g. after the first transaction committed it, and a barcode section is sent.
                 int isnew = db.Sql(sql, Convert.ToString(data["goods"]["SPDM"])).QuerySingle<int>();
-                if (isnew > 0 && rowsAffected > 0)
+                if (isnew > 0 && rowsAffected > 0 && data["tms"] != null)
                 {
                     // Delete-then-insert replaces the whole barcode set with the one sent. An
                     // empty "tms" leaves the product with no barcodes.
@@ -667,11 +667,11 @@ namespace API.Web.Models
             List<String> nsizes = new List<String>();
             List<String> delcolors = new List<String>();
             List<String> delsizes = new List<String>();
-            foreach(dynamic color in colorToken)
+            foreach(dynamic color in colorToken ?? new JArray())
             {
                 ncolors.Add(color.GGDM.ToString());
             }
-            foreach(dynamic size in sizeToken)
+            foreach(dynamic size in sizeToken ?? new JArray())
             {
                 nsizes.Add(size.GGDM.ToString());
             }

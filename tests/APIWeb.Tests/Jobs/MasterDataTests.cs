@@ -162,6 +162,9 @@ namespace APIWeb.Tests.Jobs
                 Assert.Equal("对不起,款号:A1001 已存在,请重新输入", (string)app.PostJson("api/ShangPinApi/Edit", refused.ToString()).Json["msg"]);
                 Assert.Equal("6900000000011,6900000000028", Scalar("select group_concat(TMID) from (select TMID from ShangPinTM where SPDM='A1001' order by TMID)"));
                 Assert.Equal("success", (string)Log(app.PostJson("api/ShangPinApi/Edit", Goods(0, 0, "A1001", sizes: "\"M\",\"L\""))).Json["flag"]);
+                var noBarcodes = JObject.Parse(Goods(0, 0, "A1001", sizes: "\"M\",\"L\""));
+                noBarcodes.Remove("tms");
+                Assert.Equal("success", (string)app.PostJson("api/ShangPinApi/Edit", noBarcodes.ToString()).Json["flag"]);
 
                 var rows = Log(app.Get("api/ShangPinApi/Get?goodsextend=A100&fjsx1=001&pageindex=0&pagesize=20")).Json["data"]["rows"];
                 Assert.Equal(new[] { "A1002", "A1001" }, rows.Select(x => (string)x["SPDM"]));
@@ -193,6 +196,10 @@ namespace APIWeb.Tests.Jobs
 
                 Sql("insert into SPKCB(CKDM,SPDM,GG1DM,GG2DM,SL) values('001','P00101001','02','S',5)");
                 Assert.Equal("商品颜色已占用，无法修改", (string)Log(app.PostJson("api/ShangPinApi/Edit", Goods(0, 0, "P00101001", colors: "\"01\""))).Json["msg"]);
+                var noSpecs = JObject.Parse(Goods(0, 0, "P00101001"));
+                noSpecs.Remove("color");
+                noSpecs.Remove("size");
+                Assert.Equal("商品颜色已占用，无法修改", (string)app.PostJson("api/ShangPinApi/Edit", noSpecs.ToString()).Json["msg"]);
                 Assert.Equal("success", (string)app.PostJson("api/ShangPinApi/Edit", Goods(0, 0, "P00101001", colors: "\"02\"")).Json["flag"]);
                 Assert.Equal("02", Scalar("select group_concat(GGDM) from SPGG1 where SPDM='P00101001'"));
             }
