@@ -354,7 +354,7 @@ namespace API.Web.Models
                                                request["rebate"],
                                                request["adjustprice"]
                 }).QuerySingle<dynamic>();
-                Obj.BYZD12 = result2.fRPrice;
+                Obj.BYZD12 = result2 == null ? 0m : result2.fRPrice;
             }
             if (result != null) {
                 Obj.CKJ = result.fRPrice;

@@ -66,6 +66,8 @@ namespace APIWeb.Tests.Jobs
                 Assert.Equal("SP1_a.jpg", (string)d["pic"]["pic"]);
                 Assert.Equal(72m, (decimal)d["shangpinPrice"]["DiscountPrice"]);
                 Assert.Equal(70m, (decimal)d["shangpinPrice"]["BYZD12"]);
+                r = app.Get("api/DKGZTApi/GetInfo?qddm=QD1&ckdm=CK1&khdm=K2&spdm=SP9&pricekind=SJ1&rebate=0.9&adjustprice=0&referencePricekind=SJ2");
+                Assert.Equal(0m, (decimal)r.Json["data"]["shangpinPrice"]["BYZD12"]);
                 Assert.Equal(85m, (decimal)d["latestPrice"]);
                 Assert.Equal(9m, (decimal)d["inventories"][0]["SL_1"]);          // 10 - 1 reserved
                 Assert.Equal(9m, (decimal)d["virtual_inventories"][0]["SL"]);    // 10 - 1 on the unaccepted XS3
