@@ -187,6 +187,13 @@ namespace APIWeb.Tests.Jobs
                 var r = Data(app, "api/PFJRDApi/GetOrderDataAnalyse?djxz=8&QDDM=QD1&KHDM=K1")["rows"].Single();
                 Assert.Equal(new[] { 5m, 4m, 1m, 2m, 1m, 3m, 500m }, new[] { "DHSL", "YXSL", "ZZSL", "TZSL", "WGSL", "WWGSL", "DDJE" }.Select(k => (decimal)r[k]));
                 Assert.Equal(new[] { 400m, 100m, 200m, 100m, 300m }, new[] { "YXJE", "ZZJE", "TZJE", "WGJE", "WWGJE" }.Select(k => (decimal)r[k]));  // quantity x DJ
+                // Orders and return requests with no warehouse count as well.
+                Db.Context("Bus").Sql(@"insert into PFJRD(DJBH,RQ,QDDM,DM1,DM2,YGDM) values('R2','2026-12-01','QD1','K1','','Y1');
+                    insert into PFJRDMX(DJBH,MXBH,SPDM,GG1DM,GG2DM,SL,DJ,JE) values('R2','1','SP1','01','01',2,100,200);
+                    insert into FTSQD(DJBH,RQ,QDDM,DM1,YGDM) values('Q1','2026-12-01','QD1','K1','Y1');
+                    insert into FTSQDMX(DJBH,MXBH,SPDM,GG1DM,GG2DM,SL,DJ,JE) values('Q1','1','SP1','01','01',1,100,100)").Execute();
+                Assert.Equal(new[] { "R1", "R2" }, Data(app, "api/PFJRDApi/GetOrderDataAnalyse?djxz=8&QDDM=QD1&KHDM=K1")["rows"].Select(x => (string)x["DJBH"]));
+                Assert.Equal(1m, (decimal)Data(app, "api/PFJRDApi/GetOrderDataAnalyse?djxz=9&QDDM=QD1&KHDM=K1")["rows"].Single()["DHSL"]);
                 r = Data(app, "api/JORDERApi/GetOrderDataAnalyse?djxz=0&GHSDM=G1&RQ=2026-12-01~2026-12-31")["rows"].Single();
                 Assert.Equal(new[] { 6m, 3m, 3m, 1m, 2m, 2m, 1m }, new[] { "DDSL", "YXSL", "ZZSL", "TZSL", "WTZSL", "WGSL", "WWGSL" }.Select(k => (decimal)r[k]));
                 Assert.Equal(new[] { 180m, 180m, 60m, 120m, 120m, 60m }, new[] { "YXJE", "ZZJE", "TZJE", "WTZJE", "WGJE", "WWGJE" }.Select(k => (decimal)r[k]));
