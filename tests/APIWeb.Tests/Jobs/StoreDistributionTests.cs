@@ -142,6 +142,8 @@ namespace APIWeb.Tests.Jobs
                 Assert.Equal("success", Flag(r));
                 Assert.StartsWith("PT" + Today, (string)r.Json["data"]["djbh"]);
                 Assert.Equal("PT" + Today + "0001", (string)r.Json["data"]["djbh"]);  // its rule row keeps its own series
+                r = app.Get("api/SDPHDApi/Get?rq=2026-12-01~2026-12-31&billtype=1&billstatus=0&usercode=admin&allchannels=1&stocksbrowse=1&dm4=01&pageindex=0&pagesize=10");
+                Assert.Equal("PT" + Today + "0001", (string)r.Json["data"]["rows"][0]["DJBH"]);
                 Assert.Equal(11m, Num(db, "select SL from SPKCB where CKDM='CK1' and SPDM='SP1'"));
             }
         }
