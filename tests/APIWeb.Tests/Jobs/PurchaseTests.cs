@@ -160,6 +160,13 @@ namespace APIWeb.Tests.Jobs
                 Assert.Equal(10m, Num(db, "select SL from JTSND where DJBH='TT0001'"));
                 Assert.Equal(100m, Num(db, "select JE from JTSND where DJBH='TT0001'"));
                 Assert.Equal(1m, Num(db, "select count(*) from JTSNDMX where DJBH='TT0001'"));
+
+                // Executing the notice: the supplier's balance goes into the return's JE_2, the notice's 10 into the request line's SL_1.
+                db.Sql("insert into YSYF(SFLX,DM,JE,JE1,JE2) values('1','G1',100,30,0)").Execute();
+                r = app.PostJson("api/JSENDApi/1005", "{djbh:'TT0001',billtype:1,khdm:'G1',ckdm:'CK1',gentype:1,username:'admin',spArr:['SP1']}");
+                Assert.Equal("TH0001", (string)r.Json["data"]);
+                Assert.Equal(70m, Num(db, "select JE_2 from SPTHD where DJBH='TH0001'"));
+                Assert.Equal(10m, Num(db, "select SL_1 from JTSQDMX where DJBH='TQ0001' and SPDM='SP1'"));
             }
         }
 
