@@ -480,7 +480,7 @@ namespace API.Web.Models
 
         private int VerifyStatusForJS(JObject data)
         {
-            String sql = @"select count(1) from PSEND where DJBH = @0 and Isnull(JS,'0')='1'";
+            String sql = @"select count(1) from PTSND where DJBH = @0 and Isnull(JS,'0')='1'";
             int result = db.Sql(sql, data.Value<String>("djbh")).QuerySingle<int>();
             if (result > 0)
             {

@@ -232,6 +232,10 @@ namespace APIWeb.Tests.Jobs
                 }
                 // Posting a return notice leaves a to-do message in the system database.
                 Assert.Equal(1m, Num(db, "select count(*) from [BS3000+_SYSTEM].dbo.SM_Message where vSubject like '%TN%'"));
+                // A return notice marked executed (JS 1) is not executed again.
+                db.Sql("insert into PTSND(DJBH,RQ,QDDM,DM1,DM2,DM4,JS) values('TN1','2026-12-01','QD1','MD1','CK1','01','1')").Execute();
+                var done = app.PostJson("api/PSENDApi/EditJS", "{billtype:1,djbh:'TN1',khdm:'MD1',ckdm:'CK1',gentype:1,username:'admin',spArr:['SP1']}");
+                Assert.Equal("对不起,该单据已执行不能重复操作", (string)done.Json["msg"]);
             }
         }
 
