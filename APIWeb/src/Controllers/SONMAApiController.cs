@@ -115,11 +115,11 @@ namespace API.Web.Controllers
                     {
                         if (!flag)
                         {
-                            buffer.AppendFormat("&{0}={1}", current, parameters[current]);
+                            buffer.AppendFormat("&{0}={1}", current, HttpUtility.UrlEncode(parameters[current]));
                         }
                         else
                         {
-                            buffer.AppendFormat("{0}={1}", current, parameters[current]);
+                            buffer.AppendFormat("{0}={1}", current, HttpUtility.UrlEncode(parameters[current]));
                             flag = false;
                         }
                     }

@@ -86,6 +86,18 @@ namespace APIWeb.Tests.Jobs
                 Assert.Contains("packno=\"2001\"", (string)r.Json["data"]["template"]);
                 // Again: the first upload gave its connections back.
                 Assert.Equal("success", (string)app.Get("api/SONMAApi/GetTemplate").Json["flag"]);
+                // A template whose name holds '+' and '&' is posted whole, as the form field it is.
+                string settings = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Config", "Sonma.xml");
+                byte[] shipped = File.ReadAllBytes(settings);
+                try
+                {
+                    var doc = new XmlDocument();
+                    doc.Load(settings);
+                    doc.DocumentElement["Template"].InnerXml = "<template no=\"1001\" packno=\"2001\" name=\"纸箱+托盘 A&amp;B\" />";
+                    doc.Save(settings);
+                    Assert.Equal(new API.Web.Models.SonmaService().ConvertXmlToString(), (string)app.Get("api/SONMAApi/GetTemplate").Json["data"]["template"]);
+                }
+                finally { File.WriteAllBytes(settings, shipped); }
             }
         }
     }
