@@ -131,13 +131,14 @@ namespace API.Web.Controllers
                     }
                 }
 
-            HttpWebResponse response = (request.GetResponse() as HttpWebResponse);
-            Stream responseStream = response.GetResponseStream();
-            StreamReader reader = new StreamReader(responseStream, Encoding.GetEncoding("utf-8"));
-            string retString = reader.ReadToEnd();
-            JObject jsonObject = (Newtonsoft.Json.Linq.JObject)JsonConvert.DeserializeObject(retString);
-            reader.Close();
-            return jsonObject;
+            using (HttpWebResponse response = (request.GetResponse() as HttpWebResponse))
+            using (Stream responseStream = response.GetResponseStream())
+            using (StreamReader reader = new StreamReader(responseStream, Encoding.GetEncoding("utf-8")))
+            {
+                string retString = reader.ReadToEnd();
+                JObject jsonObject = (Newtonsoft.Json.Linq.JObject)JsonConvert.DeserializeObject(retString);
+                return jsonObject;
+            }
         }
 
 
