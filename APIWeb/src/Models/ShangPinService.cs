@@ -147,10 +147,12 @@ namespace API.Web.Models
             if (!File.Exists(serverPath))
                 return null;
             // Loads the whole file and returns it as a Base64 string.
-            Image image = Image.FromFile(serverPath);
-            byte[] data = ImageToByteArray(image);
-            string result = Convert.ToBase64String(data);
-            return result;
+            using (Image image = Image.FromFile(serverPath))
+            {
+                byte[] data = ImageToByteArray(image);
+                string result = Convert.ToBase64String(data);
+                return result;
+            }
         }
 
         /// <summary>
